@@ -1,0 +1,11 @@
+namespace Rain.Lesson
+{
+    /// <summary>
+    /// One chart entry made of a label and its value.
+    /// </summary>
+    public struct ProblemRusultData
+    {
+        public string label;
+        public int value;
+    }
+}

@@ -1,0 +1,85 @@
+using Newtonsoft.Json;
+using System;
+
+namespace Rain.Problem
+{
+    public class BulletBase
+    {
+        protected string _label;
+        [JsonProperty(PropertyName = "label")]
+        public virtual string Label
+        {
+            get
+            {
+                return _label;
+            }
+            set
+            {
+                _label = value;
+            }
+        }
+
+        protected Nullable<float> _width;
+        [JsonProperty(PropertyName = "width")]
+        public virtual float Width
+        {
+            get
+            {
+                if (!_width.HasValue) return 0f;
+                return _width.Value;
+            }
+            set
+            {
+                _width = value;
+            }
+        }
+
+        protected Nullable<float> _height;
+        [JsonProperty(PropertyName = "height")]
+        public virtual float Height
+        {
+            get
+            {
+                if (!_height.HasValue) return 0f;
+                return _height.Value;
+            }
+            set
+            {
+                _height = value;
+            }
+        }
+
+        protected Nullable<float> _left;
+        [JsonProperty(PropertyName = "left")]
+        public virtual float Left
+        {
+            get
+            {
+                if (!_left.HasValue) return 0f;
+                return _left.Value;
+            }
+            set
+            {
+                _left = value;
+            }
+        }
+
+        protected Nullable<float> _top;
+        [JsonProperty(PropertyName = "top")]
+        public virtual float Top
+        {
+            get
+            {
+                if (!_top.HasValue) return 0f;
+                return _top.Value;
+            }
+            set
+            {
+                _top = value;
+            }
+        }
+
+        [JsonIgnore]
+        public bool IsRainCourseware { set; get; }
+    }
+}

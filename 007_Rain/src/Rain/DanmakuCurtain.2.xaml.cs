@@ -1,0 +1,1201 @@
+using HidSharp;
+using InTheHand.Net;
+using InTheHand.Net.Sockets;
+using Microsoft.Expression.Drawing;
+using NAudio.Wave;
+using Newtonsoft.Json;
+using Qiniu.Storage;
+using Rain.Data;
+using Rain.Lesson;
+using Rain.Room.Xaml;
+using RainClassroom;
+using RainClassroom.Problem;
+using RainData;
+using RainData.Properties;
+using RainForms;
+using RainUtils;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Markup;
+
+namespace Rain
+{
+	public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IStyleConnector
+	{
+		public void SetLange()
+		{
+			// Invoke is synchronous. SetLange may be called from any thread and returns only after
+			// the UI update has finished.
+			base.Dispatcher.Invoke(new Action(() =>
+			{
+				LHO.SetLanguage(Globals.ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName);
+				for (int i = 0; i < this.menuItems.Count; i++)
+				{
+					// Assigning each key to itself matters only through the property setter. It
+					// runs after LHO.SetLanguage, so the setter sees the new culture. Check that
+					// setter before dropping these lines as no-ops.
+					this.menuItems[i].TKey = this.menuItems[i].TKey;
+					this.menuItems[i].PKey = this.menuItems[i].PKey;
+				}
+				this.danmuSwitch.TKey = this.danmuSwitch.TKey;
+				this.danmuSwitch.PKey = this.danmuSwitch.PKey;
+				for (int j = 0; j < this.postToolItems.Count; j++)
+				{
+					this.postToolItems[j].TKey = this.postToolItems[j].TKey;
+					this.postToolItems[j].PKey = this.postToolItems[j].PKey;
+				}
+				for (int k = 0; k < this.pictextDic.Count; k++)
+				{
+					this.pictextDic.ElementAt(k).Value.TKey = this.pictextDic.ElementAt(k).Value.TKey;
+					this.pictextDic.ElementAt(k).Value.PKey = this.pictextDic.ElementAt(k).Value.PKey;
+				}
+				for (int l = 0; l < this.subjToolItems.Count; l++)
+				{
+					this.subjToolItems[l].TKey = this.subjToolItems[l].TKey;
+					this.subjToolItems[l].PKey = this.subjToolItems[l].PKey;
+				}
+				for (int m = 0; m < this.problemMenus.Count; m++)
+				{
+					this.problemMenus[m].TKey = this.problemMenus[m].TKey;
+					this.problemMenus[m].PKey = this.problemMenus[m].PKey;
+				}
+				for (int n = 0; n < this.probTimers.Count; n++)
+				{
+					// Unit is rebuilt from UnitKey, so the timer label follows the newly set
+					// language.
+					this.probTimers[n].Unit = this.probTimers[n].UnitKey;
+				}
+				for (int n = 0; n < this.sProbTimers.Count; n++)
+				{
+					this.sProbTimers[n].Unit = this.sProbTimers[n].UnitKey;
+				}
+				bool flag = this.liveON;
+				if (flag)
+				{
+					this.LiveBtn.Text = RainData.Properties.Resources.turnofflive;
+				}
+				else
+				{
+					this.LiveBtn.Text = RainData.Properties.Resources.startonlive;
+				}
+				bool flag2 = this.liveMute;
+				if (flag2)
+				{
+					this.MuteBtn.Text = RainData.Properties.Resources.off_mute;
+				}
+				else
+				{
+					this.MuteBtn.Text = RainData.Properties.Resources.onmute;
+				}
+				bool danmuOn = Globals.ThisAddIn.ActiveLesson.DanmuOn;
+				if (danmuOn)
+				{
+					this.DanmuBtn.Text = RainData.Properties.Resources.offdanmu;
+				}
+				else
+				{
+					this.DanmuBtn.Text = RainData.Properties.Resources.ondanmu;
+				}
+				bool flag3 = this.whiteBoardOpen;
+				if (flag3)
+				{
+					this.WhiteBoardBtn.Text = RainData.Properties.Resources.offwhiteboards;
+				}
+				else
+				{
+					this.WhiteBoardBtn.Text = RainData.Properties.Resources.whiteboards;
+				}
+				this.ScreenSBtn.Text = RainData.Properties.Resources.screensnap;
+				this.QRCodeBtn.Text = RainData.Properties.Resources.qrcode;
+				this.RandomCallBtn.Text = RainData.Properties.Resources.rollcall;
+				string name = Globals.ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName;
+				this.LangeReOrder(name);
+			}), new object[0]);
+		}
+
+		private void LangeReOrder(string culname)
+		{
+			// Only these Chinese and English culture names switch the labels. Any other culture
+			// leaves both labels as they were.
+			bool flag = culname == "zh-Hans" || culname == "zh-CN";
+			if (flag)
+			{
+				this.enLabel.Visibility = Visibility.Collapsed;
+				this.chLabel.Visibility = Visibility.Visible;
+			}
+			else
+			{
+				bool flag2 = culname == "en-US" || culname == "en";
+				if (flag2)
+				{
+					this.chLabel.Visibility = Visibility.Collapsed;
+					this.enLabel.Visibility = Visibility.Visible;
+				}
+			}
+		}
+
+		private void PopupTimer_Tick(object sender, EventArgs e)
+		{
+			// The popup closes on the tick that finds secCount at 1. Starting from 2, one tick
+			// shows 1 and the next closes it. secCount is then reset to 2 for the next popup.
+			bool flag = this.secCount == 1;
+			if (flag)
+			{
+				this.popupTimer.Stop();
+				this.sendCGrid.Visibility = Visibility.Collapsed;
+				this.secCount = 2;
+			}
+			else
+			{
+				this.secCount--;
+				this.SCVM.SecondCount = this.secCount;
+			}
+		}
+
+		/// <summary>
+		/// One-shot timer: each of these ticks stops itself before hiding its element.
+		/// </summary>
+		private void ToastTimer_Tick(object sender, EventArgs e)
+		{
+			this.toastTimer.Stop();
+			this.sendToastGrid.Visibility = Visibility.Collapsed;
+		}
+
+		private void DelayScrollTimer_Tick(object sender, EventArgs e)
+		{
+			this.delayScrollTimer.Stop();
+			bool flag = this.CurList != null;
+			if (flag)
+			{
+				ListBox listBox = this.CurList as ListBox;
+				listBox.ScrollIntoView(listBox.Items[listBox.SelectedIndex]);
+			}
+		}
+
+		private void LaserTipTimer_Tick(object sender, EventArgs e)
+		{
+			this.laserTipTimer.Stop();
+			this.tipGrid.Visibility = Visibility.Collapsed;
+		}
+
+		private void BtnEnableTimer_Tick(object sender, EventArgs e)
+		{
+			this.BtnEnableTimer.Stop();
+			this.ptVM.SendEnable = true;
+			// Both tool dictionaries must hold "toolsendtoall", or this tick throws
+			// KeyNotFoundException.
+			this.postToolDics["toolsendtoall"].IsEnabled = true;
+			this.subjToolDics["toolsendtoall"].IsEnabled = true;
+		}
+
+		private void RollCallTimer_Tick(object sender, EventArgs e)
+		{
+			this.RollCallTimer.Stop();
+			// The tip appears only if the roll button was still disabled when the timer fired.
+			bool flag = !this.rollBtn.IsEnabled;
+			if (flag)
+			{
+				this.rollBtn.IsEnabled = true;
+				this.RCTipGrid.Visibility = Visibility.Visible;
+				this.RollCallTipTimer.Start();
+			}
+		}
+
+		private void RollCallTipTimer_Tick(object sender, EventArgs e)
+		{
+			this.RollCallTipTimer.Stop();
+			this.RCTipGrid.Visibility = Visibility.Collapsed;
+		}
+
+		private void DelayMaskTimer_Tick(object sender, EventArgs e)
+		{
+			// One-shot delay before capture starts with IVAL and the last size.
+			this.delayMaskTimer.Stop();
+			this.screenCaputre.StartCaputre(this.IVAL, this.lastSize);
+		}
+
+		private void InkSyncTimer_Tick(object sender, EventArgs e)
+		{
+			this.inkSyncTimer.Stop();
+			// Convert.ToInt32 turns a null Tag into page 0.
+			int page = Convert.ToInt32(this.curPage.Tag);
+			Globals.ThisAddIn.RainMessager.Send(new Packet<string, int, int>("boardnav", Globals.ThisAddIn.ActiveLesson.ID, page));
+		}
+
+		private void DoubtsUpdate_Tick(object sender)
+		{
+			// This is a threading timer. It is disarmed first so a slow request (up to the 100000
+			// timeout) cannot overlap the next tick.
+			this.doubtsUpdateTimer.Change(-1, -1);
+			bool flag = Globals.ThisAddIn.ActivePres != null;
+			if (flag)
+			{
+				RainUser user = Globals.ThisAddIn.ActiveUser;
+				CallRet postRet = Utils.PostJSON("/api/show_teacher_ppt", new
+				{
+					user_id = user.UserID,
+					user_key = user.Auth,
+					PPT_Module_version = "1.3",
+					locale = ResourcesManager.CurrentUsedCultureName,
+					presentation_id = Globals.ThisAddIn.ActivePres.PresentationID
+				}, 100000, 0, 0);
+				bool oK = postRet.OK;
+				if (oK)
+				{
+					base.Dispatcher.Invoke(new Action(() =>
+					{
+						// Any parse or update failure is swallowed, so the current counts stay
+						// until the next successful poll.
+						try
+						{
+							PresentationInfoRet pirRet = new PresentationInfoRet();
+							JsonConvert.PopulateObject(postRet.Response, pirRet);
+							bool oK2 = pirRet.OK && pirRet.LessonSlides != null;
+							if (oK2)
+							{
+								base.Dispatcher.Invoke(new Action(() =>
+								{
+									// Only the first slide whose SlideID matches gets the count.
+									// Slides absent from the response keep their old Doubt_Count.
+									for (int j = 0; j < pirRet.LessonSlides.Count; j++)
+									{
+										for (int i = 0; i < this.slides.Count; i++)
+										{
+											bool flag2 = this.slides[i].SlideID == pirRet.LessonSlides[j].ID;
+											if (flag2)
+											{
+												this.slides[i].Doubt_Count = pirRet.LessonSlides[j].Doubt_Count;
+												break;
+											}
+										}
+									}
+								}), new object[0]);
+							}
+						}
+						catch
+						{
+						}
+					}), new object[0]);
+				}
+				// Polling resumes even when the request failed. It stops for good only when
+				// ActivePres is null at tick time.
+				this.doubtsUpdateTimer.Change(3000, 3000);
+			}
+		}
+
+		private void QuizListTimer_Tick(object sender)
+		{
+			for (int i = 0; i < Globals.ThisAddIn.ActiveUser.PM.PathList.Count; i++)
+			{
+				// CDTime counts up from the local publish time. Items still before their publish
+				// time (delta not above zero) keep their old text.
+				bool flag = !Globals.ThisAddIn.ActiveUser.PM.PathList[i].IsPaper && !Globals.ThisAddIn.ActiveUser.PM.PathList[i].IsCollected;
+				if (flag)
+				{
+					TimeSpan delta = DateTime.Now - Globals.ThisAddIn.ActiveUser.PM.PathList[i].LocalPublishTime;
+					bool flag2 = delta.TotalMilliseconds > 0.0;
+					if (flag2)
+					{
+						Globals.ThisAddIn.ActiveUser.PM.PathList[i].CDTime = this.GetFormatTimeString(delta);
+					}
+				}
+			}
+			for (int i = 0; i < Globals.ThisAddIn.ActiveUser.PM.PaperQuizList.Count; i++)
+			{
+				bool flag3 = !Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].IsPaper && !Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].IsCollected;
+				if (flag3)
+				{
+					TimeSpan delta2 = DateTime.Now - Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].LocalPublishTime;
+					bool flag4 = delta2.TotalMilliseconds > 0.0;
+					if (flag4)
+					{
+						Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].CDTime = this.GetFormatTimeString(delta2);
+					}
+				}
+			}
+		}
+
+		private void PaperQuizTimer_Tick(object sender)
+		{
+			// Once collected, the final duration is fixed from the local publish time, and the
+			// timer stops itself.
+			bool isCollected = this.PRVM.IsCollected;
+			if (isCollected)
+			{
+				TimeSpan delta = DateTime.Now - this.PRVM.LocalPublishTime;
+				this.PRVM.Duration = this.GetFormatDuration(delta);
+				this.paperQuizTimer.Change(-1, -1);
+			}
+			else
+			{
+				TimeSpan delta2 = DateTime.Now - this.PRVM.LocalPublishTime;
+				bool flag = delta2.TotalMilliseconds > 0.0;
+				if (flag)
+				{
+					this.PRVM.CDTime = this.GetFormatTimeString(delta2);
+				}
+			}
+		}
+
+		private void SynCountDown_Tick(object sender)
+		{
+			// SetTimeLimitContent returning true ends the countdown. The flag is cleared so
+			// ColChartUpdate_Tick may start it again later.
+			bool flag = !this.countTimerStarted;
+			if (flag)
+			{
+				this.countTimerStarted = true;
+			}
+			bool flag2 = this.SetTimeLimitContent();
+			if (flag2)
+			{
+				this.synCountDownTimer.Change(-1, -1);
+				this.countTimerStarted = false;
+			}
+		}
+
+		private void ColChartUpdate_Tick(object sender)
+		{
+			// The timer is disarmed on entry. It is re-armed at the end only if the chart is still
+			// shown for the same problem, the time limit has not ended, and the request was not
+			// refused with 401.
+			this.colChartUpdateTimer.Change(-1, -1);
+			bool flag = Globals.ThisAddIn.ActivePres != null && this.ProblemSlide != null && this.ProblemSlide.Problem != null;
+			if (flag)
+			{
+				RainProblem problem = this.ProblemSlide.Problem;
+				bool flag2 = false;
+				flag2 = this.SetTimeLimitContent();
+				// countTimerStarted stops a second countdown schedule from being started while one
+				// is already ticking.
+				bool flag3 = !flag2 && !this.countTimerStarted;
+				if (flag3)
+				{
+					this.synCountDownTimer.Change(0, 500);
+				}
+				problem.RM.GetProblemResult(problem.ProblemID.Value, this.ProblemSlide.Problem.Type);
+				bool flag4 = this.columnChartGrid.Visibility == Visibility.Visible && this.ProblemSlide != null && this.ProblemSlide.Problem != null;
+				if (flag4)
+				{
+					int? problemID = this.ProblemSlide.Problem.ProblemID;
+					int num = problem.RM.ProblemID;
+					// This is true only when ProblemID has a value equal to the result's
+					// ProblemID, so a result fetched for an earlier problem is not drawn.
+					bool flag5 = (problemID.GetValueOrDefault() == num) & (problemID != null);
+					if (flag5)
+					{
+						base.Dispatcher.Invoke(new Action(() =>
+						{
+							bool retOK = problem.RM.RetOK;
+							if (retOK)
+							{
+								this.colChartLoading.Visibility = Visibility.Collapsed;
+							}
+							this.colChart.IsComColVisible = problem.RM.MultiAnswer;
+							bool showAnswer = problem.RM.ShowAnswer;
+							if (showAnswer)
+							{
+								this.colChart.DescriptVisible = Visibility.Visible;
+							}
+							else
+							{
+								this.colChart.DescriptVisible = Visibility.Collapsed;
+							}
+							this.colChart.CompareColumn = problem.RM.CompareCol;
+							this.colChart.BtnPanelVisible = this.ColVM.Zoomed;
+							this.colChart.ShowData(problem.RM.Collection);
+						}), new object[0]);
+						bool flag6 = !flag2 && problem.RM.RequestStatus != 401;
+						if (flag6)
+						{
+							this.colChartUpdateTimer.Change(3000, 3000);
+						}
+					}
+				}
+			}
+		}
+
+		private void PieChartUpdate_Tick(object sender)
+		{
+			// Polling goes on every 3 seconds until the quiz is finished or the server answers
+			// 401.
+			this.pieChartUpdateTimer.Change(-1, -1);
+			bool flag = Globals.ThisAddIn.ActiveLesson != null;
+			if (flag)
+			{
+				Globals.ThisAddIn.ActiveLesson.PCRM.GetQuizResult();
+				base.Dispatcher.Invoke(new Action(() =>
+				{
+					this.PRVM.HasResult = Globals.ThisAddIn.ActiveLesson.PCRM.HasScore;
+					this.PRVM.NoTurnin = Globals.ThisAddIn.ActiveLesson.PCRM.NoTurnin;
+					this.PRVM.IsCollected = Globals.ThisAddIn.ActiveLesson.PCRM.IsQuizFinished;
+					this.PRVM.Deadline = Globals.ThisAddIn.ActiveLesson.PCRM.Deadline;
+					this.PRVM.PublishTime = Globals.ThisAddIn.ActiveLesson.PCRM.PublishTime;
+					this.PRVM.LocalPublishTime = Globals.ThisAddIn.ActiveLesson.PCRM.LocalPublishTime;
+					this.PRVM.Failed = Globals.ThisAddIn.ActiveLesson.PCRM.Failed;
+					this.dataLoadPanel.Visibility = Visibility.Collapsed;
+					bool flag2 = !this.PRVM.IsCollected;
+					if (flag2)
+					{
+						this.paperQuizTimer.Change(0, 500);
+					}
+					else
+					{
+						this.PRVM.CDTime = "";
+						// Deadline and PublishTime must be exactly "yyyy-MM-dd HH:mm:ss";
+						// otherwise ParseExact throws. A null provider means the current culture.
+						TimeSpan duration = DateTime.ParseExact(this.PRVM.Deadline, "yyyy-MM-dd HH:mm:ss", null) - DateTime.ParseExact(this.PRVM.PublishTime, "yyyy-MM-dd HH:mm:ss", null);
+						this.PRVM.Duration = this.GetFormatDuration(duration);
+					}
+					this.pieChart.Data = Globals.ThisAddIn.ActiveLesson.PCRM.Collection;
+					this.collectBtn.IsEnabled = !Globals.ThisAddIn.ActiveLesson.PCRM.IsQuizFinished;
+					bool flag3 = this.collectBtn.IsEnabled && this.sendCGrid.Visibility != Visibility.Visible;
+					if (flag3)
+					{
+						this.collectBtn.Focus();
+					}
+					bool flag4 = this.sendCGrid.Visibility == Visibility.Visible;
+					if (flag4)
+					{
+						this.ShowConfirm();
+					}
+				}), new object[0]);
+				// A RequestStatus of -1 leaves the message window alone; any other status
+				// activates it.
+				bool flag5 = Globals.ThisAddIn.ActiveLesson.PCRM.RequestStatus != -1;
+				if (flag5)
+				{
+					Globals.ThisAddIn.MessageWinActive();
+				}
+				bool flag6 = !Globals.ThisAddIn.ActiveLesson.PCRM.IsQuizFinished && Globals.ThisAddIn.ActiveLesson.PCRM.RequestStatus != 401;
+				if (flag6)
+				{
+					this.pieChartUpdateTimer.Change(3000, 3000);
+				}
+			}
+		}
+
+		/// <summary>
+		/// From one hour up, seconds round the minutes: 1h14m40s gives "1"+unit_hh+"15"+unit_mm.
+		/// Below an hour there is no rounding or padding: 4m9s gives "4"+unit_mm+"9"+unit_ss.
+		/// </summary>
+		private string GetFormatDuration(TimeSpan delta)
+		{
+			string str = "";
+			bool flag = delta.Hours > 0;
+			if (flag)
+			{
+				int totalMinute = delta.Minutes;
+				bool flag2 = delta.Seconds >= 30;
+				if (flag2)
+				{
+					totalMinute++;
+				}
+				str = string.Format("{0}{1}{2}{3}", new object[]
+				{
+					delta.Hours,
+					LHO.GetMsgLableValue("unit_hh", true),
+					totalMinute,
+					LHO.GetMsgLableValue("unit_mm", true)
+				});
+			}
+			else
+			{
+				str = string.Format("{0}{1}{2}{3}", new object[]
+				{
+					delta.Minutes,
+					LHO.GetMsgLableValue("unit_mm", true),
+					delta.Seconds,
+					LHO.GetMsgLableValue("unit_ss", true)
+				});
+			}
+			return str;
+		}
+
+		/// <summary>
+		/// 1h2m3s gives "01:02:03"; 5m7s gives "05:07".
+		/// </summary>
+		private string GetFormatTimeString(TimeSpan delta)
+		{
+			string str = "";
+			bool flag = delta.Hours > 0;
+			if (flag)
+			{
+				str = string.Format("{0:D2}:{1:D2}:{2:D2}", delta.Hours, delta.Minutes, delta.Seconds);
+			}
+			else
+			{
+				str = string.Format("{0:D2}:{1:D2}", delta.Minutes, delta.Seconds);
+			}
+			return str;
+		}
+
+		public bool ThumbnaiShown
+		{
+			get
+			{
+				return this.slidesGrid.Visibility == Visibility.Visible;
+			}
+		}
+
+		public bool CanThumbnailAct()
+		{
+			// Thumbnails may act only when nothing is shown or the thumbnail grid itself is the
+			// shown element.
+			bool flag = this.VisibleElement == null || this.VisibleElement == this.slidesGrid;
+			return flag;
+		}
+
+		public bool CanActiveSlideWnd()
+		{
+			// The slide window may be activated with no overlay shown, or over a zoomed column
+			// chart.
+			bool flag = this.VisibleElement == null || (this.columnChartGrid.Visibility == Visibility.Visible && this.ColVM.Zoomed);
+			return flag;
+		}
+
+		/// <summary>
+		/// Only children from index 1 up to Count-2 are touched, so the first and last children are
+		/// never hidden here. If grid is not a child, index is -1 and every child in that range is
+		/// hidden.
+		/// </summary>
+		private void HideUIExcept(UIElement grid)
+		{
+			int index = this.container.Children.IndexOf(grid);
+			for (int i = 1; i > 0 && i < this.container.Children.Count - 1; i++)
+			{
+				bool flag = this.container.Children[i].Visibility != Visibility.Collapsed && i != index;
+				if (flag)
+				{
+					this.container.Children[i].Visibility = Visibility.Collapsed;
+					Grid g = this.container.Children[i] as Grid;
+					bool flag2 = g != null && g.Tag != null;
+					if (flag2)
+					{
+						// A hidden Grid carrying a Tag tells the lesson that this mask was closed,
+						// using the tag text as its identifier.
+						RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()), g.Tag.ToString());
+					}
+				}
+			}
+		}
+
+		internal void DoKeyDown(System.Windows.Forms.Keys key, ref bool handled)
+		{
+			bool flag = !handled && this.VisibleElement != null && this.VisibleElement.Visibility != Visibility.Collapsed && this.CurList != null;
+			if (flag)
+			{
+				// This holds only for a bare key code. Keys with Shift, Ctrl or Alt bits fall
+				// through unhandled.
+				bool flag2 = (key & System.Windows.Forms.Keys.KeyCode) == key;
+				if (flag2)
+				{
+					switch (key)
+					{
+						case System.Windows.Forms.Keys.Right:
+						case System.Windows.Forms.Keys.Down:
+						{
+							// In the send confirmation, Down and Right move focus to Cancel and Up
+							// and Left move it to Confirm. List selection does not move.
+							bool flag6 = this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible;
+							if (flag6)
+							{
+								this.sendCancelBtn.Focus();
+								handled = true;
+								return;
+							}
+							// Lists other than menuList stop at the last item; menuList wraps to
+							// the first.
+							bool flag7 = this.CurList.SelectedIndex == this.CurList.Items.Count - 1 && this.CurList != this.menuList;
+							if (flag7)
+							{
+								handled = true;
+								return;
+							}
+							this.CurList.SelectedIndex = ((this.CurList.SelectedIndex < this.CurList.Items.Count - 1) ? (this.CurList.SelectedIndex + 1) : 0);
+							handled = true;
+							break;
+						}
+						case System.Windows.Forms.Keys.Left:
+						case System.Windows.Forms.Keys.Up:
+						{
+							bool flag3 = this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible;
+							if (flag3)
+							{
+								this.sendConfirmBtn.Focus();
+								handled = true;
+								return;
+							}
+							// At the first item, any list other than menuList stays put and the
+							// key is still marked handled.
+							bool flag4 = this.CurList.SelectedIndex == 0 && this.CurList != this.menuList;
+							if (flag4)
+							{
+								handled = true;
+								return;
+							}
+							bool flag5 = this.CurList.SelectedIndex == 0 && (this.CurList == this.menuList || this.CurList == this.timerList);
+							if (flag5)
+							{
+								this.CurList.SelectedIndex = this.CurList.Items.Count - 1;
+							}
+							else
+							{
+								this.CurList.SelectedIndex = ((this.CurList.SelectedIndex > 1) ? (this.CurList.SelectedIndex - 1) : 0);
+							}
+							handled = true;
+							break;
+						}
+						case System.Windows.Forms.Keys.Return:
+							this.DoEnter(ref handled);
+							break;
+					}
+					// Scrolling happens only after a handled key and only for an index in range.
+					// This keeps a -1 selection from indexing Items.
+					ListBox listbox = this.CurList as ListBox;
+					bool flag8 = handled && this.VisibleElement != null && this.VisibleElement.Visibility != Visibility.Collapsed && listbox != null && listbox.SelectedIndex >= 0 && listbox.SelectedIndex < listbox.Items.Count;
+					if (flag8)
+					{
+						listbox.ScrollIntoView(listbox.Items[listbox.SelectedIndex]);
+					}
+				}
+			}
+			else
+			{
+				// With no active list, arrows act only on the confirmation dialog or the unzoomed
+				// column chart buttons.
+				bool flag10 = !handled && (key & System.Windows.Forms.Keys.KeyCode) == key;
+				if (flag10)
+				{
+					switch (key)
+					{
+						case System.Windows.Forms.Keys.Right:
+						case System.Windows.Forms.Keys.Down:
+						{
+							bool flag13 = this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible;
+							if (flag13)
+							{
+								this.sendCancelBtn.Focus();
+								handled = true;
+							}
+							else
+							{
+								bool flag14 = this.columnChartGrid.Visibility == Visibility.Visible && !this.ColVM.Zoomed;
+								if (flag14)
+								{
+									this.colScaleBtn.Focus();
+									handled = true;
+								}
+							}
+							break;
+						}
+						case System.Windows.Forms.Keys.Left:
+						case System.Windows.Forms.Keys.Up:
+						{
+							bool flag11 = this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible;
+							if (flag11)
+							{
+								this.sendConfirmBtn.Focus();
+								handled = true;
+							}
+							else
+							{
+								bool flag12 = this.columnChartGrid.Visibility == Visibility.Visible && !this.ColVM.Zoomed;
+								if (flag12)
+								{
+									this.showAnsBtn.Focus();
+									handled = true;
+								}
+							}
+							break;
+						}
+						case System.Windows.Forms.Keys.Return:
+							this.DoEnter(ref handled);
+							break;
+					}
+				}
+			}
+		}
+
+		internal void DoKeyDown(KeyEventArgs e)
+		{
+			bool flag = !e.Handled;
+			if (flag)
+			{
+				bool handled = false;
+				switch (e.Key)
+				{
+					// Right is passed as Down and Left as Up, so the Forms overload sees only
+					// Down, Up and Return from here.
+					case Key.Right:
+					case Key.Down:
+						this.DoKeyDown(System.Windows.Forms.Keys.Down, ref handled);
+						break;
+					case Key.Left:
+					case Key.Up:
+						this.DoKeyDown(System.Windows.Forms.Keys.Up, ref handled);
+						break;
+					case Key.Return:
+						this.DoKeyDown(System.Windows.Forms.Keys.Return, ref handled);
+						break;
+				}
+				bool flag2 = handled;
+				if (flag2)
+				{
+					e.Handled = true;
+				}
+			}
+		}
+
+		internal void DoEnter(ref bool handled)
+		{
+			// The order of these checks sets priority. The confirmation overlay wins, then the
+			// first visible grid in this chain.
+			bool flag = this.sendCGrid.Visibility == Visibility.Visible;
+			if (flag)
+			{
+				bool flag2 = this.sendConfirmBtn.IsFocused;
+				if (flag2)
+				{
+					this.SendConfirm_Click(null, null);
+				}
+				else
+				{
+					// Enter with Confirm not focused dismisses the dialog without sending.
+					this.sendCGrid.Visibility = Visibility.Collapsed;
+				}
+			}
+			else
+			{
+				bool flag3 = this.slidesGrid.Visibility == Visibility.Visible;
+				if (flag3)
+				{
+					handled = this.ThumbnailClick();
+				}
+				else
+				{
+					bool flag4 = this.menuGrid.Visibility == Visibility.Visible;
+					if (flag4)
+					{
+						this.selectedMenu = (this.menuList.SelectedItem as MenuItem);
+						bool flag5 = this.selectedMenu != null;
+						if (flag5)
+						{
+							this.menuGrid.Visibility = Visibility.Collapsed;
+							this.ExeMenuCommand(this.selectedMenu);
+							handled = true;
+						}
+					}
+					else
+					{
+						bool flag6 = this.postGrid.Visibility == Visibility.Visible;
+						if (flag6)
+						{
+							ToolItem item = this.postToolList.SelectedItem as ToolItem;
+							this.PostToolItemCmd(item.TKey);
+							handled = true;
+						}
+						else
+						{
+							bool flag7 = this.subjQuesReplyGrid.Visibility == Visibility.Visible;
+							if (flag7)
+							{
+								ToolItem item2 = this.subjToolList.SelectedItem as ToolItem;
+								this.SubjToolItemCmd(item2.TKey);
+								handled = true;
+							}
+							else
+							{
+								bool flag8 = this.danmuListGrid.Visibility == Visibility.Visible;
+								if (flag8)
+								{
+									// An empty list closes the view on Enter. The selection check
+									// below still runs afterwards.
+									bool flag9 = this.danmuList.Items.Count == 0;
+									if (flag9)
+									{
+										this.HideCurUIElement(ref handled, true);
+									}
+									bool flag10 = this.danmuList.SelectedItem != null;
+									if (flag10)
+									{
+										this.DanmuItemClick();
+										handled = true;
+									}
+								}
+								else
+								{
+									bool flag11 = this.callGrid.Visibility == Visibility.Visible;
+									if (flag11)
+									{
+										bool flag12 = this.ReadyPanel.Visibility == Visibility.Visible;
+										if (flag12)
+										{
+											this.ShowRollCallStart(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()));
+											handled = true;
+										}
+										else
+										{
+											bool flag13 = this.RollingGrid.Visibility == Visibility.Visible;
+											if (flag13)
+											{
+												// Enter toggles the roll button by hand and then
+												// runs its click handler, matching a real press.
+												this.rollBtn.IsChecked = !this.rollBtn.IsChecked;
+												this.StartRolling_Click(this.rollBtn, null);
+												handled = true;
+											}
+											else
+											{
+												bool flag14 = this.NotReadyPanel.Visibility == Visibility.Visible;
+												if (flag14)
+												{
+													this.HideRollCall(true, true);
+													handled = true;
+												}
+											}
+										}
+									}
+									else
+									{
+										bool flag15 = this.paperGrid.Visibility == Visibility.Visible;
+										if (flag15)
+										{
+											bool flag16 = this.sendCGrid.Visibility == Visibility.Visible;
+											if (flag16)
+											{
+												bool isFocused = this.sendConfirmBtn.IsFocused;
+												if (isFocused)
+												{
+													this.SendPaper();
+												}
+												this.sendCGrid.Visibility = Visibility.Collapsed;
+											}
+											else
+											{
+												// An empty folder goes back up to its parent. An
+												// empty top level closes the paper view.
+												bool flag17 = this.paperList.Items.Count == 0;
+												if (flag17)
+												{
+													bool flag18 = this.folderEmpty.Visibility == Visibility.Visible;
+													if (flag18)
+													{
+														this.BackPaperDirectory(this.QVM.UpperID);
+														handled = true;
+													}
+													else
+													{
+														this.HideCurUIElement(ref handled, true);
+													}
+												}
+												else
+												{
+													bool flag19 = this.paperList.SelectedItem != null;
+													if (flag19)
+													{
+														bool isFolder = (this.paperList.SelectedItem as PaperQuizInfo).IsFolder;
+														if (isFolder)
+														{
+															this.PaperFolderClick();
+														}
+														else
+														{
+															this.PaperItemClick();
+														}
+														handled = true;
+													}
+												}
+											}
+										}
+										else
+										{
+											bool flag20 = this.postListGrid.Visibility == Visibility.Visible;
+											if (flag20)
+											{
+												bool flag21 = this.postList.Items.Count == 0;
+												if (flag21)
+												{
+													this.HideCurUIElement(ref handled, true);
+												}
+												bool flag22 = this.postList.SelectedItem != null;
+												if (flag22)
+												{
+													this.PostItemClick();
+													handled = true;
+												}
+											}
+											else
+											{
+												bool flag23 = this.problemGrid.Visibility == Visibility.Visible;
+												if (flag23)
+												{
+													bool flag24 = this.timerList.SelectedItem != null;
+													if (flag24)
+													{
+														this.TimerOptionClick();
+														handled = true;
+													}
+												}
+												else
+												{
+													bool flag25 = this.pieChartGrid.Visibility == Visibility.Visible;
+													if (flag25)
+													{
+														bool isEnabled = this.collectBtn.IsEnabled;
+														if (isEnabled)
+														{
+															this.CollectPaper_Click(this.collectBtn, null);
+															handled = true;
+														}
+													}
+													else
+													{
+														bool flag26 = this.subjReListGrid.Visibility == Visibility.Visible;
+														if (flag26)
+														{
+															bool flag27 = this.subjReList.Items.Count == 0;
+															if (flag27)
+															{
+																this.HideCurUIElement(ref handled, true);
+															}
+															bool flag28 = this.subjReList.SelectedItem != null;
+															if (flag28)
+															{
+																this.ShowSubjQuesReply();
+																handled = true;
+															}
+														}
+														else
+														{
+															bool flag29 = this.columnChartGrid.Visibility == Visibility.Visible;
+															if (flag29)
+															{
+																// In a zoomed chart, Enter unzooms. Otherwise it
+																// shows the answer only when that button has focus,
+																// and scales the chart in every other case.
+																bool zoomed = this.ColVM.Zoomed;
+																if (zoomed)
+																{
+																	this.ClearColumnScaleStatus();
+																	this.colScaleBtn.Focus();
+																	handled = true;
+																}
+																else
+																{
+																	bool flag30 = this.showAnsBtn.Visibility == Visibility.Visible && this.showAnsBtn.IsFocused;
+																	if (flag30)
+																	{
+																		this.ShowAnswer_Click(null, null);
+																		this.colScaleBtn.Focus();
+																		handled = true;
+																	}
+																	else
+																	{
+																		this.ScaleColumnChart_Click(null, null);
+																		handled = true;
+																	}
+																}
+															}
+														}
+													}
+												}
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Focus moves to a back button only when the visible list is empty, so Enter still has a
+		/// target.
+		/// </summary>
+		internal void SetFocus()
+		{
+			bool flag = this.danmuListGrid.Visibility == Visibility.Visible;
+			if (flag)
+			{
+				bool flag2 = this.danmuList.Items.Count == 0;
+				if (flag2)
+				{
+					this.dBackBtn.Focus();
+				}
+			}
+			else
+			{
+				bool flag3 = this.callGrid.Visibility == Visibility.Visible;
+				if (flag3)
+				{
+					bool flag4 = this.ReadyPanel.Visibility == Visibility.Visible;
+					if (flag4)
+					{
+						this.ReadyBtn.Focus();
+					}
+					else
+					{
+						bool flag5 = this.RollingGrid.Visibility == Visibility.Visible;
+						if (flag5)
+						{
+							this.rollBtn.Focus();
+						}
+						else
+						{
+							bool flag6 = this.NotReadyPanel.Visibility == Visibility.Visible;
+							if (flag6)
+							{
+								this.BackBtn.Focus();
+							}
+						}
+					}
+				}
+				else
+				{
+					bool flag7 = this.paperGrid.Visibility == Visibility.Visible;
+					if (flag7)
+					{
+						bool flag8 = this.paperList.Items.Count == 0;
+						if (flag8)
+						{
+							// Inside a folder the back button returns to the parent list; at the
+							// top level it leaves the view.
+							bool flag9 = this.QVM.FolderLevel > 0;
+							if (flag9)
+							{
+								this.pqBackListBtn.Focus();
+							}
+							else
+							{
+								this.pqBackBtn.Focus();
+							}
+						}
+					}
+					else
+					{
+						bool flag10 = this.postListGrid.Visibility == Visibility.Visible;
+						if (flag10)
+						{
+							bool flag11 = this.postList.Items.Count == 0;
+							if (flag11)
+							{
+								this.pBackBtn.Focus();
+							}
+						}
+						else
+						{
+							bool flag12 = this.pieChartGrid.Visibility == Visibility.Visible;
+							if (flag12)
+							{
+								bool isEnabled = this.collectBtn.IsEnabled;
+								if (isEnabled)
+								{
+									this.collectBtn.Focus();
+								}
+							}
+							else
+							{
+								bool flag13 = this.columnChartGrid.Visibility == Visibility.Visible;
+								if (flag13)
+								{
+									bool zoomed = this.ColVM.Zoomed;
+									if (zoomed)
+									{
+										this.colChart.SetScaleFocus();
+									}
+									else
+									{
+										this.colScaleBtn.Focus();
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+
+		public void RollOne()
+		{
+			this.SetCallCard(Globals.ThisAddIn.Participations.GetNextCard());
+			bool flag = this.slowDown;
+			if (flag)
+			{
+				// While slowing down, each roll adds IVAL, so after n slowed rolls the interval
+				// has grown by n times IVAL.
+				this.interval += this.IVAL;
+			}
+		}
+
+		public void SetCallStop()
+		{
+			this.tip.Text = LHO.GetMsgLableValue("theone", true);
+			this.SetCallCard(this.csi);
+			this.rollBtn.IsEnabled = true;
+			Globals.ThisAddIn.Participations.RollCall(this.csi.UID);
+			// The pause is reported with the message id when one exists, and with null otherwise.
+			bool hasValue = this.msgID.HasValue;
+			if (hasValue)
+			{
+				SignInList.CallPaused(Globals.ThisAddIn.ActiveLesson.ID, new int?(this.msgID.Value), this.csi.UID, this.DT);
+			}
+			else
+			{
+				SignInList.CallPaused(Globals.ThisAddIn.ActiveLesson.ID, null, this.csi.UID, this.DT);
+			}
+		}
+
+		public void SetCallCard(StudentInfo si)
+		{
+			this.iconImg.Source = si.AvatarImage;
+			this.nameBlk.Text = si.Name;
+			// An empty or null SID shows as blank rather than stale text from the previous card.
+			bool flag = !string.IsNullOrEmpty(si.SID);
+			if (flag)
+			{
+				this.idBlk.Text = si.SID;
+			}
+			else
+			{
+				this.idBlk.Text = "";
+			}
+		}
+
+		public void Shoot(string text)
+		{
+			// The manager is created on the first comment and reused afterwards.
+			bool flag = this.dm == null;
+			if (flag)
+			{
+				this.dm = new DanmakuManager(this.curtain, true, new DanmakuManager.GetHWndHandler(this.GetHWnd), new DanmakuManager.GetSpeedRatioHandler(this.GetSpeedRatio));
+			}
+			this.dm.Shoot(text);
+			// While an overlay panel is open, its window is brought forward again after each
+			// comment.
+			bool flag2 = this.VisibleElement != null && this.VisibleElement.Visibility == Visibility.Visible;
+			if (flag2)
+			{
+				Globals.ThisAddIn.NTWinActivate(true);
+			}
+		}
+
+		private double GetSpeedRatio()
+		{
+			return Globals.ThisAddIn.ActiveUser.PPT_Config_Data.DanmukuConfig.SpeedRatio;
+		}
+
+		private int GetHWnd()
+		{
+			return Globals.ThisAddIn.GetWndHandler();
+		}
+	}
+}

@@ -1,0 +1,566 @@
+using System;
+using System.IO;
+using System.Text;
+using RainUtils;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
+using Rain.Data;
+using Rain.Conf;
+using Newtonsoft.Json;
+using System.Threading;
+
+namespace Rain
+{
+    public class Utils
+    {
+        public static bool Check(string filePath, string md5,ref FileStream fs, ref bool checkHasError,bool needDelete = true)
+        {
+            bool flag = false;
+            if (File.Exists(filePath))
+            {
+                try
+                {
+                    X509Certificate x509Certificate = X509Certificate.CreateFromSignedFile(filePath);
+                    X509Certificate2 x509Certificate2 = new X509Certificate2();
+                    x509Certificate2.Import(x509Certificate.GetRawCertData());
+                    X509Chain chain = new X509Chain();
+                    chain.ChainPolicy.ApplicationPolicy.Add(new Oid("1.3.6.1.5.5.7.3.3"));
+                    if (chain.Build(x509Certificate2))
+                    {
+                        fs = File.Open(filePath, FileMode.Open);
+                        byte[] array = new byte[fs.Length];
+                        fs.Seek(0, SeekOrigin.Current);
+                        fs.Read(array, 0, array.Length);
+                        flag = Utils.Verify(x509Certificate2.PublicKey.Key.ToXmlString(false), Encoding.UTF8.GetBytes(Utils.ComputeHash(array)), Convert.FromBase64String(md5));
+                    }
+                }
+
+                catch (Exception)
+                {
+                    checkHasError = true;
+                }
+            }
+
+            if (flag)
+            {
+                fs.Dispose();
+            }
+            else
+            {
+                if (fs != null)
+                {
+                    fs.Dispose();
+                }
+                if (needDelete)
+                {
+                    if (File.Exists(filePath))
+                    {
+                        File.Delete(filePath);
+                    }
+
+                    fs = new FileStream(filePath, FileMode.Create);
+                }
+            }
+
+            return flag;
+        }
+
+        public static string ComputeHash(byte[] objectAsBytes)
+        {
+            MD5 mD = new MD5CryptoServiceProvider();
+
+            try
+            {
+                byte[] array = mD.ComputeHash(objectAsBytes);
+                StringBuilder stringBuilder = new StringBuilder();
+                for (int i = 0; i < array.Length; i++)
+                {
+                    stringBuilder.Append(array[i].ToString("X2"));
+                }
+
+                return stringBuilder.ToString();
+            }
+
+            catch (ArgumentNullException)
+            {
+                return null;
+            }
+        }
+
+        public static void GetData(ref string downloadUrl, ref string md5,int userID, string officeVersion)
+        {
+            string text = string.Empty;
+            object json = null;
+            if (userID > 0)
+            {
+                if (!string.IsNullOrEmpty(officeVersion))
+                {
+                    if (FuncStatus.IsPersonal)
+                    {
+                        json = new
+                        {
+                            user_id = userID,
+                            os = MachineInfo.GetOSVersion(),
+                            officeVersion = officeVersion,
+                            current_version = "4.1.0.887"
+                        };
+                    }
+
+                    else
+                    {
+                        json = new
+                        {
+                            user_id = userID,
+                            os = MachineInfo.GetOSVersion(),
+                            officeVersion = officeVersion,
+                            current_version = "4.1.0.887"
+                        };
+                    }
+                }
+
+                else if (FuncStatus.IsPersonal)
+                {
+                    json = new
+                    {
+                        user_id = userID,
+                        os = MachineInfo.GetOSVersion(),
+                        current_version = "4.1.0.887"
+                    };
+                }
+
+                else
+                {
+                    json = new
+                    {
+                        user_id = userID,
+                        os = MachineInfo.GetOSVersion(),
+                        current_version = "4.1.0.887"
+                    };
+                }
+            }
+
+            else if (!string.IsNullOrEmpty(officeVersion))
+            {
+                if (FuncStatus.IsPersonal)
+                {
+                    json = new
+                    {
+                        os = MachineInfo.GetOSVersion(),
+                        officeVersion = officeVersion,
+                        current_version = "4.1.0.887"
+                    };
+                }
+
+                else
+                {
+                    json = new
+                    {
+                        os = MachineInfo.GetOSVersion(),
+                        officeVersion = officeVersion,
+                        current_version = "4.1.0.887"
+                    };
+                }
+            }
+
+            else if (FuncStatus.IsPersonal)
+            {
+                json = new
+                {
+                    os = MachineInfo.GetOSVersion(),
+                    current_version = "4.1.0.887"
+                };
+            }
+            else
+            {
+                json = new
+                {
+                    os = MachineInfo.GetOSVersion(),
+                    current_version = "4.1.0.887"
+                };
+            }
+
+            CallRet callRet = PostJSON("/api/get_version_info", json, 8000);
+            if (callRet.OK)
+            {
+                try
+                {
+                    VersionRet stringJO = new VersionRet();
+                    JsonConvert.PopulateObject(callRet.Response, stringJO);
+                    if (stringJO.Stable != null)
+                    {
+                        text = stringJO.Stable.AutoUpdateURL;
+                        md5 = stringJO.Stable.File_md5;
+                    } 
+                    
+                }
+
+                catch
+                {
+                }
+            }
+
+            downloadUrl = (text ?? string.Empty);
+       
+        }
+        private static int BLOCK_SIZE = 32;
+        private static int KEY_LENGTH = 43;
+        private static string KEY = "PLACEHOLDERKEY";
+        private static string AES_TOKEN = "PLACEHOLDERTOKEN";
+        public static string Encrypt(string Input)
+        {
+            string key;
+            if (Utils.KEY.Length >= Utils.KEY_LENGTH)
+            {
+                key = Utils.KEY.Substring(0, Utils.KEY_LENGTH);
+            }
+
+            else
+            {
+                int num = Utils.KEY_LENGTH - Utils.KEY.Length;
+                key = Utils.KEY + new string(Utils.AES_TOKEN[num % Utils.AES_TOKEN.Length], num);
+            }
+
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(Input);
+            int num2 = Utils.BLOCK_SIZE - bytes.Length % Utils.BLOCK_SIZE;
+            byte value = (byte)(num2 & 255);
+            byte[] bytes2 = System.Text.Encoding.UTF8.GetBytes(new string((char)value, num2));
+            byte[] array = new byte[bytes.Length + num2];
+            Array.Copy(bytes, array, bytes.Length);
+            Array.Copy(bytes2, 0, array, bytes.Length, num2);
+            byte[] array2 = Convert.FromBase64String(key + "=");
+            byte[] Iv = new byte[16];
+
+            System.Array.Copy(array2, Iv, 16);
+            ICryptoTransform cryptor = Utils.CreateEncryptor(array2, Iv);
+            byte[] ret = null;
+            using (MemoryStream memoryStream = new MemoryStream())
+            {
+                using (CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptor, CryptoStreamMode.Write))
+                {
+                    cryptoStream.Write(array, 0, array.Length);
+                }
+
+                ret = memoryStream.ToArray();
+            }
+
+            return Convert.ToBase64String(ret);
+        }
+
+        private static ICryptoTransform CreateEncryptor(byte[] bKey, byte[] Iv)
+        {
+            ICryptoTransform cryptoTransform = null;
+            try
+            {
+                using (RijndaelManaged rijndaelManaged = new RijndaelManaged())
+                {
+                    rijndaelManaged.KeySize = 256;
+                    rijndaelManaged.BlockSize = 128;
+                    rijndaelManaged.Padding = PaddingMode.None;
+                    rijndaelManaged.Mode = CipherMode.CBC;
+                    rijndaelManaged.Key = bKey;
+                    rijndaelManaged.IV = Iv;
+                    cryptoTransform = rijndaelManaged.CreateEncryptor(rijndaelManaged.Key, rijndaelManaged.IV);
+                }
+            }
+
+            catch
+            {
+            }
+
+            return cryptoTransform;
+        }
+
+        public static string Decrypt(string Input)
+        {
+            string text = string.Empty;
+            try
+            {
+                string text2;
+                if (Utils.KEY.Length >= Utils.KEY_LENGTH)
+                {
+                    text2 = Utils.KEY.Substring(0, Utils.KEY_LENGTH);
+                }
+
+                else
+                {
+                    int num = Utils.KEY_LENGTH - Utils.KEY.Length;
+                    text2 = Utils.KEY + new string(Utils.AES_TOKEN[num % Utils.AES_TOKEN.Length], num);
+                }
+
+                RijndaelManaged rijndaelManaged = new RijndaelManaged();
+                rijndaelManaged.KeySize = 256;
+                rijndaelManaged.BlockSize = 128;
+                rijndaelManaged.Mode = CipherMode.CBC;
+                rijndaelManaged.Padding = PaddingMode.None;
+                rijndaelManaged.Key = Convert.FromBase64String(text2 + "=");
+                byte[] array = new byte[16];
+                Array.Copy(rijndaelManaged.Key, array, 16);
+                rijndaelManaged.IV = array;
+                ICryptoTransform cryptoTransform = rijndaelManaged.CreateDecryptor(rijndaelManaged.Key, rijndaelManaged.IV);
+                byte[] array2 = null;
+                using (MemoryStream memoryStream = new MemoryStream())
+                {
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Write))
+                    {
+                        byte[] array3 = Convert.FromBase64String(Input);
+                        byte[] array4 = new byte[array3.Length + 32 - array3.Length % 32];
+                        Array.Copy(array3, array4, array3.Length);
+                        cryptoStream.Write(array3, 0, array3.Length);
+                    }
+
+                    array2 = Utils.Decode2(memoryStream.ToArray());
+                }
+
+                text = System.Text.Encoding.UTF8.GetString(array2);
+            }
+
+            catch
+            {
+            }
+
+            return text;
+        }
+
+        private static byte[] Decode2(byte[] decrypted)
+        {
+            int num = (int)decrypted[decrypted.Length - 1];
+            if (num < 1 || num > 32)
+            {
+                num = 0;
+            }
+
+            byte[] array = new byte[decrypted.Length - num];
+            Array.Copy(decrypted, 0, array, 0, decrypted.Length - num);
+            return array;
+        }
+
+        public static CallRet PostJSON(string url_sub, object jsonObj, int timeout = 100000, int retryTimes = 0, int sleepBeforeRetry = 0)
+        {
+            return GetResponse(url_sub, "POST", Config.USEIEPROXY, true, jsonObj, timeout, retryTimes, sleepBeforeRetry);
+        }
+
+        public static CallRet GetJSON(string url_sub, int timeout = 15000, int retryTimes = 0, int sleepBeforeRetry = 0)
+        {
+            return GetResponse(url_sub, "GET", Config.USEIEPROXY, true, null, timeout, retryTimes, sleepBeforeRetry);
+        }
+
+        private static CallRet GetResponse(string url_sub, string method, bool useIEProxy, bool usingConfigProxy, object jsonObj = null, int timeout = 100000, int retryTimes = 0, int sleepBeforeRetry = 0)
+        {
+            bool usingProxy = false;
+            try
+            {
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(Config.SERVER_HOST + url_sub);
+                httpWebRequest.Method = method;
+                httpWebRequest.Timeout = timeout;
+                httpWebRequest.ContentType = "application/json";
+                if (httpWebRequest.Proxy != null && !httpWebRequest.Proxy.IsBypassed(httpWebRequest.RequestUri))
+                {
+                    usingProxy = true;
+                    if (!useIEProxy)
+                    {
+                        httpWebRequest.Proxy = new WebProxy();
+                    }
+                }
+
+                if (jsonObj != null)
+                {
+                    var data = JsonConvert.SerializeObject(jsonObj);
+
+                    using (var writer = new StreamWriter(httpWebRequest.GetRequestStream()))
+                    {
+                        writer.Write(JsonConvert.SerializeObject(jsonObj));
+                        writer.Flush();
+                        writer.Close();
+                    }
+                }
+
+                CallRet result = GetResponse(httpWebRequest, retryTimes, sleepBeforeRetry);
+                if (Config.USEIEPROXY != useIEProxy)
+                {
+                    Config.USEIEPROXY = useIEProxy;
+                }
+                return result;
+            }
+
+            catch (Exception ex)
+            {
+                if (ex is WebException)
+                {
+                    if ((ex as WebException).Status == WebExceptionStatus.TrustFailure || (ex as WebException).Status == WebExceptionStatus.SendFailure)
+                    {
+                        if (Config.SERVER_INDEX != 1 && Config.HTTPSupported)
+                        {
+                            Config.SERVER_INDEX = 1;
+                            return GetResponse(url_sub, method, useIEProxy, usingConfigProxy, jsonObj, timeout, retryTimes, sleepBeforeRetry);
+                        }
+                    }
+                }
+
+                if (ex is WebException && (ex as WebException).Status == WebExceptionStatus.ConnectFailure && usingProxy && usingConfigProxy)
+                {
+                    return GetResponse(url_sub, method, !useIEProxy, false, jsonObj, timeout, retryTimes, sleepBeforeRetry);
+                }
+
+                return new CallRet(HttpStatusCode.BadRequest, ex);
+            }
+        }
+
+        private static CallRet GetResponse(HttpWebRequest httpWebRequest, int retryTimes, int sleepBeforeRetry)
+        {
+            HttpWebResponse httpWebResponse = null;
+            try
+            {
+                httpWebResponse = (httpWebRequest.GetResponse() as HttpWebResponse);
+            }
+
+            catch (Exception ex)
+            {
+                if (ex is WebException)
+                {
+                    if ((ex as WebException).Status == WebExceptionStatus.TrustFailure || (ex as WebException).Status == WebExceptionStatus.SendFailure || (ex as WebException).Status == WebExceptionStatus.ConnectFailure)
+                    {
+                        throw ex;
+                    }
+                }
+
+                if (retryTimes <= 0)
+                {
+                    return new CallRet(HttpStatusCode.BadRequest, ex);
+                }
+
+                if (sleepBeforeRetry > 0)
+                {
+                    Thread.Sleep(sleepBeforeRetry);
+                }
+
+                return GetResponse(httpWebRequest, (retryTimes - 1), sleepBeforeRetry);
+            }
+
+            if (httpWebResponse == null)
+            {
+                return new CallRet(HttpStatusCode.BadRequest, "No response is got.");
+            }
+
+            HttpStatusCode statusCode = httpWebResponse.StatusCode;
+            if (retryTimes > 0)
+            {
+                switch (statusCode)
+                {
+                    case HttpStatusCode.Forbidden:
+                    case HttpStatusCode.GatewayTimeout:
+                    case HttpStatusCode.InternalServerError:
+                    case HttpStatusCode.NotFound:
+                    case HttpStatusCode.RequestTimeout:
+                    case HttpStatusCode.ServiceUnavailable:
+                        if (sleepBeforeRetry > 0)
+                        {
+                            Thread.Sleep(sleepBeforeRetry);
+                        }
+
+                        return GetResponse(httpWebRequest, (retryTimes - 1), sleepBeforeRetry);
+                }
+            }
+
+            using (var reader = new StreamReader(httpWebResponse.GetResponseStream()))
+            {
+                string respCont = reader.ReadToEnd();
+                return new CallRet(statusCode, respCont);
+            }
+        }
+        public static string CrawlDownloadUrl(string url)
+        {
+            string result = string.Empty;
+
+            try
+            {
+                Regex reg = new Regex("\"[\\S]*RainClassroom_[1-9]+.\\d+.\\d+.\\d+.exe[\\S]*\"");
+                StreamReader streamReader = new StreamReader(WebRequest.Create(url).GetResponse().GetResponseStream(), Encoding.UTF8);
+                string value = streamReader.ReadToEnd();
+                result = reg.Match(value).Value.TrimStart(new char[] {
+                '"'
+            }).TrimEnd(new char[] {
+                '"'
+            });
+            }
+
+            catch
+            {
+            }
+
+            return result;
+        }
+
+        public static byte[] RSAEncrypt(byte[] DataToEncrypt, RSAParameters RSAKeyInfo, bool DoOAEPPadding)
+        {
+            try
+            {
+                byte[] array;
+                using (RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider())
+                {
+                    rSACryptoServiceProvider.ImportParameters(RSAKeyInfo);
+                    array = rSACryptoServiceProvider.Encrypt(DataToEncrypt, DoOAEPPadding);
+                }
+
+                return array;
+            }
+
+            catch (CryptographicException)
+            {
+                return null;
+            }
+        }
+
+        public static byte[] RSADecrypt(byte[] DataToDecrypt, RSAParameters RSAKeyInfo, bool DoOAEPPadding)
+        {
+            try
+            {
+                byte[] result;
+                using (RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider())
+                {
+                    rSACryptoServiceProvider.ImportParameters(RSAKeyInfo);
+                    result = rSACryptoServiceProvider.Decrypt(DataToDecrypt, DoOAEPPadding);
+                }
+
+                return result;
+            }
+
+            catch (CryptographicException)
+            {
+                return null;
+            }
+        }
+
+        public static string Sign(string xmlPrivateKey, byte[] signData)
+        {
+            try
+            {
+                RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider();
+                rSACryptoServiceProvider.FromXmlString(xmlPrivateKey);
+                byte[] inArray = rSACryptoServiceProvider.SignData(signData, "SHA1");
+                return Convert.ToBase64String(inArray);
+            }
+
+            catch (CryptographicException)
+            {
+                return null;
+            }
+        }
+
+        public static bool Verify(string xmlPublicKey, byte[] verifyData, byte[] signature)
+        {
+            try
+            {
+                RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider();
+                rSACryptoServiceProvider.FromXmlString(xmlPublicKey);
+                return rSACryptoServiceProvider.VerifyData(verifyData, "SHA1", signature);
+            }
+
+            catch (CryptographicException)
+            {
+                return false;
+            }
+        }
+    }
+}

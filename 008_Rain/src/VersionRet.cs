@@ -1,0 +1,11 @@
+namespace Rain
+{
+    public class VersionRet
+    {
+        public ProductVersion Stable
+        {
+            get;
+            set;
+        }
+    }
+}
