@@ -186,7 +186,7 @@ namespace Rain
             {
                 try
                 {
-                    VersionRet stringJO = new VersionRet();
+                    Data.VersionRet stringJO = new Data.VersionRet();
                     JsonConvert.PopulateObject(callRet.Response, stringJO);
                     if (stringJO.Stable != null)
                     {

@@ -1,11 +1,11 @@
 using System;
 using System.Drawing;
-using Rain.Definations;
+using Rain.Data;
 
 namespace Rain.Conf
 {
     // 这里 保存了全局的 变量参数【config】
-    public class Config
+    public class Config : Definations
     {
         /// <summary>
         /// Variant indexes double as positions in every per-variant array below, so each array must

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Rain.Definations;
 
 namespace Rain.Conf
 {

@@ -1,10 +1,7 @@
 using RainData.Properties;
 using Newtonsoft.Json;
 using Rain.PPTalk;
-using Rain.PPTalk.Convert;
-using Rain.PPTalk.Data;
-using Rain.PPTalk.ServiceHelper;
-using Rain.PPTalk.ServiceProxy;
+using Rain.Data.Lesson;
 using RainUtils;
 using System;
 using System.IO.Compression;
@@ -120,14 +117,12 @@ namespace Rain.Lesson
         {
             get
             {
-                // Reads and writes Owner.CoverLocalPath, the same slot as CoverLocalPath, so with
-                // an Owner the two properties always return the same value.
-                if (Owner != null) return Owner.CoverLocalPath;
+                if (Owner != null) return Owner.ThumbnailLocalPath;
                 return _thumbnailLocalPath;
             }
             set
             {
-                if (Owner != null) Owner.CoverLocalPath = value;
+                if (Owner != null) Owner.ThumbnailLocalPath = value;
                 _thumbnailLocalPath = value;
             }
         }

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using Rain.PPTalk;
+using Rain.Data.Lesson;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

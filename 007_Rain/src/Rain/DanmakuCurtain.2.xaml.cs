@@ -1190,7 +1190,7 @@ namespace Rain
 
 		private double GetSpeedRatio()
 		{
-			return Globals.ThisAddIn.ActiveUser.PPT_Config_Data.DanmukuConfig.SpeedRatio;
+			return Globals.ThisAddIn.ActiveUser.PPT_Config_Data.DanmakuConfig.SpeedRatio;
 		}
 
 		private int GetHWnd()

@@ -182,9 +182,10 @@ namespace Rain.Data.Lesson
             // a set value is hidden while a Problem exists.
             get
             {
+                int problemID;
                 if (Owner != null && Owner.Problem != null)
                 {
-                    return Owner.Problem.ProblemID ;
+                    return int.TryParse(Owner.Problem.ProblemID, out problemID) ? problemID : (int?)null;
                 }
 
                 return _problemID;

@@ -1,0 +1,7 @@
+namespace Rain.Video
+{
+    public enum FileType
+    {
+        FILE_TYPE_DOWNLOAD = 0
+    }
+}
