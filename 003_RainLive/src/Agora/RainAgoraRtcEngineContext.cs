@@ -325,8 +325,8 @@ namespace Rain.Live.Agora {
             // Calls with a null stat are dropped.
             if (OnLeaveChannel != null && stat != null) {
                 OnLeaveChannel(new RainAgoraRtcStats(stat));
-                if (Engine != null) Engine.DoLeaveChannel();
             }
+            if (Engine != null && stat != null) Engine.DoLeaveChannel();
         }
         public event RtcStatsEventHandler OnLeaveChannel;
 

@@ -230,6 +230,7 @@ namespace Rain.Live.Tencent {
         static void ClearEventHandler(Type targetType, string targetEventName,
             object targetInstance) {
             try {
+                if (targetInstance is RainTencentRtcCloudCallback) targetInstance = (targetInstance as RainTencentRtcCloudCallback).Instance; // the fields are the bridge object's
                 var ei = targetType.GetEvent(targetEventName);
                 var fi = targetType.GetField(targetEventName, System.Reflection.BindingFlags.Public
                     | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static
