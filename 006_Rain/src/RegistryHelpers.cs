@@ -55,19 +55,19 @@ namespace Rain
         }
 
         /// <summary>
-        /// The folder the program was installed into for all users.
+        /// The folder the program was installed into for all users; "" when it was not.
         /// </summary>
         public static string GetInstallPath()
         {
-            return GetRegistryValue_HKLM(RAIN_KEY, "InstallPath", RegistryValueKind.String);
+            return GetRegistryValue_HKLM(RAIN_KEY, "InstallPath", RegistryValueKind.String) ?? string.Empty;
         }
 
         /// <summary>
-        /// The folder the program was installed into for the current user.
+        /// The folder the program was installed into for the current user; "" when it was not.
         /// </summary>
         public static string GetInstallPath2()
         {
-            return GetRegistryValue(RAIN_KEY, "InstallPath", RegistryValueKind.String);
+            return GetRegistryValue(RAIN_KEY, "InstallPath", RegistryValueKind.String) ?? string.Empty;
         }
 
         /// <summary>

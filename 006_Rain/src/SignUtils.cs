@@ -33,8 +33,7 @@ namespace Rain
                 try
                 {
                     var certificate = X509Certificate.CreateFromSignedFile(filePath);
-                    var x509Certificate2 = new X509Certificate2();
-                    x509Certificate2.Import(certificate.GetRawCertData());
+                    var x509Certificate2 = new X509Certificate2(certificate.GetRawCertData());
 
                     fs = File.Open(filePath, FileMode.Open);
 

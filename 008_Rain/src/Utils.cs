@@ -23,8 +23,7 @@ namespace Rain
                 try
                 {
                     X509Certificate x509Certificate = X509Certificate.CreateFromSignedFile(filePath);
-                    X509Certificate2 x509Certificate2 = new X509Certificate2();
-                    x509Certificate2.Import(x509Certificate.GetRawCertData());
+                    X509Certificate2 x509Certificate2 = new X509Certificate2(x509Certificate.GetRawCertData());
                     X509Chain chain = new X509Chain();
                     chain.ChainPolicy.ApplicationPolicy.Add(new Oid("1.3.6.1.5.5.7.3.3"));
                     if (chain.Build(x509Certificate2))
@@ -344,6 +343,130 @@ namespace Rain
         public static CallRet GetJSON(string url_sub, int timeout = 15000, int retryTimes = 0, int sleepBeforeRetry = 0)
         {
             return GetResponse(url_sub, "GET", Config.USEIEPROXY, true, null, timeout, retryTimes, sleepBeforeRetry);
+        }
+
+        /// <summary>
+        /// A post whose result is only success or failure. This form is chosen for a call with
+        /// just a path and a body.
+        /// </summary>
+        public static UploadResult PostJSON(string url_sub, object jsonObj)
+        {
+            return new UploadResult { OK = PostJSON(url_sub, jsonObj, 100000, 0, 0).OK };
+        }
+
+        /// <summary>
+        /// A post that, with show_prompt, tells the user in a message box when the server could
+        /// not be reached or refused the request.
+        /// </summary>
+        public static CallRet PostJSON(string url_sub, object jsonObj, int time_out, bool show_prompt)
+        {
+            CallRet ret = PostJSON(url_sub, jsonObj, time_out, 0, 0);
+            if (!ret.OK && show_prompt)
+            {
+                System.Windows.MessageBox.Show(RainData.Properties.Resources.String_SERVER_ERRORMSG_COMMUNICATEFAILED_RETRY, RainData.Properties.Resources.String_GENERAL_ERROR, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// The folder for files made only to be uploaded (screenshots, board pages); created when
+        /// missing.
+        /// </summary>
+        public static string GetTemporaryDirectory()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "RainClassroom");
+            if (!Directory.Exists(dir))
+            {
+                Directory.CreateDirectory(dir);
+            }
+            return dir;
+        }
+
+        /// <summary>
+        /// Gives the storage service's upload token for the signed-in user, or null. The program
+        /// sets it at start, since only it knows the user.
+        /// </summary>
+        public static Func<string> GetUploadToken { get; set; }
+
+        /// <summary>
+        /// The storage service's form-upload address.
+        /// </summary>
+        private const string UP_HOST = "https://upload.qiniup.com";
+
+        /// <summary>
+        /// Uploads the image file to the storage service and returns its public URL (the bucket URL
+        /// plus the key the storage gave it), or null when there is no token or the upload failed.
+        /// </summary>
+        public static string UploadImage(string filePath)
+        {
+            string token = GetUploadToken == null ? null : GetUploadToken();
+            if (string.IsNullOrEmpty(token))
+            {
+                return null;
+            }
+            CallRet ret = PutFile(token, filePath);
+            if (!ret.OK)
+            {
+                return null;
+            }
+            try
+            {
+                string key = (string)Newtonsoft.Json.Linq.JObject.Parse(ret.Response)["key"];
+                return string.IsNullOrEmpty(key) ? null : Config.QINIU_BUCKET_URL + key;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Posts one file to the storage service as a multipart form (token and file, no key, so
+        /// the storage names it by its hash). The reply body, {"hash":..,"key":..} on success,
+        /// comes back in Response with the HTTP status.
+        /// </summary>
+        public static CallRet PutFile(string upToken, string filePath)
+        {
+            try
+            {
+                string boundary = "----RainUpload" + DateTime.UtcNow.Ticks.ToString("x");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(UP_HOST);
+                request.Method = "POST";
+                request.Timeout = 100000;
+                request.ContentType = "multipart/form-data; boundary=" + boundary;
+                if (request.Proxy != null && !request.Proxy.IsBypassed(request.RequestUri) && !Config.USEIEPROXY)
+                {
+                    request.Proxy = new WebProxy();
+                }
+                byte[] file = File.ReadAllBytes(filePath);
+                byte[] head = Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"token\"\r\n\r\n" + upToken + "\r\n"
+                    + "--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + Path.GetFileName(filePath) + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+                byte[] tail = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
+                request.ContentLength = head.Length + file.Length + tail.Length;
+                using (Stream body = request.GetRequestStream())
+                {
+                    body.Write(head, 0, head.Length);
+                    body.Write(file, 0, file.Length);
+                    body.Write(tail, 0, tail.Length);
+                }
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                {
+                    return new CallRet(response.StatusCode, sr.ReadToEnd());
+                }
+            }
+            catch (WebException e) when (e.Response is HttpWebResponse)
+            {
+                HttpWebResponse response = (HttpWebResponse)e.Response;
+                using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                {
+                    return new CallRet(response.StatusCode, sr.ReadToEnd());
+                }
+            }
+            catch (Exception e)
+            {
+                return new CallRet(HttpStatusCode.BadRequest, e);
+            }
         }
 
         private static CallRet GetResponse(string url_sub, string method, bool useIEProxy, bool usingConfigProxy, object jsonObj = null, int timeout = 100000, int retryTimes = 0, int sleepBeforeRetry = 0)

@@ -399,8 +399,6 @@ namespace Rain.Data
                     return string.Empty;
 
                 string[] sBufferLines = sbBuffer.ToString().Split(new string[] { "\r\n" }, StringSplitOptions.None);
-                if (sBufferLines.Length > 1 && lineResult > 1)
-                    postionResult--;
 
                 string sNewBuffer = sBufferLines[lineResult - 1].Substring(postionResult);//保留最后一行里不匹配的部分。
                 sbBuffer.Clear();

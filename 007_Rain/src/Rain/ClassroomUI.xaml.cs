@@ -13,28 +13,20 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using InputWaveStreamVolumeControl;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rain.Conf;
 using Rain.Data;
 using RainClassroom.Lesson;
-using Qiniu.Common;
-using Qiniu.IO;
-using Qiniu.IO.Model;
-using Qiniu.Http;
-using Qiniu.Util;
-using Qiniu.Storage;
-using Microsoft.Expression.Drawing;
 using Rain;
 using RainClassroom;
-using RainClassroom.Globals;
+using static RainClassroom.Globals;
 
 namespace Rain
 {
     public partial class DanmakuCurtain : System.Windows.Controls.UserControl, IWin
     {
-        public void HideThumbnail(bool activateSlideShow)
+        public void HideThumbnail(bool activateSlideShow = true)
         {
             // The poll timer is stopped on every call, even when the thumbnails are already
             // hidden.

@@ -1,18 +1,10 @@
-using HidSharp;
-using InTheHand.Net;
-using InTheHand.Net.Sockets;
-using Microsoft.Expression.Drawing;
-using NAudio.Wave;
 using Newtonsoft.Json;
-using Qiniu.Storage;
 using Rain.Data;
 using Rain.Lesson;
-using Rain.Room.Xaml;
 using RainClassroom;
 using RainClassroom.Problem;
 using RainData;
 using RainData.Properties;
-using RainForms;
 using RainUtils;
 using System;
 using System.Collections.Generic;
@@ -26,7 +18,7 @@ using System.Windows.Markup;
 
 namespace Rain
 {
-	public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IStyleConnector
+	public partial class DanmakuCurtain : UserControl, IWin
 	{
 		public void SetLange()
 		{
@@ -237,7 +229,7 @@ namespace Rain
 			if (flag)
 			{
 				RainUser user = Globals.ThisAddIn.ActiveUser;
-				CallRet postRet = Utils.PostJSON("/api/show_teacher_ppt", new
+				CallRet postRet = SignUtils.PostJSON("/api/show_teacher_ppt", new
 				{
 					user_id = user.UserID,
 					user_key = user.Auth,

@@ -12,15 +12,12 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.TextFormatting;
-using RainClassroom.Globals;
+using static RainClassroom.Globals;
 using RainClassroom;
 using RainClassroom.Lesson;
 using System.Windows.Threading;
 using System.Windows.Interop;
-using InTheHand.Net;
 using System.Net.NetworkInformation;
-using InTheHand.Net.Sockets;
-using InTheHand.Net.Bluetooth;
 using Newtonsoft.Json;
 using System.Diagnostics.PerformanceData;
 
@@ -66,7 +63,7 @@ namespace Rain
                         }
                         break;
                     }
-                case "showqrcode": ThisAddIn.ShowQRCode(); break;
+                case "showqrcode": ThisAddIn.ShowQRCode(99); break;
                 case "showpaper": ShowPaperList(); break;
                 case "danmuon": ThisAddIn.TurnOnDanmu(true, true); DanmuSwitch(item); break;
                 case "danmuoff": ThisAddIn.TurnOnDanmu(false, true); DanmuSwitch(item); break;

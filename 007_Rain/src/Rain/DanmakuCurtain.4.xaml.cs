@@ -7,25 +7,15 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Rain;
-using Rain.Common;
 using System.Xml.Schema;
 using Rain.Conf;
-using Rain.Pack;
-using Rain.Communicate;
 using System.Windows.Interop;
-using Rain.Common.Data.Backend;
 using Microsoft.Win32;
-using Rain.Resource;
-using RALVELIO.HotKey;
-using RALVELIO.Net;
-using RALVELIO.Revolving;
-using RainClassroom.Globals;
-using Rain.CustomVM;
+using static RainClassroom.Globals;
 
 namespace Rain{
     public partial class DanmakuCurtain : UserControl, IWin {
 
-        private delegate void SendDelegate();
 
         /// <summary>
         /// Runs after every zoom change. ReachMax and ReachMin are read only after Compare with the
@@ -537,7 +527,7 @@ namespace Rain{
             colChart.BtnPanelVisible = false;
             colChart.Cursor = Cursors.Arrow;
             colChart.TipVisible = false;
-            ThisAddIn.NTWinActivate();
+            ThisAddIn.NTWinActivate(false);
         }
 
         private void CloseWindow_Click(object sender, ColumnControlRoutedEventArgs e) {

@@ -3,13 +3,10 @@ using Rain;
 using Rain.Conf;
 using Rain.Data;
 using Rain.Extensions;
-using Rain.Lang;
-using Rain.Web.Extensions;
 using RainClassroom;
 using RainClassroom.Lesson;
 using RainClassroom.Pot;
 using RainClassroom.Problem;
-using RainForms;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -387,12 +384,12 @@ namespace Rain
             // the button text.
             if (Globals.ThisAddIn.ActiveLesson.DanmuOn)
             {
-                Globals.ThisAddIn.TurnOnDanmu(false, isUserAction: true);
+                Globals.ThisAddIn.TurnOnDanmu(false, sendMessage: true);
                 DanmuSwitch(false);
                 return;
             }
 
-            Globals.ThisAddIn.TurnOnDanmu(true, isUserAction: true);
+            Globals.ThisAddIn.TurnOnDanmu(true, sendMessage: true);
             DanmuSwitch(true);
         }
 
@@ -488,7 +485,7 @@ namespace Rain
                         if (VisibleElement == null ||
                             VisibleElement.Visibility != Visibility.Visible)
                         { ActiveSlideShowWnd(); }
-                        else { Globals.ThisAddIn.NTWinActivate(); }
+                        else { Globals.ThisAddIn.NTWinActivate(false); }
                     }
                     catch { }
                 });

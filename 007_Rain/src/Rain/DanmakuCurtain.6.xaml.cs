@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Drawing;
-using NAudio.Wave;
 using System.Threading;
 using System.Windows.Ink;
 using System.Windows.Input;
@@ -12,11 +11,8 @@ using Rain.Data;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using RainClassroom.Stroke;
-using RainClassroom.Presenting;
 using System.Windows.Media.Effects;
 using System.Windows.Interop;
-using RainClassroom.Shake;
 
 namespace Rain
 {
@@ -541,7 +537,7 @@ namespace Rain
             // The positional arguments after the payload are passed through unchanged. 100000 is
             // presumably a timeout in milliseconds, so a slow share can hold this upload thread
             // for up to 100 seconds.
-            var pr = Utils.PostJSON("/api/lesson/file_sharing/share_board", obj, 100000, 0, 0);
+            var pr = SignUtils.PostJSON("/api/lesson/file_sharing/share_board", obj, 100000, 0, 0);
             if (pr.OK && showToast)
             {
                 ShowToast(RainData.Properties.Resources.boardsent, 3);

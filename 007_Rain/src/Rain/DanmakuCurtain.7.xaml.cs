@@ -1,16 +1,11 @@
 using Newtonsoft.Json.Linq;
-using Rain.API.Classroom;
 using Rain.Controls;
-using Rain.Controls.Popup;
 using Rain.PieControls;
-using Rain.Properties;
 using RainData;
-using RainWindows;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
-using static Rain.RUtility;
 using Label = System.Windows.Controls.Label;
 using UserControl = System.Windows.Controls.UserControl;
 

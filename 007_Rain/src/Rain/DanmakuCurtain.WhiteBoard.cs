@@ -16,7 +16,7 @@ using RainClassroom;
 using System.Linq;
 using System.Timers;
 using RainClassroom.Pot;
-using RainClassroom.Pot.PotServer;
+using static RainClassroom.Pot.PotServer;
 using System.Threading;
 using Rain.Conf;
 using Color = System.Windows.Media.Color;
@@ -130,7 +130,7 @@ namespace Rain
             }
             // NEW BOARD!
             var user = Globals.ThisAddIn.ActiveUser;
-            var ret = Utils.PostJSON(
+            var ret = SignUtils.PostJSON(
                 "/api/lesson/file_sharing/create_share_board_track",
                 new
                 {

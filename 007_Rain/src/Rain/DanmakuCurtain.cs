@@ -176,7 +176,7 @@ namespace Rain
                                 var xtVideo = Newtonsoft.Json.JsonConvert.DeserializeObject<Rain.Video.MOOCVideo>(response);
                                 // The reply must echo the requested ID and carry a URL. Otherwise
                                 // it counts as not found.
-                                if (xtVideo.ID == vid && !string.IsNullOrEmpty(xtVideo.URL))
+                                if (xtVideo.ID == vid.ToString() && !string.IsNullOrEmpty(xtVideo.URL))
                                 {
                                     RainClassroom.Globals.ThisAddIn.Dispatcher.Invoke(new Action(() =>
                                     {
@@ -781,7 +781,7 @@ namespace Rain
             }
         }
 
-        public void HideColumnChart(bool wsSend, bool activateSlideShow)
+        public void HideColumnChart(bool wsSend, bool activateSlideShow = true)
         {
             if (columnChartGrid.Visibility == Visibility.Visible)
             {
@@ -992,7 +992,7 @@ namespace Rain
         }
         #endregion
 
-        public void HideMenu(bool activateSlideShow)
+        public void HideMenu(bool activateSlideShow = false)
         {
             if (menuGrid.Visibility == Visibility.Visible)
             {

@@ -1,17 +1,11 @@
 using Microsoft.Win32;
-using NAudio.CoreAudioApi;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Qiniu.Http;
-using Qiniu.Util;
-using RainClassroom.Json;
 using Rain.Controls;
 using Rain.Controls.LoadingControl;
 using Rain.Data;
 using Rain.PieControls;
 using RainClassroom.Lesson;
-using RainClassroom.Media;
-using Microsoft.Expression.Shapes;
 using RainClassroom.Pot;
 using System;
 using System.Collections.Generic;
@@ -73,7 +67,6 @@ namespace Rain
         public LanguageHelper LHO;
         
 
-        private delegate void SendDelegate(int wParam, int lParam);
 
         private SendDelegate SendMethod;
         private PaperQuizInfo PieChartInfo;
@@ -98,7 +91,7 @@ namespace Rain
         private PicTextVM ptVM;
         private DanmakuManager dm;
         public int interval = 60;
-        private const int IVAL = 60;
+        private readonly int IVAL = 60;
         private bool slowDown = false;
 
         private ObservableCollection<Slide> slides = new ObservableCollection<Slide>();

@@ -1661,7 +1661,7 @@ namespace RainClassroom
                                         && !Globals.ThisAddIn.NPIsAlive && !Globals.ThisAddIn.NSVIsAlive)
                                     {
                                         Globals.ThisAddIn.log("Hide all pads", Config.LogLevel.DEBUG);
-                                        Globals.ThisAddIn.HideAll();
+                                        Globals.ThisAddIn.HideAll(false);
                                         Globals.ThisAddIn.log("Show Rain Buttons", Config.LogLevel.DEBUG);
                                         Globals.ThisAddIn.RefreshProblemPad();
                                     }

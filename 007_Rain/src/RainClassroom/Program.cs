@@ -1656,7 +1656,7 @@ namespace RainClassroom
         /// The message is shown only during a presentation with n visible. It returns false
         /// otherwise, so the caller knows nothing was shown.
         /// </summary>
-        internal bool ShowMessage(string msg, string btnText, bool showOK, int closeCountDown = -1)
+        internal bool ShowMessage(string msg, string btnText = null, bool showOK = false, int closeCountDown = -1)
         {
             if (msgWin != null && ActivePres != null && n != null && n.Visibility == Visibility.Visible)
             {

@@ -314,7 +314,7 @@ namespace RainClassroom.Pot
                         string _endPoint = clientSocket.RemoteEndPoint.ToString();
                         Globals.ThisAddIn.log(string.Format("Pot Socket Accept {0}", _endPoint), Config.LogLevel.INFO);
                         _clientSocket = clientSocket;
-                        _buffer = new byte[Utils.BUFFERLENGTH];
+                        _buffer = new byte[Rain.Data.Utils.BUFFERLENGTH];
                         _receiver = receiver;
                         // _curEndPoint is set before the receiver starts, because ReceiveMessage
                         // stops as soon as its endpoint differs from the current one.
@@ -502,7 +502,7 @@ namespace RainClassroom.Pot
             this._curEndPoint = null;
             if (_clientSocket != null)
             {
-                Utils.AbortThread(_clientSocket);
+                Rain.Data.Utils.AbortThread(_clientSocket);
                 try
                 {
                     if (_clientSocket.Connected)

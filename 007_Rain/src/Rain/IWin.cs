@@ -1,0 +1,9 @@
+namespace Rain
+{
+    /// <summary>
+    /// Marks the classroom overlay controls.
+    /// </summary>
+    public interface IWin
+    {
+    }
+}

@@ -1,0 +1,31 @@
+namespace RainClassroom
+{
+    /// <summary>
+    /// Message ids and the lesson messages the program sends to the classroom server.
+    /// </summary>
+    internal static class RainProtocol
+    {
+        private static readonly object Locker = new object();
+
+        /// <summary>
+        /// Every id the program hands out (to the add-ins, to the server, for AppServer.SendWait)
+        /// comes from AppServer's one counter, so no two requests ever share an id.
+        /// </summary>
+        internal static int NewMsgID()
+        {
+            lock (Locker)
+            {
+                return AppServer.NewMsgID();
+            }
+        }
+
+        /// <summary>
+        /// Tells the server the teacher closed an overlay on the students' screens too: mask is
+        /// "all", "call", "post", "subjective", "danmu" or the panel's tag.
+        /// </summary>
+        internal static void WSSend_ClosedMask(int lessonId, int? msgId, string mask)
+        {
+            Globals.ThisAddIn.RainMessager.Send(new { op = "closedmask", lessonid = lessonId, msgid = msgId, mask = mask });
+        }
+    }
+}
