@@ -389,9 +389,10 @@ namespace Rain
         public static Func<string> GetUploadToken { get; set; }
 
         /// <summary>
-        /// The storage service's form-upload address.
+        /// The storage service's form-upload address: a setting, since the first commit names none
+        /// (its storage hosts are placeholders); this default is the storage vendor's public one.
         /// </summary>
-        private const string UP_HOST = "https://upload.qiniup.com";
+        public static string UP_HOST = "https://upload.qiniup.com";
 
         /// <summary>
         /// Uploads the image file to the storage service and returns its public URL (the bucket URL

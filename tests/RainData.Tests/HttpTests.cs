@@ -154,5 +154,35 @@ namespace RainData.Tests
                 Assert.Matches("^[0-9A-F]{2}(-[0-9A-F]{2})+$", (string)body["mac"]);
             }
         }
+
+        /// <summary>A screenshot or board page goes to the storage service with the user's token; its URL comes back.</summary>
+        [Fact]
+        public void UploadImagePostsTheFileWithTheTokenAndGivesItsUrl()
+        {
+            string file = System.IO.Path.GetTempFileName(), host = Utils.UP_HOST;
+            Func<string> token = Utils.GetUploadToken;
+            System.IO.File.WriteAllText(file, "PNGDATA");
+            using (var server = new LocalServer((n, path) => Tuple.Create(200, "{\"hash\":\"h\",\"key\":\"k1\"}")))
+            try
+            {
+                Utils.UP_HOST = "http://127.0.0.1:" + server.Port + "/";
+                Utils.GetUploadToken = () => null;
+                Assert.Null(Utils.UploadImage(file)); // nobody signed in: nothing is sent
+                Assert.Empty(server.Requests);
+
+                Utils.GetUploadToken = () => "tok";
+                Assert.Equal(Config.QINIU_BUCKET_URL + "k1", Utils.UploadImage(file));
+                SeenRequest r = server.Requests[0];
+                Assert.StartsWith("multipart/form-data", r.ContentType);
+                Assert.Contains("name=\"token\"\r\n\r\ntok\r\n", r.Body);
+                Assert.Contains("\r\n\r\nPNGDATA\r\n", r.Body);
+            }
+            finally
+            {
+                Utils.UP_HOST = host;
+                Utils.GetUploadToken = token;
+                System.IO.File.Delete(file);
+            }
+        }
     }
 }

@@ -405,7 +405,7 @@ namespace Rain
         }
         public void ShowSubjQuesReply(int lessonid, int spid, int msgid, bool showProfile)
         {
-            HideUIExcept(postGrid);
+            HideUIExcept(subjQuesReplyGrid);
             // The tools source is bound before selecting, so item 0 exists when it is scrolled
             // into view.
             CurList = subjToolList;
@@ -436,7 +436,7 @@ namespace Rain
         }
         public void ShowSubjQuesReply()
         {
-            HideUIExcept(postGrid);
+            HideUIExcept(subjQuesReplyGrid);
             CurList = subjToolList;
             subjToolList.ItemsSource = subjToolItems;
             subjToolList.SelectedIndex = 0;
@@ -470,7 +470,7 @@ namespace Rain
             // The next-page button is hidden until the list proves non-empty. It is shown only
             // when there is no USB pointer device.
             CVM.NavigateBtnVisible = false;
-            HideUIExcept(postGrid);
+            HideUIExcept(subjReListGrid);
             int selectedindex = 0;
             if (subjReList.Items.Count > 0)
             {

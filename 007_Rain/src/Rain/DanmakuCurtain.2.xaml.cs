@@ -372,7 +372,7 @@ namespace Rain
 					this.synCountDownTimer.Change(0, 500);
 				}
 				problem.RM.GetProblemResult(problem.ProblemID.Value, this.ProblemSlide.Problem.Type);
-				bool flag4 = this.columnChartGrid.Visibility == Visibility.Visible && this.ProblemSlide != null && this.ProblemSlide.Problem != null;
+				bool flag4 = base.Dispatcher.Invoke(() => this.columnChartGrid.Visibility == Visibility.Visible) && this.ProblemSlide != null && this.ProblemSlide.Problem != null;
 				if (flag4)
 				{
 					int? problemID = this.ProblemSlide.Problem.ProblemID;

@@ -950,6 +950,7 @@ namespace Rain
             sendCGrid.Visibility = Visibility.Hidden;
             ptVM = PVM;
             PVM.SendEnable = false;
+            BtnEnableTimer.Start();
             PostInfo item = postList.SelectedItem as PostInfo;
             if (item != null)
             {

@@ -83,11 +83,12 @@ namespace Rain{
 
         private void SendSubjReply() {
             // The send tool and SendEnable are turned off before sending, so a second confirmation
-            // cannot send the same reply. They stay off even when no reply info is bound.
+            // cannot send the same reply at once; BtnEnableTimer turns them on again after 3 s.
             subjToolDics["toolsendtoall"].IsEnabled = false;
             sendCGrid.Visibility = Visibility.Collapsed;
             ptVM = SRVM;
             SRVM.SendEnable = false;
+            BtnEnableTimer.Start();
             SubjQuesReplyInfo replyInfo = replyGrid.DataContext as SubjQuesReplyInfo;
             if (replyInfo != null) {
                 // The command carries the active lesson ID and the reply ID.

@@ -126,6 +126,7 @@ namespace Rain
             btList.Add(DanmuBtn);
             btList.Add(ScreenSBtn);
             btList.Add(QRCodeBtn);
+            if (FuncStatus.IsWhiteBoardSupported) btList.Add(WhiteBoardBtn);
             btList.Add(RandomCallBtn);
 
 
@@ -314,8 +315,8 @@ namespace Rain
         internal bool InitPotEngine(bool showPrompt)
         {
             // The pot engine runs only when it is supported and the whiteboard button is in the
-            // menu list. InitMagicBox never adds WhiteBoardBtn to btList, so that condition comes
-            // from elsewhere.
+            // menu list. InitMagicBox adds WhiteBoardBtn to btList only where the whiteboard is
+            // supported.
             if (PotHelper.IsPotSupported && btList != null && btList.Contains(WhiteBoardBtn))
             {
                 // A new server is built only when none exists or the current one has stopped

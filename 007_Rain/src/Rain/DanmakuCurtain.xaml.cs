@@ -203,7 +203,7 @@ namespace Rain
             sendViewbox.Visibility = Visibility.Hidden;
             sendBtn.Visibility = Visibility.Hidden;
             countingViewbox.Visibility = Visibility.Hidden;
-            callGrid.Visibility = Visibility.Hidden;
+            callGrid.Visibility = Visibility.Collapsed;
             sendBtn.IsChecked = false;
 
 

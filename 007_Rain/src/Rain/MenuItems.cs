@@ -22,20 +22,17 @@ namespace Rain
     }
 
     /// <summary>
-    /// An entry of the classroom menu. TKey is the language key of its text and PKey the key of
-    /// its picture; assigning a key again re-reads the text in the current language.
+    /// An item of the menu or of a tool list. TKey is the language key of its text and PKey the
+    /// key of its picture; assigning a key again re-reads the text in the current language.
     /// </summary>
-    public class MenuItem : ViewModelBase
+    public abstract class KeyItem : ViewModelBase
     {
-        private string _tKey, _pKey, _command;
-        private int _unreadNum;
+        private string _tKey, _pKey;
 
-        public MenuItem(string tKey, string pKey, UIElement target, string command, bool flag)
+        protected KeyItem(string tKey, string pKey)
         {
             _tKey = tKey;
             _pKey = pKey;
-            Target = target;
-            _command = command;
         }
 
         public string TKey
@@ -50,14 +47,23 @@ namespace Rain
             set { _pKey = value; OnPropertyChanged(); }
         }
 
-        public string Command { get => _command; set => Set(ref _command, value); }
-
-        /// <summary>
-        /// The panel the entry opens, when it opens one.
-        /// </summary>
-        public object Target { get; private set; }
-
         public string Text => ItemText.Of(_tKey);
+    }
+
+    /// <summary>
+    /// An entry of the classroom menu; Command names what it does.
+    /// </summary>
+    public class MenuItem : KeyItem
+    {
+        private string _command;
+        private int _unreadNum;
+
+        public MenuItem(string tKey, string pKey, UIElement target, string command, bool flag) : base(tKey, pKey)
+        {
+            _command = command;
+        }
+
+        public string Command { get => _command; set => Set(ref _command, value); }
 
         /// <summary>
         /// Count shown as a badge on the entry (unread posts); 0 shows none.
@@ -69,7 +75,6 @@ namespace Rain
             TKey = tKey;
             PKey = pKey;
             Command = command;
-            Target = target;
         }
     }
 
@@ -88,33 +93,15 @@ namespace Rain
     }
 
     /// <summary>
-    /// A tool of the post and reply viewers. TKey names the command and is the language key of
-    /// the text; PKey is the key of its picture.
+    /// A tool of the post and reply viewers; TKey also names the command.
     /// </summary>
-    public class ToolItem : ViewModelBase, PostTool, SubjTool
+    public class ToolItem : KeyItem, PostTool, SubjTool
     {
-        private string _tKey, _pKey;
         private bool _isEnabled = true;
 
-        public ToolItem(string tKey, string pKey)
+        public ToolItem(string tKey, string pKey) : base(tKey, pKey)
         {
-            _tKey = tKey;
-            _pKey = pKey;
         }
-
-        public string TKey
-        {
-            get => _tKey;
-            set { _tKey = value; OnPropertyChanged(); OnPropertyChanged(nameof(Text)); }
-        }
-
-        public string PKey
-        {
-            get => _pKey;
-            set { _pKey = value; OnPropertyChanged(); }
-        }
-
-        public string Text => ItemText.Of(_tKey);
 
         public bool IsEnabled { get => _isEnabled; set => Set(ref _isEnabled, value); }
     }

@@ -174,14 +174,7 @@ namespace RainClassroom
         /// </summary>
         private static JObject GetLiveInfo(RainUser user, RainLesson lesson)
         {
-            CallRet ret = Utils.PostJSON(LIVE_INFO_URL, new
-            {
-                uid = user.UserID,
-                auth = user.Auth,
-                version = "1.3",
-                lang = ResourcesManager.CurrentUsedCultureName,
-                lessonid = lesson.ID
-            }, 15000);
+            CallRet ret = Utils.PostLesson(LIVE_INFO_URL, user, lesson.ID);
             JObject data = Utils.GetRetData(ret) as JObject;
             if (data == null)
             {

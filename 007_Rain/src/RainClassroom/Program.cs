@@ -1658,7 +1658,7 @@ namespace RainClassroom
         /// </summary>
         internal bool ShowMessage(string msg, string btnText = null, bool showOK = false, int closeCountDown = -1)
         {
-            if (msgWin != null && ActivePres != null && n != null && n.Visibility == Visibility.Visible)
+            if (msgWin != null && ActivePres != null && NIsShown)
             {
                 Globals.ThisAddIn.Dispatcher.Invoke(new Action(() =>
                 {
@@ -1677,7 +1677,7 @@ namespace RainClassroom
 
         internal bool MessageWinActive()
         {
-            if (msgWin != null && ActivePres != null && n != null && n.Visibility == Visibility.Visible)
+            if (msgWin != null && ActivePres != null && NIsShown)
             {
                 msgWin.Dispatcher.Invoke(new Action(() =>
                     {
@@ -1699,7 +1699,7 @@ namespace RainClassroom
 
         internal void HideMessage()
         {
-            if (msgWin != null && ActivePres != null && n != null && n.Visibility == Visibility.Visible)
+            if (msgWin != null && ActivePres != null && NIsShown)
             {
                 msgWin.Dispatcher.Invoke(new Action(() =>
                     {
@@ -1757,7 +1757,9 @@ namespace RainClassroom
         {
             get
             {
-                return n != null && n.Visibility == Visibility.Visible;
+                // Read on n's own thread: AppServer and RainMessager ask from theirs.
+                global::Rain.NTWin w = n;
+                return w != null && w.Dispatcher.Invoke(() => w.Visibility == Visibility.Visible);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -77,6 +78,42 @@ namespace RainClassroom
         internal static CallRet PostJSON(string url_sub, object jsonObj, int timeout = 100000, int retryTimes = 0, int sleepBeforeRetry = 0)
         {
             return SignUtils.PostJSON(url_sub, jsonObj, timeout, retryTimes, sleepBeforeRetry);
+        }
+
+        /// <summary>
+        /// A request of the user about a lesson: {uid, auth, version, lang, lessonid}, 15 s.
+        /// </summary>
+        internal static CallRet PostLesson(string url_sub, RainUser user, int lessonId)
+        {
+            return PostJSON(url_sub, new { uid = user.UserID, auth = user.Auth, version = "1.3", lang = ResourcesManager.CurrentUsedCultureName, lessonid = lessonId }, 15000);
+        }
+
+        /// <summary>
+        /// The list of a reply whose data is {list: [...], show_profile}, or null on a failure;
+        /// showProfile is the server's show_profile, else the user's own setting.
+        /// </summary>
+        internal static List<T> GetRetList<T>(CallRet ret, RainUser user, string what, out bool showProfile)
+        {
+            showProfile = user.PPT_Config_Data.show_user_profile;
+            JObject data = GetRetData(ret) as JObject;
+            if (data == null || !(data["list"] is JArray))
+            {
+                Globals.ThisAddIn.log("Get " + what + " failed. " + ret.StatusCode, Config.LogLevel.WARN);
+                return null;
+            }
+            if (data["show_profile"] != null && data["show_profile"].Type == JTokenType.Boolean)
+            {
+                showProfile = (bool)data["show_profile"];
+            }
+            try
+            {
+                return data["list"].ToObject<List<T>>();
+            }
+            catch (Exception ex)
+            {
+                Globals.ThisAddIn.log("Read " + what + " failed. " + ex.Message, Config.LogLevel.WARN);
+                return null;
+            }
         }
 
         internal static CallRet GetJSON(string url_sub, int timeout)

@@ -45,6 +45,7 @@ namespace Rain
             this.Content = dc;
             ActivePageIndex = RainPage.PAD;
             this.Activated += NTWin_Activated;
+            this.KeyDown += NTWin_KeyDown;
             this.Closed += NTWin_Closed;
         }
 
@@ -163,9 +164,27 @@ namespace Rain
             }
         }
 
+        /// <summary>
+        /// Arrow keys and Enter that no focused button or list took move through and choose in the
+        /// overlay's lists and prompts while it is the page shown.
+        /// </summary>
+        private void NTWin_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            if (this.Content == dc)
+            {
+                dc.DoKeyDown(e);
+            }
+        }
+
+        /// <summary>
+        /// The window closes with its lesson (or the program): the pen helper's server and the
+        /// live end with it.
+        /// </summary>
         private void NTWin_Closed(object sender, EventArgs e)
         {
             timerRolling.Dispose();
+            dc.ClosePotServer();
+            dc.CloseLive();
         }
     }
 }

@@ -45,9 +45,6 @@ namespace Rain
         [JsonProperty("avatar")]
         public string Avatar { get; set; }
 
-        [JsonProperty("create_time")]
-        public string CreateTime { get; set; }
-
         private bool _isSend;
         /// <summary>
         /// Whether the teacher has sent it on to the whole class.

@@ -51,15 +51,7 @@ namespace RainClassroom.Lesson
         /// </summary>
         public void GetDanmuList()
         {
-            RainUser user = Globals.ThisAddIn.ActiveUser;
-            CallRet ret = Utils.PostJSON("/api/lesson/danmu_list", new
-            {
-                uid = user.UserID,
-                auth = user.Auth,
-                version = "1.3",
-                lang = ResourcesManager.CurrentUsedCultureName,
-                lessonid = _lesson.ID
-            }, 15000);
+            CallRet ret = Utils.PostLesson("/api/lesson/danmu_list", Globals.ThisAddIn.ActiveUser, _lesson.ID);
             JArray data = Utils.GetRetData(ret) as JArray;
             if (data == null)
             {

@@ -122,32 +122,13 @@ namespace RainClassroom.Lesson
         private List<PostInfo> Fetch()
         {
             RainUser user = Globals.ThisAddIn.ActiveUser;
-            CallRet ret = Utils.PostJSON("/api/lesson/post_list", new
+            bool showProfile;
+            List<PostInfo> posts = Utils.GetRetList<PostInfo>(Utils.PostLesson("/api/lesson/post_list", user, _lesson.ID), user, "post list", out showProfile);
+            if (posts != null)
             {
-                uid = user.UserID,
-                auth = user.Auth,
-                version = "1.3",
-                lang = ResourcesManager.CurrentUsedCultureName,
-                lessonid = _lesson.ID
-            }, 15000);
-            JObject data = Utils.GetRetData(ret) as JObject;
-            if (data == null || !(data["list"] is JArray))
-            {
-                Globals.ThisAddIn.log("Get post list failed. " + ret.StatusCode, Config.LogLevel.WARN);
-                return null;
+                ShowProfile = showProfile;
             }
-            ShowProfile = data["show_profile"] != null && data["show_profile"].Type == JTokenType.Boolean
-                ? (bool)data["show_profile"]
-                : user.PPT_Config_Data.show_user_profile;
-            try
-            {
-                return data["list"].ToObject<List<PostInfo>>();
-            }
-            catch (Exception ex)
-            {
-                Globals.ThisAddIn.log("Read post list failed. " + ex.Message, Config.LogLevel.WARN);
-                return null;
-            }
+            return posts;
         }
 
         private void SetList(List<PostInfo> posts)

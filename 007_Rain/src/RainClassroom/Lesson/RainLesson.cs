@@ -20,6 +20,10 @@ namespace RainClassroom.Lesson
 
         public string InviteCode { get; set; }
 
+        /// <summary>
+        /// Named as the add-in's lesson names it (RainLessonBase), which case alone does not match.
+        /// </summary>
+        [JsonProperty(PropertyName = "qrCodText")]
         public string QRCodeText { get; set; }
 
         /// <summary>

@@ -108,24 +108,13 @@ namespace Rain
                 lessonid = _lessonId,
                 problemid = _problemId
             }, 15000);
-            JObject data = RainClassroom.Utils.GetRetData(ret) as JObject;
-            if (data == null || !(data["list"] is JArray))
+            bool showProfile;
+            List<SubjQuesReplyInfo> replies = RainClassroom.Utils.GetRetList<SubjQuesReplyInfo>(ret, user, "subjective replies", out showProfile);
+            if (replies != null)
             {
-                Globals.ThisAddIn.log("Get subjective replies failed. " + ret.StatusCode, Config.LogLevel.WARN);
-                return null;
+                ShowProfile = showProfile;
             }
-            ShowProfile = data["show_profile"] != null && data["show_profile"].Type == JTokenType.Boolean
-                ? (bool)data["show_profile"]
-                : user.PPT_Config_Data.show_user_profile;
-            try
-            {
-                return data["list"].ToObject<List<SubjQuesReplyInfo>>();
-            }
-            catch (Exception ex)
-            {
-                Globals.ThisAddIn.log("Read subjective replies failed. " + ex.Message, Config.LogLevel.WARN);
-                return null;
-            }
+            return replies;
         }
     }
 }
