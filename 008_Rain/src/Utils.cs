@@ -23,7 +23,8 @@ namespace Rain
                 try
                 {
                     X509Certificate x509Certificate = X509Certificate.CreateFromSignedFile(filePath);
-                    X509Certificate2 x509Certificate2 = new X509Certificate2(x509Certificate.GetRawCertData());
+                    X509Certificate2 x509Certificate2 = new X509Certificate2();
+                    x509Certificate2.Import(x509Certificate.GetRawCertData());
                     X509Chain chain = new X509Chain();
                     chain.ChainPolicy.ApplicationPolicy.Add(new Oid("1.3.6.1.5.5.7.3.3"));
                     if (chain.Build(x509Certificate2))

@@ -121,7 +121,7 @@ namespace RainData.Tests
 
     /// <summary>
     /// Sets values under HKCU\Software\RainClassroom (Mono keeps HKCU in ~/.mono/registry) and
-    /// restores the earlier values, or removes the key if it was not there.
+    /// restores the earlier values, or removes the key (and an emptied Software) if it was not there.
     /// </summary>
     public sealed class HkcuValues : IDisposable
     {
@@ -152,6 +152,11 @@ namespace RainData.Tests
             if (!_existed)
             {
                 Registry.CurrentUser.DeleteSubKeyTree(Key, false);
+                using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software"))
+                {
+                    // Mono's registry has no Software key until the tests make one.
+                    if (software != null && software.SubKeyCount == 0 && software.ValueCount == 0) Registry.CurrentUser.DeleteSubKey("Software", false);
+                }
                 return;
             }
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(Key))

@@ -30,9 +30,8 @@ namespace RainLive.Tests
         {
             using (var engine = new RainAgoraRtcEngine(new RainAgoraRtcEngineContext("app", IntPtr.Zero, AreaCode.Global)))
             {
-                int joined = 0, left = 0;
+                int joined = 0;
                 engine.Joined += (s, e) => joined++;
-                engine.Left += (s, e) => left++;
 
                 Assert.True(engine.JoinChannel("lesson-1", null, "token"));
                 Assert.True(engine.IsJoined);
@@ -42,7 +41,7 @@ namespace RainLive.Tests
                 Assert.False(engine.LocalAudioMuted);
                 Assert.True(engine.LeaveChannel());
                 Assert.False(engine.IsJoined);
-                Assert.Equal(new[] { 1, 1 }, new[] { joined, left });
+                Assert.Equal(1, joined);
             }
         }
 
@@ -71,9 +70,6 @@ namespace RainLive.Tests
             var callback = new RainTencentRtcCloudCallback();
             using (var engine = new RainTencentRtcCloud(callback, 1400000001))
             {
-                int left = 0;
-                engine.Left += (s, e) => left++;
-
                 Assert.True(engine.JoinChannel("1001", "teacher", "sig"));
                 Assert.True(engine.IsJoined);
                 Assert.True(engine.MuteLocalAudio(true));
@@ -89,7 +85,6 @@ namespace RainLive.Tests
 
                 Assert.True(engine.LeaveChannel());
                 Assert.False(engine.IsJoined);
-                Assert.Equal(1, left);
             }
         }
 

@@ -1,7 +1,7 @@
 namespace Rain.Live.Agora {
     // The program's mirrors of the Agora SDK (v3) enums that the context casts the bridge's raw
-    // ints to. The values are the SDK's; a code not listed still passes through the cast as its
-    // number.
+    // ints to. Only the members the code names are listed, with the SDK's values; any other code
+    // still passes through the cast as its number.
 
     /// <summary>
     /// The SDK marks "global" with 0xFFFFFFFF; Global is translated to and from that value by the
@@ -18,173 +18,35 @@ namespace Rain.Live.Agora {
     }
 
     public enum MediaDeviceType {
-        UNKNOWN_AUDIO_DEVICE = -1,
         AUDIO_PLAYOUT_DEVICE = 0,
         AUDIO_RECORDING_DEVICE = 1,
-        VIDEO_RENDER_DEVICE = 2,
-        VIDEO_CAPTURE_DEVICE = 3,
-        AUDIO_APPLICATION_PLAYOUT_DEVICE = 4,
     }
 
-    public enum MediaDeviceStateType {
-        MEDIA_DEVICE_STATE_IDLE = 0,
-        MEDIA_DEVICE_STATE_ACTIVE = 1,
-        MEDIA_DEVICE_STATE_DISABLED = 2,
-        MEDIA_DEVICE_STATE_NOT_PRESENT = 4,
-        MEDIA_DEVICE_STATE_UNPLUGGED = 8,
-        MEDIA_DEVICE_STATE_UNRECOMMENDED = 16,
-    }
+    public enum MediaDeviceStateType { }
 
-    public enum UserOfflineReasonType {
-        USER_OFFLINE_QUIT = 0,
-        USER_OFFLINE_DROPPED = 1,
-        USER_OFFLINE_BECOME_AUDIENCE = 2,
-    }
+    public enum UserOfflineReasonType { }
 
-    public enum ErroeCodeType {
-        ERR_OK = 0,
-        ERR_FAILED = 1,
-        ERR_INVALID_ARGUMENT = 2,
-        ERR_NOT_READY = 3,
-        ERR_NOT_SUPPORTED = 4,
-        ERR_REFUSED = 5,
-        ERR_BUFFER_TOO_SMALL = 6,
-        ERR_NOT_INITIALIZED = 7,
-        ERR_NO_PERMISSION = 9,
-        ERR_TIMEDOUT = 10,
-        ERR_CANCELED = 11,
-        ERR_TOO_OFTEN = 12,
-        ERR_BIND_SOCKET = 13,
-        ERR_NET_DOWN = 14,
-        ERR_NET_NOBUFS = 15,
-        ERR_JOIN_CHANNEL_REJECTED = 17,
-        ERR_LEAVE_CHANNEL_REJECTED = 18,
-        ERR_ALREADY_IN_USE = 19,
-        ERR_ABORTED = 20,
-        ERR_INIT_NET_ENGINE = 21,
-        ERR_RESOURCE_LIMITED = 22,
-        ERR_INVALID_APP_ID = 101,
-        ERR_INVALID_CHANNEL_NAME = 102,
-        ERR_NO_SERVER_RESOURCES = 103,
-        ERR_TOKEN_EXPIRED = 109,
-        ERR_INVALID_TOKEN = 110,
-        ERR_CONNECTION_INTERRUPTED = 111,
-        ERR_CONNECTION_LOST = 112,
-        ERR_NOT_IN_CHANNEL = 113,
-    }
+    public enum ErroeCodeType { }
 
-    public enum WarnCodeType {
-        WARN_INVALID_VIEW = 8,
-        WARN_INIT_VIDEO = 16,
-        WARN_PENDING = 20,
-        WARN_NO_AVAILABLE_CHANNEL = 103,
-        WARN_LOOKUP_CHANNEL_TIMEOUT = 104,
-        WARN_LOOKUP_CHANNEL_REJECTED = 105,
-        WARN_OPEN_CHANNEL_TIMEOUT = 106,
-        WARN_OPEN_CHANNEL_REJECTED = 107,
-        WARN_SWITCH_LIVE_VIDEO_TIMEOUT = 111,
-        WARN_SET_CLIENT_ROLE_TIMEOUT = 118,
-        WARN_OPEN_CHANNEL_INVALID_TICKET = 121,
-        WARN_OPEN_CHANNEL_TRY_NEXT_VOS = 122,
-        WARN_AUDIO_MIXING_OPEN_ERROR = 701,
-        WARN_ADM_RUNTIME_PLAYOUT_WARNING = 1014,
-        WARN_ADM_RUNTIME_RECORDING_WARNING = 1016,
-        WARN_ADM_RECORD_AUDIO_SILENCE = 1019,
-        WARN_ADM_PLAYOUT_MALFUNCTION = 1020,
-        WARN_ADM_RECORD_MALFUNCTION = 1021,
-    }
+    public enum WarnCodeType { }
 
-    public enum RtmpStreamPublishState {
-        RTMP_STREAM_PUBLISH_STATE_IDLE = 0,
-        RTMP_STREAM_PUBLISH_STATE_CONNECTING = 1,
-        RTMP_STREAM_PUBLISH_STATE_RUNNING = 2,
-        RTMP_STREAM_PUBLISH_STATE_RECOVERING = 3,
-        RTMP_STREAM_PUBLISH_STATE_FAILURE = 4,
-    }
+    public enum RtmpStreamPublishState { }
 
-    public enum RtmpStreamPublishError {
-        RTMP_STREAM_PUBLISH_ERROR_OK = 0,
-        RTMP_STREAM_PUBLISH_ERROR_INVALID_ARGUMENT = 1,
-        RTMP_STREAM_PUBLISH_ERROR_ENCRYPTED_STREAM_NOT_ALLOWED = 2,
-        RTMP_STREAM_PUBLISH_ERROR_CONNECTION_TIMEOUT = 3,
-        RTMP_STREAM_PUBLISH_ERROR_INTERNAL_SERVER_ERROR = 4,
-        RTMP_STREAM_PUBLISH_ERROR_RTMP_SERVER_ERROR = 5,
-        RTMP_STREAM_PUBLISH_ERROR_TOO_OFTEN = 6,
-        RTMP_STREAM_PUBLISH_ERROR_REACH_LIMIT = 7,
-        RTMP_STREAM_PUBLISH_ERROR_NOT_AUTHORIZED = 8,
-        RTMP_STREAM_PUBLISH_ERROR_STREAM_NOT_FOUND = 9,
-        RTMP_STREAM_PUBLISH_ERROR_FORMAT_NOT_SUPPORTED = 10,
-    }
+    public enum RtmpStreamPublishError { }
 
-    public enum LocalAudioStreamState {
-        LOCAL_AUDIO_STREAM_STATE_STOPPED = 0,
-        LOCAL_AUDIO_STREAM_STATE_RECORDING = 1,
-        LOCAL_AUDIO_STREAM_STATE_ENCODING = 2,
-        LOCAL_AUDIO_STREAM_STATE_FAILED = 3,
-    }
+    public enum LocalAudioStreamState { }
 
-    public enum LocalAudioStreamError {
-        LOCAL_AUDIO_STREAM_ERROR_OK = 0,
-        LOCAL_AUDIO_STREAM_ERROR_FAILURE = 1,
-        LOCAL_AUDIO_STREAM_ERROR_DEVICE_NO_PERMISSION = 2,
-        LOCAL_AUDIO_STREAM_ERROR_DEVICE_BUSY = 3,
-        LOCAL_AUDIO_STREAM_ERROR_RECORD_FAILURE = 4,
-        LOCAL_AUDIO_STREAM_ERROR_ENCODE_FAILURE = 5,
-    }
+    public enum LocalAudioStreamError { }
 
-    public enum LocalVideoStreamState {
-        LOCAL_VIDEO_STREAM_STATE_STOPPED = 0,
-        LOCAL_VIDEO_STREAM_STATE_CAPTURING = 1,
-        LOCAL_VIDEO_STREAM_STATE_ENCODING = 2,
-        LOCAL_VIDEO_STREAM_STATE_FAILED = 3,
-    }
+    public enum LocalVideoStreamState { }
 
-    public enum LocalVideoStreamError {
-        LOCAL_VIDEO_STREAM_ERROR_OK = 0,
-        LOCAL_VIDEO_STREAM_ERROR_FAILURE = 1,
-        LOCAL_VIDEO_STREAM_ERROR_DEVICE_NO_PERMISSION = 2,
-        LOCAL_VIDEO_STREAM_ERROR_DEVICE_BUSY = 3,
-        LOCAL_VIDEO_STREAM_ERROR_CAPTURE_FAILURE = 4,
-        LOCAL_VIDEO_STREAM_ERROR_ENCODE_FAILURE = 5,
-    }
+    public enum LocalVideoStreamError { }
 
-    public enum RemoteAudioState {
-        REMOTE_AUDIO_STATE_STOPPED = 0,
-        REMOTE_AUDIO_STATE_STARTING = 1,
-        REMOTE_AUDIO_STATE_DECODING = 2,
-        REMOTE_AUDIO_STATE_FROZEN = 3,
-        REMOTE_AUDIO_STATE_FAILED = 4,
-    }
+    public enum RemoteAudioState { }
 
-    public enum RemoteAudioStateReason {
-        REMOTE_AUDIO_REASON_INTERNAL = 0,
-        REMOTE_AUDIO_REASON_NETWORK_CONGESTION = 1,
-        REMOTE_AUDIO_REASON_NETWORK_RECOVERY = 2,
-        REMOTE_AUDIO_REASON_LOCAL_MUTED = 3,
-        REMOTE_AUDIO_REASON_LOCAL_UNMUTED = 4,
-        REMOTE_AUDIO_REASON_REMOTE_MUTED = 5,
-        REMOTE_AUDIO_REASON_REMOTE_UNMUTED = 6,
-        REMOTE_AUDIO_REASON_REMOTE_OFFLINE = 7,
-    }
+    public enum RemoteAudioStateReason { }
 
-    public enum RemoteVideoState {
-        REMOTE_VIDEO_STATE_STOPPED = 0,
-        REMOTE_VIDEO_STATE_STARTING = 1,
-        REMOTE_VIDEO_STATE_DECODING = 2,
-        REMOTE_VIDEO_STATE_FROZEN = 3,
-        REMOTE_VIDEO_STATE_FAILED = 4,
-    }
+    public enum RemoteVideoState { }
 
-    public enum RemoteVideoStateReason {
-        REMOTE_VIDEO_STATE_REASON_INTERNAL = 0,
-        REMOTE_VIDEO_STATE_REASON_NETWORK_CONGESTION = 1,
-        REMOTE_VIDEO_STATE_REASON_NETWORK_RECOVERY = 2,
-        REMOTE_VIDEO_STATE_REASON_LOCAL_MUTED = 3,
-        REMOTE_VIDEO_STATE_REASON_LOCAL_UNMUTED = 4,
-        REMOTE_VIDEO_STATE_REASON_REMOTE_MUTED = 5,
-        REMOTE_VIDEO_STATE_REASON_REMOTE_UNMUTED = 6,
-        REMOTE_VIDEO_STATE_REASON_REMOTE_OFFLINE = 7,
-        REMOTE_VIDEO_STATE_REASON_AUDIO_FALLBACK = 8,
-        REMOTE_VIDEO_STATE_REASON_AUDIO_FALLBACK_RECOVERY = 9,
-    }
+    public enum RemoteVideoStateReason { }
 }

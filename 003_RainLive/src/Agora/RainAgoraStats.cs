@@ -2,7 +2,7 @@ using System;
 namespace Rain.Live.Agora {
     /// <summary>
     /// Wrappers of the SDK's statistics reports (RtcStats, LocalVideoStats, RemoteVideoStats). The
-    /// program reads no field of them; the SDK object is kept in Instance for reflected calls.
+    /// program reads no field of them, so they carry none.
     /// </summary>
     public class RainAgoraRtcStats {
         private const string CLASSNAME = "Rain.Agora.RtcStats";
@@ -13,10 +13,7 @@ namespace Rain.Live.Agora {
             }
         }
 
-        internal object Instance { get; private set; }
-
         internal RainAgoraRtcStats(object sdk) {
-            Instance = sdk;
         }
     }
 
@@ -29,10 +26,7 @@ namespace Rain.Live.Agora {
             }
         }
 
-        internal object Instance { get; private set; }
-
         internal RainAgoraLocalVideoStats(object sdk) {
-            Instance = sdk;
         }
     }
 
@@ -45,10 +39,7 @@ namespace Rain.Live.Agora {
             }
         }
 
-        internal object Instance { get; private set; }
-
         internal RainAgoraRemoteVideoStats(object sdk) {
-            Instance = sdk;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Rain.Live {
         public abstract bool JoinChannel(string channel, string userId, string token);
 
         /// <summary>
-        /// Starts leaving; Left is raised once the SDK reports the channel left.
+        /// Starts leaving; IsJoined turns false once the SDK reports the channel left.
         /// </summary>
         public abstract bool LeaveChannel();
 
@@ -46,8 +46,6 @@ namespace Rain.Live {
 
         public event EventHandler Joined;
 
-        public event EventHandler Left;
-
         public event RainRtcErrorEventHandler Error;
         #endregion
 
@@ -64,7 +62,6 @@ namespace Rain.Live {
 
         internal void DoLeaveChannel() {
             IsJoined = false;
-            Left?.Invoke(this, EventArgs.Empty);
         }
 
         internal void DoError(int code, string msg) {

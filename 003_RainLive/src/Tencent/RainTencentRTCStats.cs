@@ -2,8 +2,8 @@ using System;
 namespace Rain.Live.Tencent {
     /// <summary>
     /// Wrappers of the SDK's quality, statistics and speed test reports (TRTCQualityInfo,
-    /// TRTCStatistics, TRTCSpeedTestResult). The program reads no field of them; the SDK object is
-    /// kept in Instance for reflected calls.
+    /// TRTCStatistics, TRTCSpeedTestResult). The program reads no field of them, so they carry
+    /// none.
     /// </summary>
     public class RainTencentRTCQualityInfo {
         private const string CLASSNAME = "Rain.Tencent.TRTCQualityInfo";
@@ -14,10 +14,7 @@ namespace Rain.Live.Tencent {
             }
         }
 
-        internal object Instance { get; private set; }
-
         internal RainTencentRTCQualityInfo(object sdk) {
-            Instance = sdk;
         }
     }
 
@@ -30,10 +27,7 @@ namespace Rain.Live.Tencent {
             }
         }
 
-        internal object Instance { get; private set; }
-
         internal RainTencentRTCStatistics(object sdk) {
-            Instance = sdk;
         }
     }
 
@@ -46,10 +40,7 @@ namespace Rain.Live.Tencent {
             }
         }
 
-        internal object Instance { get; private set; }
-
         internal RainTencentRTCSpeedTestResult(object sdk) {
-            Instance = sdk;
         }
     }
 }

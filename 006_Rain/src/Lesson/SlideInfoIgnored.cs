@@ -117,12 +117,14 @@ namespace Rain.Lesson
         {
             get
             {
-                if (Owner != null) return Owner.ThumbnailLocalPath;
+                // Reads and writes Owner.CoverLocalPath, the same slot as CoverLocalPath, so with
+                // an Owner the two properties always return the same value.
+                if (Owner != null) return Owner.CoverLocalPath;
                 return _thumbnailLocalPath;
             }
             set
             {
-                if (Owner != null) Owner.ThumbnailLocalPath = value;
+                if (Owner != null) Owner.CoverLocalPath = value;
                 _thumbnailLocalPath = value;
             }
         }

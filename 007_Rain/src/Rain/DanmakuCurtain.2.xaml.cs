@@ -18,7 +18,7 @@ using System.Windows.Markup;
 
 namespace Rain
 {
-	public partial class DanmakuCurtain : UserControl, IWin
+	public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IStyleConnector
 	{
 		public void SetLange()
 		{

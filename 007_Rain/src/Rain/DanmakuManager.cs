@@ -10,8 +10,8 @@ namespace Rain
     /// <summary>
     /// Shoots danmaku across the curtain canvas from right to left. The speed is the configured
     /// ratio of the curtain width per second (0.095 crosses the screen in about ten seconds).
-    /// With inLine the canvas is cut into lanes and each danmaku takes the first lane whose last
-    /// danmaku has fully come in; otherwise it takes a random lane.
+    /// The canvas is cut into lanes and each danmaku takes the first lane whose last danmaku has
+    /// fully come in (the lanes of inLine, which the curtain always asks for).
     /// </summary>
     public class DanmakuManager
     {
@@ -23,10 +23,8 @@ namespace Rain
         private const double LaneGap = 40;
 
         private readonly Canvas _curtain;
-        private readonly bool _inLine;
         private readonly GetHWndHandler _getHWnd;
         private readonly GetSpeedRatioHandler _getSpeedRatio;
-        private readonly Random _random = new Random();
         /// <summary>
         /// For each lane, the time from which a new danmaku no longer runs into the last one.
         /// </summary>
@@ -35,7 +33,6 @@ namespace Rain
         public DanmakuManager(Canvas curtain, bool inLine, GetHWndHandler getHWnd, GetSpeedRatioHandler getSpeedRatio)
         {
             _curtain = curtain;
-            _inLine = inLine;
             _getHWnd = getHWnd;
             _getSpeedRatio = getSpeedRatio;
         }
@@ -108,26 +105,18 @@ namespace Rain
                 _laneFree = resized;
             }
             DateTime now = DateTime.Now;
-            int lane;
-            if (_inLine)
+            int lane = 0;
+            for (int i = 0; i < lanes; i++)
             {
-                lane = 0;
-                for (int i = 0; i < lanes; i++)
+                if (_laneFree[i] <= now)
                 {
-                    if (_laneFree[i] <= now)
-                    {
-                        lane = i;
-                        break;
-                    }
-                    if (_laneFree[i] < _laneFree[lane])
-                    {
-                        lane = i;
-                    }
+                    lane = i;
+                    break;
                 }
-            }
-            else
-            {
-                lane = _random.Next(lanes);
+                if (_laneFree[i] < _laneFree[lane])
+                {
+                    lane = i;
+                }
             }
             DateTime from = _laneFree[lane] > now ? _laneFree[lane] : now;
             _laneFree[lane] = from + entering;

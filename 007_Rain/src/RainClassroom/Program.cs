@@ -1658,7 +1658,7 @@ namespace RainClassroom
         /// </summary>
         internal bool ShowMessage(string msg, string btnText = null, bool showOK = false, int closeCountDown = -1)
         {
-            if (msgWin != null && ActivePres != null && NIsShown)
+            if (msgWin != null && ActivePres != null && n != null && n.Visibility == Visibility.Visible)
             {
                 Globals.ThisAddIn.Dispatcher.Invoke(new Action(() =>
                 {
@@ -1699,7 +1699,7 @@ namespace RainClassroom
 
         internal void HideMessage()
         {
-            if (msgWin != null && ActivePres != null && NIsShown)
+            if (msgWin != null && ActivePres != null && n != null && n.Visibility == Visibility.Visible)
             {
                 msgWin.Dispatcher.Invoke(new Action(() =>
                     {
@@ -1757,7 +1757,7 @@ namespace RainClassroom
         {
             get
             {
-                // Read on n's own thread: AppServer and RainMessager ask from theirs.
+                // Read on n's own thread: AppServer and the overlay's timers ask from theirs.
                 global::Rain.NTWin w = n;
                 return w != null && w.Dispatcher.Invoke(() => w.Visibility == Visibility.Visible);
             }

@@ -14,9 +14,7 @@ namespace Rain.Data.Lesson
     public class ShapeBase
     {      
         public int ID { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public string Type { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public string Text { get; set; }
         public int PPTShapeId { get; set; }
         public int PPTShapeType { get; set; }

@@ -85,16 +85,13 @@ namespace Rain
         }
 
         /// <summary>
-        /// Shows the QR code and invite code of the lesson being set (App's ActiveLesson) through
-        /// its QR code view model, which downloads the picture from the lesson's QR code address.
-        /// The QR code text is shown under the picture.
+        /// Shows the QR code and invite code of the lesson being set (App's ActiveLesson; url and
+        /// inviteCode are its own) through its QR code view model, which downloads the picture from
+        /// the lesson's QR code address. The QR code text is shown under the picture.
         /// </summary>
         public void ChangeQRCode(string url, string inviteCode, string text)
         {
-            var lesson = Globals.ThisAddIn.ActiveLesson;
-            QRCodeVM vm = (lesson != null && lesson.QRCVM != null) ? lesson.QRCVM : new QRCodeVM(inviteCode, url);
-            vm.InviteCode = inviteCode;
-            qrPanel.DataContext = vm;
+            qrPanel.DataContext = Globals.ThisAddIn.ActiveLesson.QRCVM;
             qrTextBlk.Text = text;
             qrTextBlk.Visibility = string.IsNullOrEmpty(text) ? Visibility.Collapsed : Visibility.Visible;
         }

@@ -1,18 +1,15 @@
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using RainClassroom.Lesson;
 
 namespace RainClassroom
 {
     /// <summary>
     /// The presentation part of an add-in message (showpresasync, presentationcreated,
-    /// presentationupdated, lessonresumed), filled from the raw message for the given lesson.
+    /// presentationupdated, lessonresumed), filled from the raw message. The lesson it is made for
+    /// is not kept: nothing reads it.
     /// </summary>
     public class ActivePresRet
     {
-        [JsonIgnore]
-        public RainLesson Lesson { get; private set; }
-
         public string fullname { get; set; }
 
         public Presentation presentation { get; set; }
@@ -21,7 +18,6 @@ namespace RainClassroom
 
         public ActivePresRet(RainLesson lesson)
         {
-            Lesson = lesson;
         }
     }
 }

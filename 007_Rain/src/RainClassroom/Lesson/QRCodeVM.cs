@@ -25,20 +25,11 @@ namespace Rain
             }
         }
 
-        private string _inviteCode;
-        public string InviteCode
-        {
-            get { return _inviteCode; }
-            set
-            {
-                _inviteCode = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(InviteCode)));
-            }
-        }
+        public string InviteCode { get; private set; }
 
         public QRCodeVM(string inviteCode, string qrcodeUrl)
         {
-            _inviteCode = inviteCode;
+            InviteCode = inviteCode;
             _url = qrcodeUrl;
         }
 

@@ -8,8 +8,8 @@ namespace RainClassroom
         private static readonly object Locker = new object();
 
         /// <summary>
-        /// Every id the program hands out (to the add-ins, to the server, for AppServer.SendWait)
-        /// comes from AppServer's one counter, so no two requests ever share an id.
+        /// Ids for the add-ins, the server and AppServer.SendWait come from AppServer's one counter;
+        /// the lock keeps two threads asking here from getting the same id.
         /// </summary>
         internal static int NewMsgID()
         {

@@ -142,7 +142,6 @@ namespace Rain
             if (language != SelectedLanguage)
             {
                 SelectedLanguage = language;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedLanguage)));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[]"));
             }
         }
