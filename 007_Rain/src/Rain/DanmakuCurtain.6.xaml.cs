@@ -326,6 +326,8 @@ namespace Rain
 
         private void BoardSwitch_Click(object sender, RoutedEventArgs e)
         {
+            // The button shows BSVM.BoardChecked (the pen helper is ready); a click does not change it.
+            boardSwitchBtn.GetBindingExpression(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty).UpdateTarget();
         }
 
         private void Clear_Click(object sender, RoutedEventArgs e)

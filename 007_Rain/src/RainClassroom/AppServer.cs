@@ -239,7 +239,7 @@ namespace RainClassroom
                 {
                     if (_clients.Count > 0)
                     {
-                        foreach (KeyValuePair<string, Socket> pair in _clients)
+                        foreach (KeyValuePair<string, Socket> pair in _clients.ToArray())
                         {
                             try { Send(pair.Value, data); }
                             catch { }
@@ -552,8 +552,15 @@ namespace RainClassroom
                                 break;
                             }
                         case "wslogin":
-                            Globals.ThisAddIn.RainMessager.SetBluetooth(false);
-                            break;
+                            {
+                                bool leavingBluetooth = Globals.ThisAddIn.RainMessager.IsBluetooth;
+                                Globals.ThisAddIn.RainMessager.SetBluetooth(false);
+                                if (leavingBluetooth && Globals.ThisAddIn.ActiveUser.IsLogined)
+                                {
+                                    Globals.ThisAddIn.RainMessager.initConnection();
+                                }
+                                break;
+                            }
                         case "closeconnection":
                             CloseOneConnect(socket, endPoint);
                             return;
@@ -1325,6 +1332,7 @@ namespace RainClassroom
                                     if (Globals.ThisAddIn.RainMessager != null)
                                     {
                                         Globals.ThisAddIn.RainMessager.CloseConnection();
+                                        Globals.ThisAddIn.RainMessager.ClearData();
                                     }
                                 }
 

@@ -166,13 +166,28 @@ namespace Rain
 
         /// <summary>
         /// Arrow keys and Enter that no focused button or list took move through and choose in the
-        /// overlay's lists and prompts while it is the page shown.
+        /// overlay's lists and prompts while it is the page shown. Escape calls up the classroom
+        /// menu while no panel is open; from a panel it goes back to the menu, from the menu it
+        /// closes it.
         /// </summary>
         private void NTWin_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (this.Content == dc)
             {
                 dc.DoKeyDown(e);
+                if (!e.Handled && e.Key == System.Windows.Input.Key.Escape)
+                {
+                    bool handled = dc.CanMenuActive;
+                    if (handled)
+                    {
+                        dc.ShowMenu();
+                    }
+                    else
+                    {
+                        dc.HideCurUIElement(ref handled, true);
+                    }
+                    e.Handled = handled;
+                }
             }
         }
 

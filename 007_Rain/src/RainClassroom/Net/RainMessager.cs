@@ -106,12 +106,17 @@ namespace RainClassroom
             get { return NetworkInterface.GetIsNetworkAvailable(); }
         }
 
+        /// <summary>
+        /// Whether the connection thread holds an open WebSocket; not while it waits between
+        /// attempts.
+        /// </summary>
         internal bool ConnectionThreadIsAlive
         {
             get
             {
                 Thread thread = _connectionThread;
-                return thread != null && thread.IsAlive;
+                ClientWebSocket socket = _socket;
+                return thread != null && thread.IsAlive && socket != null && socket.State == WebSocketState.Open;
             }
         }
 

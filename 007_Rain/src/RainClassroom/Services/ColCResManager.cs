@@ -18,7 +18,7 @@ namespace Rain
         public const string MULTIPLE_ANSWER = "MultipleChoiceMA";
 
         /// <summary>
-        /// The problem the results below belong to; 0 before the first result.
+        /// The problem last asked for; 0 before the first request.
         /// </summary>
         public int ProblemID { get; private set; }
 
@@ -59,6 +59,7 @@ namespace Rain
         /// </summary>
         public void GetProblemResult(int problemId, string type)
         {
+            ProblemID = problemId;
             RainUser user = Globals.ThisAddIn.ActiveUser;
             var lesson = Globals.ThisAddIn.ActiveLesson;
             CallRet ret = RainClassroom.Utils.PostJSON("/api/lesson/problem_result", new
@@ -101,7 +102,6 @@ namespace Rain
             MultiAnswer = type == MULTIPLE_ANSWER;
             Collection = results;
             CompareCol = compare;
-            ProblemID = problemId;
             RetOK = true;
             RequestStatus = -1;
         }

@@ -111,7 +111,7 @@ namespace Rain
 
         /// <summary>
         /// A student drawn at random for the rolling cards, not the one shown just before when
-        /// there are two or more; null when nobody has signed in.
+        /// there are two or more; while nobody has signed in, the last card, else an empty one.
         /// </summary>
         public StudentInfo GetNextCard()
         {
@@ -119,7 +119,7 @@ namespace Rain
             {
                 if (_students.Count == 0)
                 {
-                    return null;
+                    return _lastCard ?? new StudentInfo();
                 }
                 StudentInfo card = _students[_random.Next(_students.Count)];
                 if (card == _lastCard && _students.Count > 1)
