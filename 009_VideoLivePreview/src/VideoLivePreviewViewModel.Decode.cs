@@ -18,7 +18,8 @@ namespace VideoLivePreview
 		/// <summary>
 		/// Opens the stream with FFmpeg, whose libraries are in the folder of the first argument,
 		/// and shows each decoded video frame as BGRA until exit, end of stream or an error; then
-		/// frees what it opened and shuts the program down.
+		/// frees what it opened and shuts the program down. The first frame shows the window when
+		/// it was asked to start visible, and otherwise leaves it as it is.
 		/// </summary>
 		private unsafe void DecodeRenderLoop()
 		{
@@ -73,13 +74,18 @@ namespace VideoLivePreview
 								{
 									// Runs after the constructor has returned, so both are assigned by now.
 									afterFirstFrame?.Invoke();
-									Visibility = InitVisibility;
+									if (InitVisibility) Visibility = true;
 								}
 							});
 						}
 					}
 					ffmpeg.av_packet_unref(packet);
 				}
+			}
+			catch (Exception)
+			{
+				// FFmpeg libraries missing or of another version, or a window already closed, end
+				// the loop like a stream that cannot be opened.
 			}
 			finally
 			{
