@@ -13,11 +13,10 @@ namespace RainClassroom
 {
     /// <summary>
     /// The live dialog of the magic box. CheckPermission says whether live can start here and
-    /// prepares the live engine (Agora); the modal dialog
-    /// then joins the active lesson's channel and closes with DialogResult.Yes once it is joined,
-    /// or with Abort on a failure and Cancel when the teacher cancels, having left the channel.
-    /// After Yes the form stays with the caller, which mutes, restores and ends the live through
-    /// it.
+    /// prepares the live engine (Agora); the modal dialog then joins the active lesson's channel
+    /// and closes with DialogResult.Yes once it is joined, or with Abort on a failure and Cancel
+    /// when the teacher cancels, having left the channel. After Yes the form stays with the
+    /// caller, which mutes, restores and ends the live through it.
     /// </summary>
     public class LiveForm : Form
     {
