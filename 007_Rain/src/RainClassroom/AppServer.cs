@@ -45,7 +45,7 @@ namespace RainClassroom
         static int CLOSINGWAITTIME_NORMAL = 10000;
         static int CLOSINGWAITTIME_LONG = 60000;
 
-        Dictionary<int, string> _localSendWaitResponses = new Dictionary<int, string>();
+        System.Collections.Concurrent.ConcurrentDictionary<int, string> _localSendWaitResponses = new System.Collections.Concurrent.ConcurrentDictionary<int, string>();
         static int _msgID = 0;
         private Dictionary<Socket, object> sendLockers = new Dictionary<Socket, object>();
 
@@ -263,11 +263,7 @@ namespace RainClassroom
                     timeout -= 100;
                 }
 
-                if (_localSendWaitResponses.ContainsKey(localMsgID))
-                {
-                    ret = _localSendWaitResponses[localMsgID];
-                }
-                else
+                if (!_localSendWaitResponses.TryRemove(localMsgID, out ret))
                 {
                     ret = "";
                 }
@@ -299,7 +295,7 @@ namespace RainClassroom
 
         public static int NewMsgID()
         {
-            return ++_msgID;
+            return Interlocked.Increment(ref _msgID);
         }
         #region Preparing Connection of Addin
         private void ListenClientConnect()
@@ -349,6 +345,7 @@ namespace RainClassroom
                         _clients[endpoint] = clientSocket;
                         _buffers[endpoint] = new byte[Rain.Data.Utils.BUFFERLENGTH];
                         _receivers[endpoint] = receiver;
+                        _lastReceiveTimes[endpoint] = DateTime.UtcNow;
                         Globals.ThisAddIn.ActiveAddin = endpoint;
                     }
 
@@ -436,12 +433,16 @@ namespace RainClassroom
                 {
                     cmdShort = cmd;
                 }
-                if (!sendLockers.ContainsKey(socket) || sendLockers[socket] == null)
+                object locker;
+                lock (sendLockers)
                 {
-                    sendLockers[socket] = new object();
-                }
+                    if (!sendLockers.ContainsKey(socket) || sendLockers[socket] == null)
+                    {
+                        sendLockers[socket] = new object();
+                    }
 
-                object locker = sendLockers[socket];
+                    locker = sendLockers[socket];
+                }
 
                 try
                 {
@@ -456,6 +457,10 @@ namespace RainClassroom
                             while (startIndex != total)
                             {
                                 int bufferlength = chars.Count >= 512 ? 512 : chars.Count;
+                                if (bufferlength < chars.Count && char.IsHighSurrogate(chars[bufferlength - 1]))
+                                {
+                                    bufferlength -= 1;
+                                }
 
                                 List<char> sendChars = chars.Take(bufferlength).ToList();
                                 startIndex += bufferlength;
@@ -532,7 +537,10 @@ namespace RainClassroom
                 }
 
                 string cmdStr = cmd;
-                _lastReceiveTimes[endPoint] = DateTime.UtcNow;
+                lock (_clients)
+                {
+                    _lastReceiveTimes[endPoint] = DateTime.UtcNow;
+                }
 
                 try
                 {
@@ -665,15 +673,22 @@ namespace RainClassroom
 
             if (usingHTTP)
             {
-                RainWebClient wc = new RainWebClient();
-                if (wc.Proxy != null
-                    && !wc.Proxy.IsBypassed(new Uri(url))
-                    && !Config.USEIEPROXY)
+                try
                 {
-                    wc.Proxy = new WebProxy();
-                }
+                    RainWebClient wc = new RainWebClient();
+                    if (wc.Proxy != null
+                        && !wc.Proxy.IsBypassed(new Uri(url))
+                        && !Config.USEIEPROXY)
+                    {
+                        wc.Proxy = new WebProxy();
+                    }
 
-                ret = wc.DownloadString(url);
+                    ret = wc.DownloadString(url);
+                }
+                catch (Exception ex)
+                {
+                    Globals.ThisAddIn.log("Download string failed. " + ex.ToString(), Config.LogLevel.ERROR);
+                }
             }
             else
             {
@@ -725,18 +740,20 @@ namespace RainClassroom
                             {
                                 wc.Proxy = new WebProxy();
                             }
-                            data = wc.DownloadData(url);
+                            byte[] downloaded = wc.DownloadData(url);
 
                             List<byte> convertedData = new List<byte>();
                             convertedData.AddRange(DataTransmission.HeadBytes);
                             convertedData.AddRange(BitConverter.GetBytes(1));
                             convertedData.AddRange(BitConverter.GetBytes(Convert.ToInt32(msgid)));
-                            convertedData.AddRange(data);
+                            convertedData.AddRange(downloaded);
 
                             data = convertedData.ToArray();
                         }
-                        catch
-                        { }
+                        catch (Exception ex)
+                        {
+                            Globals.ThisAddIn.log("Download data failed. " + ex.ToString(), Config.LogLevel.ERROR);
+                        }
                     }
                 }
             }
@@ -751,6 +768,12 @@ namespace RainClassroom
                 };
 
                 data = Globals.ThisAddIn.RainMessager.SendByteMessage(reqObj);
+            }
+
+            if (data == null)
+            {
+                // Nothing came: the add-in still gets its message id, with no data.
+                data = DataTransmission.HeadBytes.Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(Convert.ToInt32(msgid))).ToArray();
             }
 
             string tempFile = Write2File(data);
@@ -996,6 +1019,10 @@ namespace RainClassroom
 
             if (clientSocket != null)
             {
+                lock (sendLockers)
+                {
+                    sendLockers.Remove(clientSocket);
+                }
                 Rain.Data.Utils.AbortThread(clientSocket);
                 try
                 {
@@ -1058,9 +1085,8 @@ namespace RainClassroom
                         int exemsgid = (int)jcmd["exemsgid"];
                         if (exemsgid > 0)
                         {
-                            if (!_localSendWaitResponses.ContainsKey(exemsgid))
+                            if (_localSendWaitResponses.TryAdd(exemsgid, cmd as string))
                             {
-                                _localSendWaitResponses[exemsgid] = cmd as string;
                                 return;
                             }
                         }
@@ -2067,9 +2093,19 @@ namespace RainClassroom
             {
                 try
                 {
-                    System.Drawing.Image avatarImage = new System.Drawing.Bitmap(filepath);
+                    System.Drawing.Image avatarImage;
+                    // A copy, so the add-in's file is not kept locked.
+                    using (System.Drawing.Image loaded = new System.Drawing.Bitmap(filepath))
+                    {
+                        avatarImage = new System.Drawing.Bitmap(loaded);
+                    }
+                    System.Drawing.Image oldImage = Globals.ThisAddIn.ActiveUser.avatarImage;
                     Globals.ThisAddIn.ActiveUser.avatarImage = avatarImage;
                     Globals.ThisAddIn.ActiveUser.avatarLocalPath = filepath;
+                    if (oldImage != null)
+                    {
+                        oldImage.Dispose();
+                    }
 
                     if (broadcast)
                     {

@@ -615,6 +615,9 @@ namespace RainClassroom
                 if (_downloadAvatarThread != null && _downloadAvatarThread.IsAlive)
                 {
                     _downloadAvatarThread.Abort();
+                    // The aborted thread may not have reached its finally yet; its flag must not
+                    // stop the new download.
+                    DownloadingUserAvatar = false;
                 }
                 _downloadAvatarThread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                     {
@@ -626,15 +629,18 @@ namespace RainClassroom
                             using (System.IO.MemoryStream ms = new System.IO.MemoryStream(data))
                             {
                                 // Image.FromStream needs its stream for the whole life of the
-                                // image. Invoke is synchronous, so the image is built while the
-                                // MemoryStream is still open inside the using block.
+                                // image, so a copy that needs none is kept. Invoke is synchronous,
+                                // so the copy is made while the MemoryStream is still open.
                                 this.Dispatcher.Invoke(new Action(() =>
                                 {
                                     try
                                     {
                                         if (user.UserID == ActiveUser.UserID)
                                         {
-                                            ActiveUser.avatarImage = System.Drawing.Image.FromStream(ms);
+                                            using (System.Drawing.Image image = System.Drawing.Image.FromStream(ms))
+                                            {
+                                                ActiveUser.avatarImage = new System.Drawing.Bitmap(image);
+                                            }
                                             TryResetAvatar();
                                         }
                                     }
@@ -646,7 +652,13 @@ namespace RainClassroom
                             return;
                         }
                         catch { }
-                        finally { DownloadingUserAvatar = false; }
+                        finally
+                        {
+                            if (System.Threading.Thread.CurrentThread == _downloadAvatarThread)
+                            {
+                                DownloadingUserAvatar = false;
+                            }
+                        }
                     }));
                 _downloadAvatarThread.Start();
             }
@@ -665,10 +677,7 @@ namespace RainClassroom
                 ret = ActiveUser.avatarLocalPath;
                 if (string.IsNullOrEmpty(ret) || !System.IO.File.Exists(ret))
                 {
-                    // GetTempFileName creates an empty .tmp file. ChangeExtension only builds a
-                    // new name with a .png extension, so the image is saved to a different file
-                    // next to that one.
-                    ret = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), ".png");
+                    ret = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".png");
                     ActiveUser.avatarImage.Save(ret);
                     if (System.IO.File.Exists(ret))
                     {
