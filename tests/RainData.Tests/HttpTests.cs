@@ -155,6 +155,24 @@ namespace RainData.Tests
             }
         }
 
+        /// <summary>Without the public address the info file cannot be built: the earlier one stays and false comes back.</summary>
+        [Fact]
+        public void SystemInfoFileIsKeptWhenItCannotBeRebuilt()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "<NetworkInformation />");
+            using (new NetScope(LocalServer.FreePort()))
+            try
+            {
+                Assert.False(NetworkInformationClass.CreateSystemInfoXmlFile(file));
+                Assert.Equal("<NetworkInformation />", System.IO.File.ReadAllText(file));
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
         /// <summary>A screenshot or board page goes to the storage service with the user's token; its URL comes back.</summary>
         [Fact]
         public void UploadImagePostsTheFileWithTheTokenAndGivesItsUrl()

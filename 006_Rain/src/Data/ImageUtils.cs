@@ -39,8 +39,10 @@ namespace Rain.Data
                     {
                         bitmap.Save(ms, ImageFormat.Png);
 
+                        // The frame may still read from its source after this returns, so it gets
+                        // its own copy of the bytes rather than the stream disposed here.
                         ImageSourceConverter converter = new ImageSourceConverter();
-                        return (ImageSource)converter.ConvertFrom(ms);
+                        return (ImageSource)converter.ConvertFrom(ms.ToArray());
                     }
                 }
             }catch(Exception e)
@@ -89,13 +91,15 @@ namespace Rain.Data
                 BitmapEncoder enc = new PngBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(rtb as BitmapSource));
                 enc.Save(ms);
-                Bitmap b = new Bitmap(ms);
-                // Pixels of exactly ARGB(1,255,255,255) become transparent; other near-white
-                // pixels are left as they are.
-                b.MakeTransparent(System.Drawing.Color.FromArgb(1, 255, 255, 255));
-                // Copying detaches the result from the stream, which is disposed when the using
-                // block ends.
-                return new Bitmap(b);
+                using (Bitmap b = new Bitmap(ms))
+                {
+                    // Pixels of exactly ARGB(1,255,255,255) become transparent; other near-white
+                    // pixels are left as they are.
+                    b.MakeTransparent(System.Drawing.Color.FromArgb(1, 255, 255, 255));
+                    // Copying detaches the result from the stream and from b, which are disposed
+                    // when the using blocks end.
+                    return new Bitmap(b);
+                }
             }
         }
         public static System.Drawing.Bitmap RTB2Bitmap2(RenderTargetBitmap rtb)
@@ -105,7 +109,10 @@ namespace Rain.Data
                 BitmapEncoder enc = new PngBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(rtb as BitmapSource));
                 enc.Save(ms);
-                return new Bitmap(new Bitmap(ms));
+                using (Bitmap b = new Bitmap(ms))
+                {
+                    return new Bitmap(b);
+                }
             }
         }
         /// <summary>
@@ -114,9 +121,10 @@ namespace Rain.Data
         /// </summary>
         public static Bitmap DrawImageS(Bitmap sourceImage, int targetWidth, int targetHeight)
         {
+            Bitmap bmpout = null;
             try
             {
-                Bitmap bmpout = new Bitmap(targetWidth, targetHeight);
+                bmpout = new Bitmap(targetWidth, targetHeight);
                 //创建画板
                 Graphics g = Graphics.FromImage(bmpout);
                 //背景为白色
@@ -159,6 +167,7 @@ namespace Rain.Data
                 }
 
                 g.DrawImage(sourceImage, (targetWidth - width) / 2, (targetHeight - height) / 2, width, height);
+                g.Dispose();
                 // Disposes the caller's source on success, so the caller must not use it
                 // afterward.
                 sourceImage.Dispose();
@@ -167,6 +176,7 @@ namespace Rain.Data
             }
             catch (System.Exception ex)
             {
+                if (bmpout != null) bmpout.Dispose();
             }
             return null;
         }

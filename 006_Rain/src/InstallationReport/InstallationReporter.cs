@@ -207,6 +207,12 @@ namespace Rain.InstallationReport
                 sb.Append("WPP|");
             }
 
+            foreach (RegistryKey key in new[] { ppt2007X86, ppt2010X86, ppt2013X86, ppt2016X86, ppt2018X86, ppt2019X86,
+                ppt2007X64, ppt2010X64, ppt2013X64, ppt2016X64, ppt2018X64, ppt2019X64, wps })
+            {
+                if (key != null) key.Close();
+            }
+
             // Removes the trailing separator left by the last appended entry.
             return sb.ToString().TrimEnd('|');
         }
@@ -287,6 +293,7 @@ namespace Rain.InstallationReport
                         if (ex is WebException && (ex as WebException).Response is HttpWebResponse)
                         {
                             code = ((ex as WebException).Response as HttpWebResponse).StatusCode;
+                            (ex as WebException).Response.Close();
                         }
                     }
                     catch { }
@@ -334,7 +341,7 @@ namespace Rain.InstallationReport
         }
         /// <summary>
         /// Returns the first dotted four-part address found in the page, or an empty string on any
-        /// failure; the first part must have two or three digits.
+        /// failure.
         /// </summary>
         private static string GetIP()
         {
@@ -348,7 +355,7 @@ namespace Rain.InstallationReport
                     Byte[] pageData = wc.DownloadData("http://pv.sohu.com/cityjson?ie=utf-8");
                     string js = Encoding.UTF8.GetString(pageData);//utf8编码
                     wc.Dispose();
-                    add = Regex.Match(js, @"\d{2,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}").Value;
+                    add = Regex.Match(js, @"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}").Value;
                     return add;
 
                 }

@@ -61,16 +61,19 @@ namespace Rain.InstallationReport
              // The address is taken as the text between the first '[' and the first ']' with
              // spaces removed; if either is missing Substring throws and the exception reaches the
              // caller.
-             System.IO.Stream stream = System.Net.WebRequest.Create(new Uri("http://iframe.ip138.com/ic.asp")).GetResponse().GetResponseStream();
-             StreamReader sr = new StreamReader(stream, Encoding.Default);
-             string result = sr.ReadToEnd();
-             int left = result.IndexOf("[") + 1;
-             int right = result.IndexOf("]");
-             string IP = result.Substring(left, right - left).Replace(" ", "");
-             sr.Close();
-             stream.Close();
+             using (WebResponse response = System.Net.WebRequest.Create(new Uri("http://iframe.ip138.com/ic.asp")).GetResponse())
+             {
+                 System.IO.Stream stream = response.GetResponseStream();
+                 StreamReader sr = new StreamReader(stream, Encoding.Default);
+                 string result = sr.ReadToEnd();
+                 int left = result.IndexOf("[") + 1;
+                 int right = result.IndexOf("]");
+                 string IP = result.Substring(left, right - left).Replace(" ", "");
+                 sr.Close();
+                 stream.Close();
 
-             return IP;
+                 return IP;
+             }
          }
          #endregion
 
@@ -80,18 +83,26 @@ namespace Rain.InstallationReport
          /// 创建状态信息存储XML文件  如果已经存在就覆盖
          /// </summary>
          /// <param name="_FileNamePath">完整路径及指定名称， 例如"D:/SystemInfo.xml"</param>
-         static public void CreateSystemInfoXmlFile(string _FileNamePath)
+         /// <returns>false when the new document could not be built or saved</returns>
+         static public bool CreateSystemInfoXmlFile(string _FileNamePath)
          {
              
-             // An existing file is deleted first so the new document replaces it entirely.
+             // An existing file is deleted first so the new document replaces it entirely; when
+             // the new one cannot be built or saved, the earlier file is written back.
              if (File.Exists(_FileNamePath))
              {
+                 byte[] oldFile = File.ReadAllBytes(_FileNamePath);
                  File.Delete(_FileNamePath);
-                 CreateSystemInfoXmlFileWithoutConsiderFileExist(_FileNamePath);
+                 if (CreateSystemInfoXmlFileWithoutConsiderFileExist(_FileNamePath))
+                 {
+                     return true;
+                 }
+                 File.WriteAllBytes(_FileNamePath, oldFile);
+                 return false;
              }
              else
              {
-                 CreateSystemInfoXmlFileWithoutConsiderFileExist(_FileNamePath);
+                 return CreateSystemInfoXmlFileWithoutConsiderFileExist(_FileNamePath);
              }
          }
 
@@ -151,6 +162,7 @@ namespace Rain.InstallationReport
         private static void JudgeActiveAdapter()
         {
             adapters = NetworkInterface.GetAllNetworkInterfaces();
+            activeAdapter = null;
             foreach (NetworkInterface adapter in adapters)
             {
                 if ((adapter.OperationalStatus == OperationalStatus.Up) && (adapter.Speed > 0))

@@ -112,10 +112,9 @@ namespace RainData
                     Byte[] pageData = client.DownloadData("http://pv.sohu.com/cityjson?ie=utf-8");
                     string pageHtml = UTF8Encoding.UTF8.GetString(pageData);
                     client.Dispose();
-                    // The first group requires two or three digits, so an address whose first
-                    // octet has a single digit is never matched. With no match, Value is an empty
-                    // string.
-                    System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(pageHtml, @"\d{2,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}");
+                    // The first dotted four-part address in the page is taken. With no match,
+                    // Value is an empty string.
+                    System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(pageHtml, @"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}");
                     return match.Value;
                 }
                 catch
@@ -143,8 +142,7 @@ namespace RainData
             }
 
             /// <summary>
-            /// Each read rescans all adapters, but activeAdapter is only assigned when a match is
-            /// found, so a previously found adapter is still returned when none qualifies now.
+            /// Each read rescans all adapters, so null is returned when none qualifies now.
             /// </summary>
             public static System.Net.NetworkInformation.NetworkInterface ActiveAdapter
             {
@@ -172,34 +170,43 @@ namespace RainData
             {
                     // This method has no try/catch: a network failure propagates to the caller,
                     // and a response without "[" and "]" makes Substring throw.
-                    System.IO.Stream s = System.Net.WebRequest.Create(new System.Uri("http://iframe.ip138.com/ic.asp")).GetResponse().GetResponseStream();
-                    System.IO.StreamReader sr = new System.IO.StreamReader(s, System.Text.Encoding.Default);
-                    string all = sr.ReadToEnd(); //读取网站的数据
+                    using (System.Net.WebResponse response = System.Net.WebRequest.Create(new System.Uri("http://iframe.ip138.com/ic.asp")).GetResponse())
+                    {
+                        System.IO.Stream s = response.GetResponseStream();
+                        System.IO.StreamReader sr = new System.IO.StreamReader(s, System.Text.Encoding.Default);
+                        string all = sr.ReadToEnd(); //读取网站的数据
 
-                    // IndexOf returns -1 when "[" is absent, so start becomes 0 and the text is
-                    // read from the beginning.
-                    int start = all.IndexOf("[") + 1;
-                    int end = all.IndexOf("]");
-                    string ip = all.Substring(start, end- start).Replace(" ", "");
-                    sr.Close();
-                    s.Close();
-                    return ip;
+                        // IndexOf returns -1 when "[" is absent, so start becomes 0 and the text is
+                        // read from the beginning.
+                        int start = all.IndexOf("[") + 1;
+                        int end = all.IndexOf("]");
+                        string ip = all.Substring(start, end- start).Replace(" ", "");
+                        sr.Close();
+                        s.Close();
+                        return ip;
+                    }
             }
 
             /// <summary>
-            /// Deleting first means a failed write leaves no file rather than the previous one,
-            /// because the creation step returns false instead of throwing.
+            /// The existing file is deleted first and written back when the creation step fails;
+            /// false is returned then.
             /// </summary>
-            public static void CreateSystemInfoXmlFile(string _FileNamePath)
+            public static bool CreateSystemInfoXmlFile(string _FileNamePath)
             {
                 if (System.IO.File.Exists(_FileNamePath))
                 {
+                    byte[] oldFile = System.IO.File.ReadAllBytes(_FileNamePath);
                     System.IO.File.Delete(_FileNamePath);
-                    CreateSystemInfoXmlFileWithoutConsiderFileExist(_FileNamePath);
+                    if (CreateSystemInfoXmlFileWithoutConsiderFileExist(_FileNamePath))
+                    {
+                        return true;
+                    }
+                    System.IO.File.WriteAllBytes(_FileNamePath, oldFile);
+                    return false;
                 }
                 else
                 {
-                    CreateSystemInfoXmlFileWithoutConsiderFileExist(_FileNamePath);
+                    return CreateSystemInfoXmlFileWithoutConsiderFileExist(_FileNamePath);
                 }
             }
 
@@ -256,6 +263,7 @@ namespace RainData
             {
 
                 adapters = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
+                activeAdapter = null;
                 foreach (var _adpter in adapters)
                 {
                     // 这个if语句来判定当前适配器是不是一个联连接到internet的有用的网络适配器。

@@ -77,8 +77,10 @@ namespace RainData.IPC
 
         private void connectSelf()
         {
-            NamedPipeServerStream nps = new NamedPipeServerStream(RainServerPipe.PIPENAME);
-            nps.WaitForConnection();
+            using (NamedPipeServerStream nps = new NamedPipeServerStream(RainServerPipe.PIPENAME))
+            {
+                nps.WaitForConnection();
+            }
         }
 
         public void Connect()
