@@ -601,8 +601,12 @@ namespace Rain
             try
             {
                 Regex reg = new Regex("\"[\\S]*RainClassroom_[1-9]+.\\d+.\\d+.\\d+.exe[\\S]*\"");
-                StreamReader streamReader = new StreamReader(WebRequest.Create(url).GetResponse().GetResponseStream(), Encoding.UTF8);
-                string value = streamReader.ReadToEnd();
+                string value;
+                using (WebResponse webResponse = WebRequest.Create(url).GetResponse())
+                using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8))
+                {
+                    value = streamReader.ReadToEnd();
+                }
                 result = reg.Match(value).Value.TrimStart(new char[] {
                 '"'
             }).TrimEnd(new char[] {

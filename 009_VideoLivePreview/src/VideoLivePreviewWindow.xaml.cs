@@ -10,14 +10,9 @@ namespace VideoLivePreview
 	{
 		public VideoLivePreviewWindow()
 		{
-            var source = System.Windows.PresentationSource.FromVisual(this);
-            double dpiX = 96, dpiY = 96;
-            
-            if (source is not null)
-            {
-                dpiX *= source.CompositionTarget.TransformToDevice.M11;
-                dpiY *= source.CompositionTarget.TransformToDevice.M22;
-            }
+            // No presentation source exists yet; GetDpi gives the DPI the window will be drawn at.
+            var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+            double dpiX = dpi.PixelsPerInchX, dpiY = dpi.PixelsPerInchY;
 			InitializeComponent();
 			// Adds the folder in the first argument to PATH so native libraries loaded by name are
 			// found there. Arguments: folder, stream URL, then an integer, nonzero meaning

@@ -65,6 +65,19 @@ namespace RainLive.Tests
         }
 
         [Fact]
+        public void AgoraDeviceVolumeChangesReachTheEvent()
+        {
+            var context = new RainAgoraRtcEngineContext("app", IntPtr.Zero, AreaCode.Global);
+            using (new RainAgoraRtcEngine(context))
+            {
+                string changed = null;
+                context.OnAudioDeviceVolumeChanged += (type, volume, muted) => changed = type + ":" + volume + ":" + muted;
+                Fire(context.Instance, "OnAudioDeviceVolumeChanged", 1, 128, true);
+                Assert.Equal("AUDIO_RECORDING_DEVICE:128:True", changed);
+            }
+        }
+
+        [Fact]
         public void TencentLiveJoinsMutesAndKeepsAudibleSpeakers()
         {
             var callback = new RainTencentRtcCloudCallback();

@@ -107,6 +107,7 @@ namespace Rain.Live.Agora {
                 AddEventHandler(CurReflectedType, "OnRemoteAudioStateChanged", _instance, this, "DoRemoteAudioStateChanged");
                 AddEventHandler(CurReflectedType, "OnRemoteVideoStateChanged", _instance, this, "DoRemoteVideoStateChanged");
                 AddEventHandler(CurReflectedType, "OnActiveSpeaker", _instance, this, "DoActiveSpeaker");
+                AddEventHandler(CurReflectedType, "OnAudioDeviceVolumeChanged", _instance, this, "DoAudioDeviceVolumeChanged");
             }
         }
 
@@ -146,6 +147,7 @@ namespace Rain.Live.Agora {
             ClearEventHandler(RType, "OnRemoteAudioStateChanged", this);
             ClearEventHandler(RType, "OnRemoteVideoStateChanged", this);
             ClearEventHandler(RType, "OnActiveSpeaker", this);
+            ClearEventHandler(RType, "OnAudioDeviceVolumeChanged", this);
         }
 
         private static void AddEventHandler(Type targetType, string targetEventName, object targetInstance, object sourceInstance, string sourceMethodName) {

@@ -106,5 +106,6 @@ namespace Rain.Agora
         public event Action<uint, int, int, int> OnRemoteAudioStateChanged;
         public event Action<uint, int, int, int> OnRemoteVideoStateChanged;
         public event Action<uint> OnActiveSpeaker;
+        public event Action<int, int, bool> OnAudioDeviceVolumeChanged;
     }
 }
