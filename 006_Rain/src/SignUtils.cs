@@ -34,6 +34,8 @@ namespace Rain
                 {
                     var certificate = X509Certificate.CreateFromSignedFile(filePath);
                     var x509Certificate2 = new X509Certificate2(certificate.GetRawCertData());
+                    var chain = new X509Chain();
+                    chain.ChainPolicy.ApplicationPolicy.Add(new Oid("1.3.6.1.5.5.7.3.3"));
 
                     fs = File.Open(filePath, FileMode.Open);
 
@@ -41,7 +43,7 @@ namespace Rain
                     fs.Seek(0, SeekOrigin.Current);
                     fs.Read(bytes, 0, bytes.Length);
 
-                    passed = Verify(
+                    passed = chain.Build(x509Certificate2) && Verify(
                     x509Certificate2.PublicKey.Key.ToXmlString(false),
                     Encoding.UTF8.GetBytes(ComputeHash(bytes)),
                     Convert.FromBase64String(md5));
@@ -520,11 +522,13 @@ namespace Rain
             {
                 Regex reg = new Regex("\"[\\S]*RainClassroom_[1-9]+.\\d+.\\d+.\\d+.exe[\\S]*\"");
                 HttpWebRequest webrequest = WebRequest.Create(url) as HttpWebRequest;
-                HttpWebResponse httpWebResponse = webrequest.GetResponse() as HttpWebResponse;
-                StreamReader sr = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8);
-                string source = sr.ReadToEnd();
-                var match = reg.Match(source);
-                exeName = match.Value.TrimStart('"').TrimEnd('"');
+                using (HttpWebResponse httpWebResponse = webrequest.GetResponse() as HttpWebResponse)
+                using (StreamReader sr = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8))
+                {
+                    string source = sr.ReadToEnd();
+                    var match = reg.Match(source);
+                    exeName = match.Value.TrimStart('"').TrimEnd('"');
+                }
             }
             catch { }
 

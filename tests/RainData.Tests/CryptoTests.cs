@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Rain;
 using Xunit;
@@ -78,24 +79,26 @@ namespace RainData.Tests
         }
 
         /// <summary>
-        /// A signed file whose MD5 signature (made with the certificate's key) matches.
+        /// A file signed with a self-made certificate fails the trust check even though its MD5
+        /// signature, made with that certificate's key, matches; it is emptied for the re-download.
         /// </summary>
         [Fact]
-        public void CheckPassesASignedFileWithItsSignature()
+        public void CheckRejectsAFileSignedWithAnUntrustedCertificate()
         {
             const string signature = "ZY50IKpbCghhDk7T0nq7poRImXGSvipMEOBS5/TxKbvF0Yjf2r1YuT+7OImVwsZZQxdNyxl3TPDioARnwVikgk7NeCN6E560b68N33PclBicnOSanbZQ3mDxhifBJVcTzHpCTf7cgG00rXkxciyqRWpLmbUNn+1W7lHctqOJYJc=";
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".exe");
             using (Stream res = typeof(CryptoTests).Assembly.GetManifestResourceStream("signed.exe"))
             using (FileStream copy = File.Create(file))
                 res.CopyTo(copy);
-            long length = new FileInfo(file).Length;
             FileStream fs = null;
             bool hasError = false;
             try
             {
-                Assert.True(SignUtils.Check(file, signature, ref fs, ref hasError));
+                string key = new X509Certificate2(X509Certificate.CreateFromSignedFile(file).GetRawCertData()).PublicKey.Key.ToXmlString(false);
+                Assert.True(SignUtils.Verify(key, Encoding.UTF8.GetBytes(SignUtils.ComputeHash(File.ReadAllBytes(file))), Convert.FromBase64String(signature)));
+                Assert.False(SignUtils.Check(file, signature, ref fs, ref hasError));
                 Assert.False(hasError);
-                Assert.Equal(length, new FileInfo(file).Length);
+                Assert.Equal(0, new FileInfo(file).Length);
             }
             finally
             {

@@ -38,6 +38,15 @@ namespace RainData.Tests
             Assert.Equal("{\"Default\":\"1.5\",\"Zero\":\"100\",\"Two\":\"3.14\",\"Five\":\"2\"}", JsonConvert.SerializeObject(new Doubles()));
         }
 
+        [Fact]
+        public void DoubleConvertersReadBackTheirStringsAndNumbers()
+        {
+            Doubles read = JsonConvert.DeserializeObject<Doubles>("{\"Default\":\"2.25\",\"Zero\":7,\"Two\":\"3.14\"}");
+            Assert.Equal(2.25, read.Default);
+            Assert.Equal(7, read.Zero);
+            Assert.Equal(3.14, read.Two);
+        }
+
         /// <summary>The smallest concrete problem: scoring lives in RainProblem itself.</summary>
         private class Problem : RainProblem
         {

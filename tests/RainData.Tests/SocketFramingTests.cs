@@ -1,5 +1,7 @@
 using System;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -54,6 +56,37 @@ namespace RainData.Tests
                 pair.Send("{\r\n  \"a\": 1\r\n}{\"b\":2}");
                 Assert.Equal("{\"a\":1}", Receive(pair.Server));
                 Assert.Equal("{\"b\":2}", Receive(pair.Server));
+            }
+        }
+
+        /// <summary>A character whose UTF-8 bytes arrive in two reads comes out whole.</summary>
+        [Fact]
+        public void CharacterSplitBetweenReadsIsKept()
+        {
+            using (var pair = new SocketPair())
+            {
+                byte[] b = Encoding.UTF8.GetBytes("{\"e\":\"课堂\"}");
+                pair.Client.GetStream().Write(b, 0, 7); // ends after the first byte of 课
+                Thread.Sleep(100);
+                Assert.True(string.IsNullOrEmpty(Receive(pair.Server)));
+                pair.Client.GetStream().Write(b, 7, b.Length - 7);
+                Thread.Sleep(100);
+                Assert.Equal("{\"e\":\"课堂\"}", Receive(pair.Server));
+            }
+        }
+
+        /// <summary>
+        /// The peer closing ends the wait with an empty result and a socket no longer connected,
+        /// which is how AppServer and PotServer tell a closed connection.
+        /// </summary>
+        [Fact]
+        public void PeerCloseEndsTheWait()
+        {
+            using (var pair = new SocketPair())
+            {
+                pair.Client.Close();
+                Assert.True(string.IsNullOrEmpty(Receive(pair.Server)));
+                Assert.False(pair.Server.Connected);
             }
         }
     }

@@ -173,7 +173,7 @@ namespace Rain.Conf
                 {
                     strIndexes = RegistryHelpers.GetRegistryValue_HKLM("Software\\RainClassroom", "ConfigIndexes", RegistryValueKind.String);
                     if (log_handle != null)
-                        log_handle("Get ConfigIndexes from reg-LM: " + strIndexes, Definations.LogLevel.ERROR);
+                        log_handle("Get ConfigIndexes from reg-LM: " + strIndexes, Definations.LogLevel.DEBUG);
 
                     if (!string.IsNullOrEmpty(strIndexes))
                     {

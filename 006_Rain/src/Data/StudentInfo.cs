@@ -85,6 +85,7 @@ namespace Rain.Data
             {
                 _avatarImage = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(AvatarImageDN)));
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(AvatarImage)));
             }
         }
         /// <summary>

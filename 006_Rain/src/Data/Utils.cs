@@ -199,6 +199,7 @@ namespace Rain.Data
         static Dictionary<System.Net.Sockets.Socket, StringBuilder> _BufferHash = new Dictionary<System.Net.Sockets.Socket, StringBuilder>();
         static Dictionary<System.Net.Sockets.Socket, List<string>> _DataHash = new Dictionary<System.Net.Sockets.Socket, List<string>>();
         static Dictionary<System.Net.Sockets.Socket, Thread> _ThreadHash = new Dictionary<System.Net.Sockets.Socket, Thread>();
+        static Dictionary<System.Net.Sockets.Socket, Decoder> _DecoderHash = new Dictionary<System.Net.Sockets.Socket, Decoder>();
         /// <summary>
         /// 接收整个Json数据
         /// </summary>
@@ -319,6 +320,9 @@ namespace Rain.Data
             System.Net.Sockets.NetworkStream tcpStream = new System.Net.Sockets.NetworkStream(clientSocket);
             while (clientSocket.Connected && !tcpStream.DataAvailable)
             {
+                // Readable with nothing to read means the peer has closed: drop the socket too.
+                if (clientSocket.Poll(0, System.Net.Sockets.SelectMode.SelectRead) && clientSocket.Available == 0)
+                    clientSocket.Disconnect(false);
                 System.Threading.Thread.Sleep(100);
             }
 
@@ -332,9 +336,12 @@ namespace Rain.Data
                     lsResult.AddRange(bBuf.Take(nbytes));
                 bBuf = new byte[1024];
             }
-            // Decodes the chunk on its own; a multibyte UTF-8 character split across reads comes
-            // out garbled.
-            sbBuffer.Append(Encoding.UTF8.GetString(lsResult.ToArray()));
+            // The socket's decoder keeps the bytes of a multibyte UTF-8 character split across reads
+            // until the rest arrives.
+            if (!_DecoderHash.ContainsKey(clientSocket))
+                _DecoderHash[clientSocket] = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(lsResult.Count)];
+            sbBuffer.Append(chars, 0, _DecoderHash[clientSocket].GetChars(lsResult.ToArray(), 0, lsResult.Count, chars, 0));
         }
 
         /// <summary>

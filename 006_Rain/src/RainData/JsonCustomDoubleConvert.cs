@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
+using System.Globalization;
 
 namespace RainData
 {
@@ -42,6 +43,14 @@ namespace RainData
         }
 
         /// <summary>
+        /// Reads the written string, or a plain number, back as a double.
+        /// </summary>
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            return reader.Value == null ? null : (object)Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// The number is written as a JSON string, not a JSON number, so readers receive text such
         /// as "1.5".
         /// </summary>
@@ -54,7 +63,7 @@ namespace RainData
             }
 
             //格式化数据
-            string output = ((double)value).ToString("F" + Digits.ToString());
+            string output = ((double)value).ToString("F" + Digits.ToString(), CultureInfo.InvariantCulture);
             // Trailing zeros are trimmed only when there is a decimal point, so "100" from F0
             // keeps its zeros. With Digits 3, 1.500 becomes "1.5" and 2.000 becomes "2".
             if (output.IndexOf('.') >= 0)
