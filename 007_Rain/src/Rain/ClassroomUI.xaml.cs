@@ -219,10 +219,11 @@ namespace Rain
                     // the number of posts added. With 10 posts and index 3, a refresh to 12 posts
                     // selects index 5. The result is never past the end, because the old index was
                     // below the old count.
-                    postList.SelectedIndex = selectedindex + postList.Items.Count - itemscount;
+                    postList.SelectedIndex = Math.Max(selectedindex + postList.Items.Count - itemscount, 0);
                 }
-                // If the list shrank, the shifted index can go negative and is clamped to 0. With
-                // index 3, 10 posts before and 5 after, 3 + 5 - 10 = -2, so 0 is selected.
+                // If the list shrank, the shifted index can go negative and is clamped to 0 before
+                // it is set. With index 3, 10 posts before and 5 after, 3 + 5 - 10 = -2, so 0 is
+                // selected.
                 postList.SelectedIndex = postList.SelectedIndex > 0 ? postList.SelectedIndex : 0;
                 postList.ScrollIntoView(postList.Items[postList.SelectedIndex]);
             }

@@ -474,13 +474,14 @@ namespace Rain
 		}
 
 		/// <summary>
-		/// From one hour up, seconds round the minutes: 1h14m40s gives "1"+unit_hh+"15"+unit_mm.
+		/// From one hour up, seconds round the minutes: 1h14m40s gives "1"+unit_hh+"15"+unit_mm,
+		/// and 1h59m30s carries into "2"+unit_hh+"0"+unit_mm. Whole days count as 24 hours.
 		/// Below an hour there is no rounding or padding: 4m9s gives "4"+unit_mm+"9"+unit_ss.
 		/// </summary>
 		private string GetFormatDuration(TimeSpan delta)
 		{
 			string str = "";
-			bool flag = delta.Hours > 0;
+			bool flag = (int)delta.TotalHours > 0;
 			if (flag)
 			{
 				int totalMinute = delta.Minutes;
@@ -491,9 +492,9 @@ namespace Rain
 				}
 				str = string.Format("{0}{1}{2}{3}", new object[]
 				{
-					delta.Hours,
+					(int)delta.TotalHours + totalMinute / 60,
 					LHO.GetMsgLableValue("unit_hh", true),
-					totalMinute,
+					totalMinute % 60,
 					LHO.GetMsgLableValue("unit_mm", true)
 				});
 			}
@@ -511,15 +512,15 @@ namespace Rain
 		}
 
 		/// <summary>
-		/// 1h2m3s gives "01:02:03"; 5m7s gives "05:07".
+		/// 1h2m3s gives "01:02:03"; 5m7s gives "05:07"; 1d2h3m4s gives "26:03:04".
 		/// </summary>
 		private string GetFormatTimeString(TimeSpan delta)
 		{
 			string str = "";
-			bool flag = delta.Hours > 0;
+			bool flag = (int)delta.TotalHours > 0;
 			if (flag)
 			{
-				str = string.Format("{0:D2}:{1:D2}:{2:D2}", delta.Hours, delta.Minutes, delta.Seconds);
+				str = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)delta.TotalHours, delta.Minutes, delta.Seconds);
 			}
 			else
 			{

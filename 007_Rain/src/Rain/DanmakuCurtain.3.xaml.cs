@@ -638,7 +638,8 @@ namespace Rain
         }
 
         /// <summary>
-        /// With no selection (-1), nothing is selected and the list only scrolls to its first item.
+        /// With no selection (-1), nothing is selected and the list only scrolls to its first item;
+        /// an empty list is left as it is.
         /// </summary>
         private void Previous_Click(object sender, RoutedEventArgs e)
         {
@@ -652,7 +653,7 @@ namespace Rain
                 ListBox list = CurList as ListBox;
                 list.ScrollIntoView(list.Items[list.SelectedIndex]);
             }
-            else if (CurList != null)
+            else if (CurList != null && CurList.Items.Count > 0)
             {
                 ListBox list = CurList as ListBox;
                 list.ScrollIntoView(list.Items[0]);

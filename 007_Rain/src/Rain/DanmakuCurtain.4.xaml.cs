@@ -103,14 +103,15 @@ namespace Rain{
                 // Image_MouseMove measures against.
                 Grid grid = ((sender as Image).Parent) as Grid;
                 startPoint = e.GetPosition(grid);
-                
+                // The capture makes the release reach Image_MouseUp even outside the picture.
+                (sender as Image).CaptureMouse();
             }
         }
 
         private void Image_MouseMove(object sender, MouseEventArgs e) {
 
             // startPoint is cleared on left button up, so a drag runs only between a left press
-            // and its release on the picture.
+            // on the picture and its release.
             if (e.LeftButton == MouseButtonState.Pressed && (startPoint != null)) {
                 Image image = sender as Image;
                 Grid grid = (image.Parent) as Grid;
@@ -206,6 +207,7 @@ namespace Rain{
         private void Image_MouseUp(object sender, MouseButtonEventArgs e) {
             if (e.ChangedButton == MouseButton.Left) {
                 startPoint = null;
+                (sender as Image).ReleaseMouseCapture();
             }
         }
 

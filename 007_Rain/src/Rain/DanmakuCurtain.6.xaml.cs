@@ -447,8 +447,7 @@ namespace Rain
         #region Render & WS Method
         /// <summary>
         /// Saves the board keyed by the canvas Tag as a JPEG in a temporary directory, then uploads
-        /// and shares it on a separate thread. Every exception is swallowed here, so a failed save
-        /// gives no toast and no log entry beyond the CacheToImage log.
+        /// and shares it on a separate thread. A failed save gives no toast; it is only logged.
         /// </summary>
         private void SaveAndSendPage(InkCanvas inkCanvas, bool showToast)
         {
@@ -491,11 +490,12 @@ namespace Rain
                         paddedBitmap.SetResolution(
                             curBitmap.HorizontalResolution, curBitmap.VerticalResolution);
                         using (var graph = System.Drawing.Graphics.FromImage(paddedBitmap))
-                        {
-                            graph.FillRectangle(new SolidBrush(
+                        using (var brush = new SolidBrush(
                                 System.Drawing.Color.FromArgb(
                                 eraseColor.A, eraseColor.R, 
-                                eraseColor.G, eraseColor.B)), rect);
+                                eraseColor.G, eraseColor.B)))
+                        {
+                            graph.FillRectangle(brush, rect);
                             graph.DrawImage(curBitmap, rect);
                         }
 
@@ -503,6 +503,7 @@ namespace Rain
                         var fileName = Guid.NewGuid().ToString() + ".jpg";
                         string fileSavePath = System.IO.Path.Combine(dir, fileName);
                         paddedBitmap.Save(fileSavePath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        paddedBitmap.Dispose();
                         // The upload runs off the UI thread. SendInkBoard, including its ShowToast
                         // call, therefore runs on this background thread too. An empty or null URL
                         // means the upload failed, and nothing is shared.
@@ -519,8 +520,11 @@ namespace Rain
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Globals.ThisAddIn.log(
+                    "SaveAndSendPage Failed. " + ex,
+                    Conf.Config.LogLevel.Error);
             }
         }
 

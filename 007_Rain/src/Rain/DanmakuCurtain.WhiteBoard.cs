@@ -358,11 +358,14 @@ namespace Rain
                 {
                     Globals.ThisAddIn.log("CacheToImage for WhiteBoard", Config.LogLevel.Debug);
                     // The canvas is rendered at 96 DPI using its actual pixel size, then merged
-                    // over the existing page bitmap, so earlier ink is kept.
+                    // over the existing page bitmap, so earlier ink is kept. The merge makes a new
+                    // bitmap, so the rendered one and the page's old one are released.
                     RenderTargetBitmap rt = new RenderTargetBitmap((int)inkCanvas.ActualWidth, (int)inkCanvas.ActualHeight, 96d, 96d, PixelFormats.Default);
                     rt.Render(inkCanvas);
                     var bmp = ImageUtils.RTB2Bitmap(rt);
+                    var oldBitmap = curBitmap;
                     curBitmap = ImageUtils.MergeBitmaps(curBitmap, bmp);
+                    bmp.Dispose();
                     boardImage.Source = ImageUtils.BitmapToImageSource(curBitmap);
                     inkCanvas.Strokes.Clear();
 
@@ -375,6 +378,7 @@ namespace Rain
                     {
                         bitmapDict[boardid] = curBitmap;
                     }
+                    oldBitmap.Dispose();
 
                     // Once the last page in the dictionary has cached ink, a new page may be
                     // created. NewWhitePage checks this flag.
@@ -604,9 +608,9 @@ namespace Rain
                 dattri.Height = 1;
                 dattri.Color = penColor;
 
-                // The width test reads the last point of the frame but the width is taken from the
-                // first, so a frame whose last point has zero width keeps the 1-pixel default.
-                if (tdp.frames[id].Length != 0 && tdp.frames[id][tdp.frames[id].Length - 1].pt.w > 0)
+                // The width is taken from the first point of the frame; a frame whose first point
+                // has zero width keeps the 1-pixel default.
+                if (tdp.frames[id].Length != 0 && tdp.frames[id][0].pt.w > 0)
                 {
                     dattri.Width = tdp.frames[id][0].pt.w * scaleRatio;
                     dattri.Height = tdp.frames[id][0].pt.h * scaleRatio;

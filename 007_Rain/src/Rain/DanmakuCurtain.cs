@@ -451,7 +451,8 @@ namespace Rain
                 {
                     try
                     {
-                        if (postRet.OK)
+                        // A failed post leaves postRet null and counts as not sent.
+                        if (postRet != null && postRet.OK)
                         {
                             try
                             {

@@ -552,8 +552,19 @@ namespace RainClassroom.Pot
         {
             // Touch points lower than 98.4% of the device height are dropped and never drawn or
             // uploaded. For example, with dev_height 1000 any y above 984 is ignored. The same
-            // limit decides in ProcessRemote whether a frame may open the whiteboard.
-            if (item.pt.y > (dev_height * VALIDHEIGHTPART)) return;  // pot extra
+            // limit decides in ProcessRemote whether a frame may open the whiteboard. A pen up
+            // there still ends its open stroke, sending what is cached without the point itself.
+            if (item.pt.y > (dev_height * VALIDHEIGHTPART))  // pot extra
+            {
+                if (item.pt.s == 0 && pointsDic.Remove(item.pt.id))
+                {
+                    lock (stsDic)
+                    {
+                        SendStroke(item.pt.id, null, 1, 0, 0, true);
+                    }
+                }
+                return;
+            }
             double scale = 1.0;
             double XOffset = 0.0;
             double YOffset = 0.0;
@@ -764,12 +775,13 @@ namespace RainClassroom.Pot
                     sts.action = "erase";
                 }
                 // lastp is taken before the list is trimmed. It is reused below as the first point
-                // of the next batch, so consecutive uploads join without a gap.
+                // of the next batch, so consecutive uploads join without a gap. The trim drops
+                // every other point but always keeps the first and the last.
                 StrokePoint lastp = sps[sps.Count - 1];
                 item = lastp.tdu;
                 if (sps.Count > 2)
                 {
-                    for (int i = 1; i < sps.Count; i++)
+                    for (int i = 1; i < sps.Count - 1; i++)
                     {
                         sps.RemoveAt(i);
                     }
@@ -921,9 +933,9 @@ namespace RainClassroom.Pot
                 object cmd = null;
                 try
                 {
-                    // The unlocked check lets the reader go on without the lock while unread
-                    // messages remain. TryEnter means the thread does not block here; if the lock
-                    // is busy it reads on or loops again.
+                    // The unlocked check lets the reader skip the wait while unread messages
+                    // remain. TryEnter means the thread does not block here; if the lock is busy
+                    // it reads on or loops again.
                     if (_msgSeek >= _msgPool.Count)
                     {
                         if (Monitor.TryEnter(_msgPool))
@@ -964,10 +976,14 @@ namespace RainClassroom.Pot
                         }
                     }
 
-                    // If the pool is empty this throws ArgumentOutOfRangeException. The empty
-                    // catch swallows it, cmd stays null and the loop goes round again.
-                    cmd = _msgPool[_msgSeek];
-                    _msgSeek++;
+                    // The read takes the lock, so it never meets an Add or Clear halfway. If the
+                    // pool is empty this throws ArgumentOutOfRangeException. The empty catch
+                    // swallows it, cmd stays null and the loop goes round again.
+                    lock (_msgPool)
+                    {
+                        cmd = _msgPool[_msgSeek];
+                        _msgSeek++;
+                    }
                 }
                 catch (ThreadAbortException)
                 {
@@ -1319,8 +1335,8 @@ namespace RainClassroom.Pot
 
         /// <summary>
         /// Only values that are set (&gt;= 0) and differ from what was last sent are included. Each
-        /// *_client field is updated as soon as the value is added, before Send is known to
-        /// succeed. Values are sent as JSON strings.
+        /// *_client field is updated as soon as the value is added; if Send then fails, all of them
+        /// are reset so the next call sends every set value. Values are sent as JSON strings.
         /// </summary>
         internal void ApplySettings()
         {
@@ -1345,7 +1361,11 @@ namespace RainClassroom.Pot
                 // For example, with only PotFrameAngle = 3 changed, this sends
                 // {"mname":"BOARD/APPLICATION/SETTINGS","frame_angle":"3"}.
                 cmds = "{\"mname\":\"BOARD/APPLICATION/SETTINGS\"" + cmds + "}";
-                Send(_clientSocket, cmds);
+                if (!Send(_clientSocket, cmds))
+                {
+                    // Nothing reached the helper, so every set value is sent again next time.
+                    PotBtnType_client = PotFrameAngle_client = PotEraserThreshold_client = -1;
+                }
             }
         }
 
