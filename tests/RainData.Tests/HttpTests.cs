@@ -161,11 +161,13 @@ namespace RainData.Tests
         {
             string file = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllText(file, "<NetworkInformation />");
-            using (new NetScope(LocalServer.FreePort()))
             try
             {
-                Assert.False(NetworkInformationClass.CreateSystemInfoXmlFile(file));
-                Assert.Equal("<NetworkInformation />", System.IO.File.ReadAllText(file));
+                using (new NetScope(LocalServer.FreePort()))
+                {
+                    Assert.False(NetworkInformationClass.CreateSystemInfoXmlFile(file));
+                    Assert.Equal("<NetworkInformation />", System.IO.File.ReadAllText(file));
+                }
             }
             finally
             {
