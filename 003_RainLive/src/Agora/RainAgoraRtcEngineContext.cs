@@ -393,7 +393,7 @@ namespace Rain.Live.Agora {
         public delegate void UserOfflineEventHandler(uint uid, UserOfflineReasonType reason);
         private void DoUserOffline(uint uid, int reason) {
             if (OnUserOffline != null) OnUserOffline.Invoke(uid, (UserOfflineReasonType)reason);
-            if (Engine != null) Engine.DoUserOffline(uid.ToString(), (int)reason);
+            if (Engine != null) Engine.DoUserOffline(uid.ToString(), reason);
         }
         public event UserOfflineEventHandler OnUserOffline;
 
