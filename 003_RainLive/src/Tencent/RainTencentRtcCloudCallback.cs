@@ -274,15 +274,15 @@ namespace Rain.Live.Tencent {
         }
 
         private void DoConnectOtherRoom(string userId, int errCode, string errMsg) {
-            OnConnectOtherRoom?.Invoke(userId, (Rain.Live.Tencent.TXLiteAVError)errCode, errMsg);
+            OnConnectOtherRoom?.Invoke(userId, (TXLiteAVError)errCode, errMsg);
         }
 
         private void DoDeviceChange(string deviceId, int type, int state) {
-            OnDeviceChange?.Invoke(deviceId, (Rain.Live.Tencent.TRTCDeviceType)type, (Rain.Live.Tencent.TRTCDeviceState)state);
+            OnDeviceChange?.Invoke(deviceId, (TRTCDeviceType)type, (TRTCDeviceState)state);
         }
 
         private void DoDisconnectOtherRoom(int errCode, string errMsg) {
-            OnDisconnectOtherRoom?.Invoke((Rain.Live.Tencent.TXLiteAVError)errCode, errMsg);
+            OnDisconnectOtherRoom?.Invoke((TXLiteAVError)errCode, errMsg);
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace Rain.Live.Tencent {
         /// passed raw to Engine.
         /// </summary>
         private void DoError(int errCode, string errMsg, IntPtr arg) {
-            OnError?.Invoke((Rain.Live.Tencent.TXLiteAVError)errCode, errMsg, arg);
+            OnError?.Invoke((TXLiteAVError)errCode, errMsg, arg);
             if (Engine != null) {
                 Engine.DoError(errCode, errMsg);
             }
