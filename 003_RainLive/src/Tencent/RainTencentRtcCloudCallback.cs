@@ -463,8 +463,7 @@ namespace Rain.Live.Tencent {
         /// </summary>
         private void DoSpeedTest<T>(T currentResult, uint finishedCount, uint totalCount) {
             if (currentResult != null) {
-                var tmp = new RainTencentRTCSpeedTestResult(currentResult);
-                OnSpeedTest?.Invoke(tmp, finishedCount, totalCount);
+                OnSpeedTest?.Invoke(new RainTencentRTCSpeedTestResult(currentResult), finishedCount, totalCount);
             }
         }
 
