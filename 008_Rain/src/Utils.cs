@@ -17,7 +17,7 @@ namespace Rain
     {
         public static bool Check(string filePath, string md5,ref FileStream fs, ref bool checkHasError,bool needDelete = true)
         {
-            bool flag = false;
+            bool passed = false;
             if (File.Exists(filePath))
             {
                 try
@@ -30,10 +30,10 @@ namespace Rain
                     if (chain.Build(x509Certificate2))
                     {
                         fs = File.Open(filePath, FileMode.Open);
-                        byte[] array = new byte[fs.Length];
+                        byte[] bytes = new byte[fs.Length];
                         fs.Seek(0, SeekOrigin.Current);
-                        fs.Read(array, 0, array.Length);
-                        flag = Utils.Verify(x509Certificate2.PublicKey.Key.ToXmlString(false), Encoding.UTF8.GetBytes(Utils.ComputeHash(array)), Convert.FromBase64String(md5));
+                        fs.Read(bytes, 0, bytes.Length);
+                        passed = Utils.Verify(x509Certificate2.PublicKey.Key.ToXmlString(false), Encoding.UTF8.GetBytes(Utils.ComputeHash(bytes)), Convert.FromBase64String(md5));
                     }
                 }
 
@@ -43,7 +43,7 @@ namespace Rain
                 }
             }
 
-            if (flag)
+            if (passed)
             {
                 fs.Dispose();
             }
@@ -64,20 +64,20 @@ namespace Rain
                 }
             }
 
-            return flag;
+            return passed;
         }
 
         public static string ComputeHash(byte[] objectAsBytes)
         {
-            MD5 mD = new MD5CryptoServiceProvider();
+            MD5 md5 = new MD5CryptoServiceProvider();
 
             try
             {
-                byte[] array = mD.ComputeHash(objectAsBytes);
+                byte[] hash = md5.ComputeHash(objectAsBytes);
                 StringBuilder stringBuilder = new StringBuilder();
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < hash.Length; i++)
                 {
-                    stringBuilder.Append(array[i].ToString("X2"));
+                    stringBuilder.Append(hash[i].ToString("X2"));
                 }
 
                 return stringBuilder.ToString();
@@ -91,7 +91,7 @@ namespace Rain
 
         public static void GetData(ref string downloadUrl, ref string md5,int userID, string officeVersion)
         {
-            string text = string.Empty;
+            string url = string.Empty;
             object json = null;
             if (userID > 0)
             {
@@ -186,12 +186,12 @@ namespace Rain
             {
                 try
                 {
-                    Data.VersionRet stringJO = new Data.VersionRet();
-                    JsonConvert.PopulateObject(callRet.Response, stringJO);
-                    if (stringJO.Stable != null)
+                    Data.VersionRet versionRet = new Data.VersionRet();
+                    JsonConvert.PopulateObject(callRet.Response, versionRet);
+                    if (versionRet.Stable != null)
                     {
-                        text = stringJO.Stable.AutoUpdateURL;
-                        md5 = stringJO.Stable.File_md5;
+                        url = versionRet.Stable.AutoUpdateURL;
+                        md5 = versionRet.Stable.File_md5;
                     } 
                     
                 }
@@ -201,7 +201,7 @@ namespace Rain
                 }
             }
 
-            downloadUrl = (text ?? string.Empty);
+            downloadUrl = (url ?? string.Empty);
        
         }
         private static int BLOCK_SIZE = 32;
@@ -218,28 +218,28 @@ namespace Rain
 
             else
             {
-                int num = Utils.KEY_LENGTH - Utils.KEY.Length;
-                key = Utils.KEY + new string(Utils.AES_TOKEN[num % Utils.AES_TOKEN.Length], num);
+                int paddingLength = Utils.KEY_LENGTH - Utils.KEY.Length;
+                key = Utils.KEY + new string(Utils.AES_TOKEN[paddingLength % Utils.AES_TOKEN.Length], paddingLength);
             }
 
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(Input);
-            int num2 = Utils.BLOCK_SIZE - bytes.Length % Utils.BLOCK_SIZE;
-            byte value = (byte)(num2 & 255);
-            byte[] bytes2 = System.Text.Encoding.UTF8.GetBytes(new string((char)value, num2));
-            byte[] array = new byte[bytes.Length + num2];
-            Array.Copy(bytes, array, bytes.Length);
-            Array.Copy(bytes2, 0, array, bytes.Length, num2);
-            byte[] array2 = Convert.FromBase64String(key + "=");
+            int paddingChars = Utils.BLOCK_SIZE - bytes.Length % Utils.BLOCK_SIZE;
+            byte paddingValue = (byte)(paddingChars & 255);
+            byte[] paddingBytes = System.Text.Encoding.UTF8.GetBytes(new string((char)paddingValue, paddingChars));
+            byte[] plainBytes = new byte[bytes.Length + paddingChars];
+            Array.Copy(bytes, plainBytes, bytes.Length);
+            Array.Copy(paddingBytes, 0, plainBytes, bytes.Length, paddingChars);
+            byte[] keyBytes = Convert.FromBase64String(key + "=");
             byte[] Iv = new byte[16];
 
-            System.Array.Copy(array2, Iv, 16);
-            ICryptoTransform cryptor = Utils.CreateEncryptor(array2, Iv);
+            System.Array.Copy(keyBytes, Iv, 16);
+            ICryptoTransform cryptor = Utils.CreateEncryptor(keyBytes, Iv);
             byte[] ret = null;
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 using (CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptor, CryptoStreamMode.Write))
                 {
-                    cryptoStream.Write(array, 0, array.Length);
+                    cryptoStream.Write(plainBytes, 0, plainBytes.Length);
                 }
 
                 ret = memoryStream.ToArray();
@@ -274,19 +274,19 @@ namespace Rain
 
         public static string Decrypt(string Input)
         {
-            string text = string.Empty;
+            string output = string.Empty;
             try
             {
-                string text2;
+                string aesKey;
                 if (Utils.KEY.Length >= Utils.KEY_LENGTH)
                 {
-                    text2 = Utils.KEY.Substring(0, Utils.KEY_LENGTH);
+                    aesKey = Utils.KEY.Substring(0, Utils.KEY_LENGTH);
                 }
 
                 else
                 {
-                    int num = Utils.KEY_LENGTH - Utils.KEY.Length;
-                    text2 = Utils.KEY + new string(Utils.AES_TOKEN[num % Utils.AES_TOKEN.Length], num);
+                    int paddingLength = Utils.KEY_LENGTH - Utils.KEY.Length;
+                    aesKey = Utils.KEY + new string(Utils.AES_TOKEN[paddingLength % Utils.AES_TOKEN.Length], paddingLength);
                 }
 
                 RijndaelManaged rijndaelManaged = new RijndaelManaged();
@@ -294,46 +294,44 @@ namespace Rain
                 rijndaelManaged.BlockSize = 128;
                 rijndaelManaged.Mode = CipherMode.CBC;
                 rijndaelManaged.Padding = PaddingMode.None;
-                rijndaelManaged.Key = Convert.FromBase64String(text2 + "=");
-                byte[] array = new byte[16];
-                Array.Copy(rijndaelManaged.Key, array, 16);
-                rijndaelManaged.IV = array;
+                rijndaelManaged.Key = Convert.FromBase64String(aesKey + "=");
+                byte[] iv = new byte[16];
+                Array.Copy(rijndaelManaged.Key, iv, 16);
+                rijndaelManaged.IV = iv;
                 ICryptoTransform cryptoTransform = rijndaelManaged.CreateDecryptor(rijndaelManaged.Key, rijndaelManaged.IV);
-                byte[] array2 = null;
+                byte[] plainBytes = null;
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
                     using (CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Write))
                     {
-                        byte[] array3 = Convert.FromBase64String(Input);
-                        byte[] array4 = new byte[array3.Length + 32 - array3.Length % 32];
-                        Array.Copy(array3, array4, array3.Length);
-                        cryptoStream.Write(array3, 0, array3.Length);
+                        byte[] cipherBytes = Convert.FromBase64String(Input);
+                        cryptoStream.Write(cipherBytes, 0, cipherBytes.Length);
                     }
 
-                    array2 = Utils.Decode2(memoryStream.ToArray());
+                    plainBytes = Utils.Decode2(memoryStream.ToArray());
                 }
 
-                text = System.Text.Encoding.UTF8.GetString(array2);
+                output = System.Text.Encoding.UTF8.GetString(plainBytes);
             }
 
             catch
             {
             }
 
-            return text;
+            return output;
         }
 
         private static byte[] Decode2(byte[] decrypted)
         {
-            int num = (int)decrypted[decrypted.Length - 1];
-            if (num < 1 || num > 32)
+            int pad = decrypted[decrypted.Length - 1];
+            if (pad < 1 || pad > Utils.BLOCK_SIZE)
             {
-                num = 0;
+                pad = 0;
             }
 
-            byte[] array = new byte[decrypted.Length - num];
-            Array.Copy(decrypted, 0, array, 0, decrypted.Length - num);
-            return array;
+            byte[] unpadded = new byte[decrypted.Length - pad];
+            Array.Copy(decrypted, 0, unpadded, 0, decrypted.Length - pad);
+            return unpadded;
         }
 
         public static CallRet PostJSON(string url_sub, object jsonObj, int timeout = 100000, int retryTimes = 0, int sleepBeforeRetry = 0)
@@ -390,8 +388,8 @@ namespace Rain
         public static Func<string> GetUploadToken { get; set; }
 
         /// <summary>
-        /// The storage service's form-upload address: a setting, since the first commit names none
-        /// (its storage hosts are placeholders); this default is the storage vendor's public one.
+        /// The storage service's form-upload address, a setting; this default is the storage
+        /// vendor's public one.
         /// </summary>
         public static string UP_HOST = "https://upload.qiniup.com";
 
@@ -491,8 +489,6 @@ namespace Rain
 
                 if (jsonObj != null)
                 {
-                    var data = JsonConvert.SerializeObject(jsonObj);
-
                     using (var writer = new StreamWriter(httpWebRequest.GetRequestStream()))
                     {
                         writer.Write(JsonConvert.SerializeObject(jsonObj));
@@ -625,14 +621,14 @@ namespace Rain
         {
             try
             {
-                byte[] array;
+                byte[] encryptedData;
                 using (RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider())
                 {
                     rSACryptoServiceProvider.ImportParameters(RSAKeyInfo);
-                    array = rSACryptoServiceProvider.Encrypt(DataToEncrypt, DoOAEPPadding);
+                    encryptedData = rSACryptoServiceProvider.Encrypt(DataToEncrypt, DoOAEPPadding);
                 }
 
-                return array;
+                return encryptedData;
             }
 
             catch (CryptographicException)
@@ -667,8 +663,8 @@ namespace Rain
             {
                 RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider();
                 rSACryptoServiceProvider.FromXmlString(xmlPrivateKey);
-                byte[] inArray = rSACryptoServiceProvider.SignData(signData, "SHA1");
-                return Convert.ToBase64String(inArray);
+                byte[] signature = rSACryptoServiceProvider.SignData(signData, "SHA1");
+                return Convert.ToBase64String(signature);
             }
 
             catch (CryptographicException)
