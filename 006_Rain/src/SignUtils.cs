@@ -198,7 +198,7 @@ namespace Rain
                 }
             }
             
-            var ret = PostJSON("/api/get_version_info", jsonObj, 8000);
+            var ret = PostJSON(Config.GET_VERSION_INFO, jsonObj, 8000);
 
             if (ret.OK)
             {

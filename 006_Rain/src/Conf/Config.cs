@@ -22,12 +22,12 @@ namespace Rain.Conf
         /// Variants the user may switch between. ConfigHelper.ResetConfigIndexes overwrites this at
         /// start-up.
         /// </summary>
-        public static int[] CONFIG_INDEXES = new int[] { 0, 4, 5, 6, 14, 17, };
+        public static int[] CONFIG_INDEXES = new int[] { RAIN, THU, CHANGJIANG, HUANGHE, TORMEFEN, TALRERIA, };
         /// <summary>
         /// Indexes all per-variant arrays. A value outside 0..17 makes those getters throw
         /// IndexOutOfRangeException.
         /// </summary>
-        public static int CONFIG_INDEX = 0;
+        public static int CONFIG_INDEX = DEFAULT_CONFIG_INDEX;
 
         public const int THUNDER = 1;
 

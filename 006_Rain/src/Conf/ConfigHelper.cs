@@ -84,7 +84,7 @@ namespace Rain.Conf
                 }
                 else
                 {
-                    Config.CONFIG_INDEXES = new int[] { 0 };//Rain
+                    Config.CONFIG_INDEXES = new int[] { Config.RAIN };
                 }
 
                 if (log_handle != null)

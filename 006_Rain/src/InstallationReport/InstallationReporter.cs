@@ -221,25 +221,24 @@ namespace Rain.InstallationReport
 
         private static CallRet GetResponse(String url, String method, object jsonObj = null, int timeout = 100000, int retryTimes = 0, int sleepBeforeRetry = 0)
         {
-            HttpWebRequest HttpWResp = null;
+            HttpWebRequest request = null;
 
             try
             {
-                HttpWResp = (HttpWebRequest)WebRequest.Create(url);
-                HttpWResp.Method = method;
-                HttpWResp.Timeout = timeout;
-                HttpWResp.ContentType = "application/json";
+                request = (HttpWebRequest)WebRequest.Create(url);
+                request.Method = method;
+                request.Timeout = timeout;
+                request.ContentType = "application/json";
                 if (jsonObj != null)
                 {
-                    var jsonString = JsonConvert.SerializeObject(jsonObj);
-                    using (StreamWriter sw = new StreamWriter(HttpWResp.GetRequestStream()))
+                    using (StreamWriter sw = new StreamWriter(request.GetRequestStream()))
                     {
                         sw.Write(JsonConvert.SerializeObject(jsonObj));
                         sw.Flush();
                         sw.Close();
                     }
                 }
-                return GetResponse(HttpWResp, retryTimes, sleepBeforeRetry);
+                return GetResponse(request, retryTimes, sleepBeforeRetry);
             }
             catch (Exception e)
             {

@@ -37,15 +37,15 @@ namespace Rain.Data.Conf
 
             if (value != null)
             {
-                bool _v = false;
-                bool _s = false;
+                bool boardValueChanged = false;
+                bool boardStateChanged = false;
 
                 // The out flags from the nested config are copied over. A null value leaves both
                 // flags false and nothing changes.
-                BoardConfig.SetProperties(value.BoardConfig, out _v, out _s);
-                if (_v)
+                BoardConfig.SetProperties(value.BoardConfig, out boardValueChanged, out boardStateChanged);
+                if (boardValueChanged)
                     valueChanged = true;
-                if (_s)
+                if (boardStateChanged)
                     stateChanged = true;
             }
         }
