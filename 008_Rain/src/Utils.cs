@@ -181,7 +181,7 @@ namespace Rain
                 };
             }
 
-            CallRet callRet = PostJSON("/api/get_version_info", json, 8000);
+            CallRet callRet = PostJSON(Config.GET_VERSION_INFO, json, 8000);
             if (callRet.OK)
             {
                 try
