@@ -86,10 +86,10 @@ namespace RainData
             var adapter = NetworkInformationClass.ActiveAdapter;
             // With no adapter that is up, has a nonzero speed and a usable physical address, the
             // MAC becomes an empty string, which ConvertMacAddress returns unchanged.
-            var b = adapter != null ? adapter.GetPhysicalAddress().ToString() : string.Empty;
+            var mac = adapter != null ? adapter.GetPhysicalAddress().ToString() : string.Empty;
             // Inserts the separator between each pair of hex digits, e.g. "001A2B3C4D5E" becomes
             // "00-1A-2B-3C-4D-5E".
-            Mac = NetworkInformationClass.ConvertMacAddress(b, '-');
+            Mac = NetworkInformationClass.ConvertMacAddress(mac, '-');
             IP = GetIP();
             Log = log;
             User = user;
