@@ -139,8 +139,8 @@ namespace RainClassroom.Pot
             this._dc = dc;
             _uploadTimer = new Timer(UploadTimer_Ticks, null, Timeout.Infinite, Timeout.Infinite);
             _uploadTimerStarted = false;
-            timer = new Timer(ProcessPoints, null, Timeout.Infinite, Timeout.Infinite);
-            collection = new List<TDU>();
+            _processPointsTimer = new Timer(ProcessPoints, null, Timeout.Infinite, Timeout.Infinite);
+            _pendingPoints = new List<TDU>();
         }
 
         internal const int TRIALPERIOD = 30;
@@ -202,12 +202,12 @@ namespace RainClassroom.Pot
         }
 
         /// <summary>
-        /// This pairs each entry in collection with the next one. A segment is drawn only when both
-        /// have the same id. Entries are removed as they are handled.
+        /// This pairs each entry in _pendingPoints with the next one. A segment is drawn only when
+        /// both have the same id. Entries are removed as they are handled.
         /// </summary>
         private void ProcessPoints(object state)
         {
-            List<TDU> existedItems = new List<TDU>(collection);
+            List<TDU> existedItems = new List<TDU>(_pendingPoints);
             for (int i = 0; i < existedItems.Count - 1; i++)
             {
                 DrawData dd = new DrawData();
@@ -216,7 +216,7 @@ namespace RainClassroom.Pot
                 switch (existedItems[i].pt.s)
                 {
                     case 0:
-                        collection.Remove(existedItems[i]);
+                        _pendingPoints.Remove(existedItems[i]);
                         break;
                     case 1:
                     case 2:
@@ -225,7 +225,7 @@ namespace RainClassroom.Pot
                             List<TDU> ed = new List<TDU>();
                             ed.Add(existedItems[i]);
                             ed.Add(existedItems[i + 1]);
-                            collection.Remove(existedItems[i]);
+                            _pendingPoints.Remove(existedItems[i]);
                             dd.data_points = ed;
                             Globals.ThisAddIn.Dispatcher.Invoke(new Action(() =>
                             {
@@ -238,7 +238,7 @@ namespace RainClassroom.Pot
                         }
                         else
                         {
-                            collection.Remove(existedItems[i + 1]);
+                            _pendingPoints.Remove(existedItems[i + 1]);
                         }
                         break;
                 }
@@ -849,7 +849,7 @@ namespace RainClassroom.Pot
         private Timer _uploadTimer;
         private bool _uploadTimerStarted;
         private Dictionary<int, int> DicIndex;
-        private Timer timer;
+        private Timer _processPointsTimer;
 
         /// <summary>
         /// The timer is stopped while it works so ticks cannot overlap. It is re-armed only while
@@ -917,7 +917,7 @@ namespace RainClassroom.Pot
         private int _msgSeek;
         private Thread _processThread;
 
-        private List<TDU> collection;
+        private List<TDU> _pendingPoints;
         private double dev_width;
         private double dev_height;
 
@@ -1054,10 +1054,10 @@ namespace RainClassroom.Pot
                                         for (int k = 0; k < td.frames[i].Length; k++)
                                         {
                                             TDU item = td.frames[i][k];
-                                            // Every item is also added to collection, which
+                                            // Every item is also added to _pendingPoints, which
                                             // ProcessPoints reads. That timer is created stopped
                                             // in the constructor.
-                                            collection.Add(item);
+                                            _pendingPoints.Add(item);
                                             ProcessTDU(item);
                                         }
                                     }
