@@ -41,7 +41,7 @@ namespace RainClassroom
         internal static Encoding ENCODING = Encoding.UTF8;
         internal bool HavingClient { get { return _clients.Count > 0; } }
 
-        static int MAX = 10;
+        static int LISTEN_BACKLOG = 10;
         static int CLOSINGWAITTIME_NORMAL = 10000;
         static int CLOSINGWAITTIME_LONG = 60000;
 
@@ -96,7 +96,7 @@ namespace RainClassroom
                 try
                 {
                     Globals.ThisAddIn.log("Server Socket Listen", Config.LogLevel.DEBUG);
-                    _serverSocket.Listen(MAX);
+                    _serverSocket.Listen(LISTEN_BACKLOG);
                 }
                 catch (Exception ex)
                 {

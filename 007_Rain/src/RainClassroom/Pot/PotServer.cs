@@ -22,7 +22,7 @@ namespace RainClassroom.Pot
 
 
         internal static bool IgnoreMultiInput = true;
-        private static int MAX = 5;
+        private static int LISTEN_BACKLOG = 5;
         private int _potProcID = -1;
 
         #region PotServer Message Class
@@ -176,7 +176,7 @@ namespace RainClassroom.Pot
                 try
                 {
                     Globals.ThisAddIn.log("Pot Server Socket Listen", Config.LogLevel.DEBUG);
-                    _serverSocket.Listen(MAX);
+                    _serverSocket.Listen(LISTEN_BACKLOG);
                 }
                 catch (Exception exc)
                 {
