@@ -494,9 +494,7 @@ namespace RainClassroom
 
         private bool Send(Socket socket, byte[] data)
         {
-            string cmd = Write2File(data);
-
-            return Send(socket, cmd);
+            return Send(socket, Write2File(data));
         }       
         #endregion
 
@@ -776,9 +774,7 @@ namespace RainClassroom
                 data = DataTransmission.HeadBytes.Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(Convert.ToInt32(msgid))).ToArray();
             }
 
-            string tempFile = Write2File(data);
-
-            Globals.ThisAddIn.AddinsServer.Send(Globals.ThisAddIn.ActiveAddin, tempFile);
+            Globals.ThisAddIn.AddinsServer.Send(Globals.ThisAddIn.ActiveAddin, Write2File(data));
         }
 
         private void PostJson(JObject jcmd)
@@ -872,8 +868,6 @@ namespace RainClassroom
 
                 if (jsonObj != null)
                 {
-                    string data = JsonConvert.SerializeObject(jsonObj, Formatting.None);
-
                     using (StreamWriter sw = new StreamWriter(httpWebRequest.GetRequestStream()))
                     {
                         sw.Write(JsonConvert.SerializeObject(jsonObj, Formatting.None));

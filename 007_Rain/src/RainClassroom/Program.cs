@@ -730,8 +730,7 @@ namespace RainClassroom
             {
                 // The request carries a timeout of 100000 and build "1.3". Its result is ignored,
                 // so a failure to save boards never stops the lesson from ending.
-                var ret = Utils.PostJSON("/api/lesson/file_sharing/save_all_share_board_track", new { user_id = userid, auth = auth, build = "1.3", locale = Rain.ResourcesManager.CurrentUsedCultureName, lesson_id = lessonid }, 100000, 0, 0);
-                var retObj = ret.OK;
+                Utils.PostJSON("/api/lesson/file_sharing/save_all_share_board_track", new { user_id = userid, auth = auth, build = "1.3", locale = Rain.ResourcesManager.CurrentUsedCultureName, lesson_id = lessonid }, 100000, 0, 0);
             }
             catch
             {
@@ -1813,10 +1812,7 @@ namespace RainClassroom
                 {
                     try
                     {
-                        var h = new System.Windows.Interop.WindowInteropHelper(n);
-                        var hwnd = h.Handle;
-                        var hw = hwnd.ToInt32();
-                        return hw;
+                        return new System.Windows.Interop.WindowInteropHelper(n).Handle.ToInt32();
                     }
                     catch
                     { }

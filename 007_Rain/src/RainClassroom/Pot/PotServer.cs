@@ -438,7 +438,6 @@ namespace RainClassroom.Pot
             while (true)
             {
                 string cmd = null;
-                string result;
                 try
                 {
                     cmd = Rain.Data.Utils.ReceiveData(myClientSocket);
@@ -469,12 +468,11 @@ namespace RainClassroom.Pot
                     myClientSocket = null;
                     return;
                 }
-                result = cmd;
                 lock (_msgPool)
                 {
                     try  // just add msg to pool, then process
                     {
-                        _msgPool.Add(result);
+                        _msgPool.Add(cmd);
                         // The processing thread is created on demand. Later messages wake it with
                         // PulseAll while the _msgPool lock is held, as Monitor requires.
                         if (_processThread == null || !_processThread.IsAlive)
@@ -620,7 +618,6 @@ namespace RainClassroom.Pot
                     }
                     catch (Exception exc)
                     {
-                        string mes = exc.Message;
                         Globals.ThisAddIn.log(exc.Message, Config.LogLevel.INFO);
                     }
                     break;
@@ -865,8 +862,7 @@ namespace RainClassroom.Pot
                 {
                     lock (stsDic)
                     {
-                        int count = stsDic.Count;
-                        if (count > 0)
+                        if (stsDic.Count > 0)
                         {
                             try
                             {
