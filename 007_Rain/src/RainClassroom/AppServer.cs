@@ -534,7 +534,6 @@ namespace RainClassroom
                     break;
                 }
 
-                string cmdStr = cmd;
                 lock (_clients)
                 {
                     _lastReceiveTimes[endPoint] = DateTime.UtcNow;
@@ -542,14 +541,14 @@ namespace RainClassroom
 
                 try
                 {
-                    JObject jcmd = JObject.Parse(cmdStr);
+                    JObject jcmd = JObject.Parse(cmd);
 
                     string cmdType = (string)jcmd["op"];
                     switch (cmdType)
                     {
                         case "loginsuccess":
                         case "loginconfirm":
-                            Globals.ThisAddIn.RainMessager.SendLogin(cmdStr);
+                            Globals.ThisAddIn.RainMessager.SendLogin(cmd);
                             break;
                         case "bluetoothlogin":
                             {
@@ -581,7 +580,7 @@ namespace RainClassroom
                         case "showpresentation":
                             Globals.ThisAddIn.ActiveAddin = endPoint;
                             Thread processThread = new Thread(ProcessRemote);
-                            processThread.Start(cmdStr);
+                            processThread.Start(cmd);
                             break;
                         case "tryhello":
                             try { Globals.ThisAddIn.SendTo(endPoint, new { op = "running" }); }
@@ -600,7 +599,7 @@ namespace RainClassroom
                             break;
                         default:
                              processThread = new Thread(ProcessRemote);
-                            processThread.Start(cmdStr);
+                            processThread.Start(cmd);
                             break;
                     }
 
