@@ -584,7 +584,7 @@ namespace RainClassroom
         /// </summary>
         public void updateLoginBtn(RainUser user)
         {
-            if (user.IsLogined == true && !string.IsNullOrEmpty(user.Avatar) && user.avatarImage == null)
+            if (user.IsLogined && !string.IsNullOrEmpty(user.Avatar) && user.avatarImage == null)
             {
                 Globals.ThisAddIn.TryGetAvatar(user);
             }
@@ -2355,7 +2355,7 @@ namespace RainClassroom
                 }
                 try
                 {
-                    Rain.SignInList.CalledList(Globals.ThisAddIn.ActiveLesson.ID, (RainProtocol.NewMsgID()), 0, Rain.SignInList.CalledListPageSize);
+                    Rain.SignInList.CalledList(Globals.ThisAddIn.ActiveLesson.ID, RainProtocol.NewMsgID(), 0, Rain.SignInList.CalledListPageSize);
                 }
                 catch
                 {

@@ -395,9 +395,9 @@ namespace RainClassroom.Pot
                             while (beginIndex != length)
                             {
                                 int count = items.Count >= 512 ? 512 : items.Count;
-                                List<char> send_items = items.Take<char>(count).ToList<char>();
+                                List<char> send_items = items.Take(count).ToList();
                                 beginIndex += count;
-                                items = items.Skip<char>(count).ToList<char>();
+                                items = items.Skip(count).ToList();
                                 socket.Send(ENCODING.GetBytes(new string(send_items.ToArray())));
                             }
                             result = true;
@@ -603,7 +603,7 @@ namespace RainClassroom.Pot
                             DrawData dd = new DrawData();
                             dd.dev_width = dev_width;
                             dd.dev_height = dev_height;
-                            List<TDU> ed = new System.Collections.Generic.List<TDU>();
+                            List<TDU> ed = new List<TDU>();
                             ed.Add(startItems[0]);
                             ed.Add(item);
                             dd.data_points = ed;
@@ -669,7 +669,7 @@ namespace RainClassroom.Pot
                         DrawData dd = new DrawData();
                         dd.dev_width = dev_width;
                         dd.dev_height = dev_height;
-                        List<TDU> ed = new System.Collections.Generic.List<TDU>();
+                        List<TDU> ed = new List<TDU>();
                         ed.Add(startItems[0]);
                         ed.Add(item);
                         dd.data_points = ed;
