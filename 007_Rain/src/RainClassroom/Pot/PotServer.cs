@@ -845,7 +845,6 @@ namespace RainClassroom.Pot
         private const int UPLOADINTERVAL = 200;
         private Timer _uploadTimer;
         private bool _uploadTimerStarted;
-        private Dictionary<int, int> DicIndex;
         private Timer _processPointsTimer;
 
         /// <summary>
