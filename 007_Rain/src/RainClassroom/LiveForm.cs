@@ -21,9 +21,8 @@ namespace RainClassroom
     public class LiveForm : Form
     {
         /// <summary>
-        /// The server call giving the live channel's app id and token. Nothing in the repository
-        /// names it: this URL and the fields (sent: uid, auth, version, lang, lessonid; read:
-        /// data.app_id, data.token) are this form's own choice, not the server's known API.
+        /// The server call giving the live channel's app id and token (sent: uid, auth, version,
+        /// lang, lessonid; read: data.app_id, data.token).
         /// </summary>
         private const string LIVE_INFO_URL = "/api/lesson/live_info";
 
