@@ -67,8 +67,7 @@ namespace Rain
 				{
 					this.sProbTimers[n].Unit = this.sProbTimers[n].UnitKey;
 				}
-				bool flag = this.liveON;
-				if (flag)
+				if (this.liveON)
 				{
 					this.LiveBtn.Text = RainData.Properties.Resources.turnofflive;
 				}
@@ -76,8 +75,7 @@ namespace Rain
 				{
 					this.LiveBtn.Text = RainData.Properties.Resources.startonlive;
 				}
-				bool flag2 = this.liveMute;
-				if (flag2)
+				if (this.liveMute)
 				{
 					this.MuteBtn.Text = RainData.Properties.Resources.off_mute;
 				}
@@ -94,8 +92,7 @@ namespace Rain
 				{
 					this.DanmuBtn.Text = RainData.Properties.Resources.ondanmu;
 				}
-				bool flag3 = this.whiteBoardOpen;
-				if (flag3)
+				if (this.whiteBoardOpen)
 				{
 					this.WhiteBoardBtn.Text = RainData.Properties.Resources.offwhiteboards;
 				}
@@ -115,16 +112,14 @@ namespace Rain
 		{
 			// Only these Chinese and English culture names switch the labels. Any other culture
 			// leaves both labels as they were.
-			bool flag = culname == "zh-Hans" || culname == "zh-CN";
-			if (flag)
+			if (culname == "zh-Hans" || culname == "zh-CN")
 			{
 				this.enLabel.Visibility = Visibility.Collapsed;
 				this.chLabel.Visibility = Visibility.Visible;
 			}
 			else
 			{
-				bool flag2 = culname == "en-US" || culname == "en";
-				if (flag2)
+				if (culname == "en-US" || culname == "en")
 				{
 					this.chLabel.Visibility = Visibility.Collapsed;
 					this.enLabel.Visibility = Visibility.Visible;
@@ -136,8 +131,7 @@ namespace Rain
 		{
 			// The popup closes on the tick that finds secCount at 1. Starting from 2, one tick
 			// shows 1 and the next closes it. secCount is then reset to 2 for the next popup.
-			bool flag = this.secCount == 1;
-			if (flag)
+			if (this.secCount == 1)
 			{
 				this.popupTimer.Stop();
 				this.sendCGrid.Visibility = Visibility.Collapsed;
@@ -162,8 +156,7 @@ namespace Rain
 		private void DelayScrollTimer_Tick(object sender, EventArgs e)
 		{
 			this.delayScrollTimer.Stop();
-			bool flag = this.CurList != null;
-			if (flag)
+			if (this.CurList != null)
 			{
 				ListBox listBox = this.CurList as ListBox;
 				listBox.ScrollIntoView(listBox.Items[listBox.SelectedIndex]);
@@ -190,8 +183,7 @@ namespace Rain
 		{
 			this.RollCallTimer.Stop();
 			// The tip appears only if the roll button was still disabled when the timer fired.
-			bool flag = !this.rollBtn.IsEnabled;
-			if (flag)
+			if (!this.rollBtn.IsEnabled)
 			{
 				this.rollBtn.IsEnabled = true;
 				this.RCTipGrid.Visibility = Visibility.Visible;
@@ -225,8 +217,7 @@ namespace Rain
 			// This is a threading timer. It is disarmed first so a slow request (up to the 100000
 			// timeout) cannot overlap the next tick.
 			this.doubtsUpdateTimer.Change(-1, -1);
-			bool flag = Globals.ThisAddIn.ActivePres != null;
-			if (flag)
+			if (Globals.ThisAddIn.ActivePres != null)
 			{
 				RainUser user = Globals.ThisAddIn.ActiveUser;
 				CallRet postRet = SignUtils.PostJSON("/api/show_teacher_ppt", new
@@ -259,8 +250,7 @@ namespace Rain
 									{
 										for (int i = 0; i < this.slides.Count; i++)
 										{
-											bool flag2 = this.slides[i].SlideID == pirRet.LessonSlides[j].ID;
-											if (flag2)
+											if (this.slides[i].SlideID == pirRet.LessonSlides[j].ID)
 											{
 												this.slides[i].Doubt_Count = pirRet.LessonSlides[j].Doubt_Count;
 												break;
@@ -287,12 +277,10 @@ namespace Rain
 			{
 				// CDTime counts up from the local publish time. Items still before their publish
 				// time (delta not above zero) keep their old text.
-				bool flag = !Globals.ThisAddIn.ActiveUser.PM.PathList[i].IsPaper && !Globals.ThisAddIn.ActiveUser.PM.PathList[i].IsCollected;
-				if (flag)
+				if (!Globals.ThisAddIn.ActiveUser.PM.PathList[i].IsPaper && !Globals.ThisAddIn.ActiveUser.PM.PathList[i].IsCollected)
 				{
 					TimeSpan delta = DateTime.Now - Globals.ThisAddIn.ActiveUser.PM.PathList[i].LocalPublishTime;
-					bool flag2 = delta.TotalMilliseconds > 0.0;
-					if (flag2)
+					if (delta.TotalMilliseconds > 0.0)
 					{
 						Globals.ThisAddIn.ActiveUser.PM.PathList[i].CDTime = this.GetFormatTimeString(delta);
 					}
@@ -300,12 +288,10 @@ namespace Rain
 			}
 			for (int i = 0; i < Globals.ThisAddIn.ActiveUser.PM.PaperQuizList.Count; i++)
 			{
-				bool flag3 = !Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].IsPaper && !Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].IsCollected;
-				if (flag3)
+				if (!Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].IsPaper && !Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].IsCollected)
 				{
 					TimeSpan delta2 = DateTime.Now - Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].LocalPublishTime;
-					bool flag4 = delta2.TotalMilliseconds > 0.0;
-					if (flag4)
+					if (delta2.TotalMilliseconds > 0.0)
 					{
 						Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].CDTime = this.GetFormatTimeString(delta2);
 					}
@@ -327,8 +313,7 @@ namespace Rain
 			else
 			{
 				TimeSpan delta2 = DateTime.Now - this.PRVM.LocalPublishTime;
-				bool flag = delta2.TotalMilliseconds > 0.0;
-				if (flag)
+				if (delta2.TotalMilliseconds > 0.0)
 				{
 					this.PRVM.CDTime = this.GetFormatTimeString(delta2);
 				}
@@ -339,13 +324,11 @@ namespace Rain
 		{
 			// SetTimeLimitContent returning true ends the countdown. The flag is cleared so
 			// ColChartUpdate_Tick may start it again later.
-			bool flag = !this.countTimerStarted;
-			if (flag)
+			if (!this.countTimerStarted)
 			{
 				this.countTimerStarted = true;
 			}
-			bool flag2 = this.SetTimeLimitContent();
-			if (flag2)
+			if (this.SetTimeLimitContent())
 			{
 				this.synCountDownTimer.Change(-1, -1);
 				this.countTimerStarted = false;
@@ -358,29 +341,25 @@ namespace Rain
 			// shown for the same problem, the time limit has not ended, and the request was not
 			// refused with 401.
 			this.colChartUpdateTimer.Change(-1, -1);
-			bool flag = Globals.ThisAddIn.ActivePres != null && this.ProblemSlide != null && this.ProblemSlide.Problem != null;
-			if (flag)
+			if (Globals.ThisAddIn.ActivePres != null && this.ProblemSlide != null && this.ProblemSlide.Problem != null)
 			{
 				RainProblem problem = this.ProblemSlide.Problem;
 				bool flag2 = false;
 				flag2 = this.SetTimeLimitContent();
 				// countTimerStarted stops a second countdown schedule from being started while one
 				// is already ticking.
-				bool flag3 = !flag2 && !this.countTimerStarted;
-				if (flag3)
+				if (!flag2 && !this.countTimerStarted)
 				{
 					this.synCountDownTimer.Change(0, 500);
 				}
 				problem.RM.GetProblemResult(problem.ProblemID.Value, this.ProblemSlide.Problem.Type);
-				bool flag4 = base.Dispatcher.Invoke(() => this.columnChartGrid.Visibility == Visibility.Visible) && this.ProblemSlide != null && this.ProblemSlide.Problem != null;
-				if (flag4)
+				if (base.Dispatcher.Invoke(() => this.columnChartGrid.Visibility == Visibility.Visible) && this.ProblemSlide != null && this.ProblemSlide.Problem != null)
 				{
 					int? problemID = this.ProblemSlide.Problem.ProblemID;
 					int num = problem.RM.ProblemID;
 					// This is true only when ProblemID has a value equal to the result's
 					// ProblemID, so a result fetched for an earlier problem is not drawn.
-					bool flag5 = (problemID.GetValueOrDefault() == num) & (problemID != null);
-					if (flag5)
+					if ((problemID.GetValueOrDefault() == num) & (problemID != null))
 					{
 						base.Dispatcher.Invoke(new Action(() =>
 						{
@@ -403,8 +382,7 @@ namespace Rain
 							this.colChart.BtnPanelVisible = this.ColVM.Zoomed;
 							this.colChart.ShowData(problem.RM.Collection);
 						}), new object[0]);
-						bool flag6 = !flag2 && problem.RM.RequestStatus != 401;
-						if (flag6)
+						if (!flag2 && problem.RM.RequestStatus != 401)
 						{
 							this.colChartUpdateTimer.Change(3000, 3000);
 						}
@@ -418,8 +396,7 @@ namespace Rain
 			// Polling goes on every 3 seconds until the quiz is finished or the server answers
 			// 401.
 			this.pieChartUpdateTimer.Change(-1, -1);
-			bool flag = Globals.ThisAddIn.ActiveLesson != null;
-			if (flag)
+			if (Globals.ThisAddIn.ActiveLesson != null)
 			{
 				Globals.ThisAddIn.ActiveLesson.PCRM.GetQuizResult();
 				base.Dispatcher.Invoke(new Action(() =>
@@ -432,8 +409,7 @@ namespace Rain
 					this.PRVM.LocalPublishTime = Globals.ThisAddIn.ActiveLesson.PCRM.LocalPublishTime;
 					this.PRVM.Failed = Globals.ThisAddIn.ActiveLesson.PCRM.Failed;
 					this.dataLoadPanel.Visibility = Visibility.Collapsed;
-					bool flag2 = !this.PRVM.IsCollected;
-					if (flag2)
+					if (!this.PRVM.IsCollected)
 					{
 						this.paperQuizTimer.Change(0, 500);
 					}
@@ -447,26 +423,22 @@ namespace Rain
 					}
 					this.pieChart.Data = Globals.ThisAddIn.ActiveLesson.PCRM.Collection;
 					this.collectBtn.IsEnabled = !Globals.ThisAddIn.ActiveLesson.PCRM.IsQuizFinished;
-					bool flag3 = this.collectBtn.IsEnabled && this.sendCGrid.Visibility != Visibility.Visible;
-					if (flag3)
+					if (this.collectBtn.IsEnabled && this.sendCGrid.Visibility != Visibility.Visible)
 					{
 						this.collectBtn.Focus();
 					}
-					bool flag4 = this.sendCGrid.Visibility == Visibility.Visible;
-					if (flag4)
+					if (this.sendCGrid.Visibility == Visibility.Visible)
 					{
 						this.ShowConfirm();
 					}
 				}), new object[0]);
 				// A RequestStatus of -1 leaves the message window alone; any other status
 				// activates it.
-				bool flag5 = Globals.ThisAddIn.ActiveLesson.PCRM.RequestStatus != -1;
-				if (flag5)
+				if (Globals.ThisAddIn.ActiveLesson.PCRM.RequestStatus != -1)
 				{
 					Globals.ThisAddIn.MessageWinActive();
 				}
-				bool flag6 = !Globals.ThisAddIn.ActiveLesson.PCRM.IsQuizFinished && Globals.ThisAddIn.ActiveLesson.PCRM.RequestStatus != 401;
-				if (flag6)
+				if (!Globals.ThisAddIn.ActiveLesson.PCRM.IsQuizFinished && Globals.ThisAddIn.ActiveLesson.PCRM.RequestStatus != 401)
 				{
 					this.pieChartUpdateTimer.Change(3000, 3000);
 				}
@@ -481,12 +453,10 @@ namespace Rain
 		private string GetFormatDuration(TimeSpan delta)
 		{
 			string str = "";
-			bool flag = (int)delta.TotalHours > 0;
-			if (flag)
+			if ((int)delta.TotalHours > 0)
 			{
 				int totalMinute = delta.Minutes;
-				bool flag2 = delta.Seconds >= 30;
-				if (flag2)
+				if (delta.Seconds >= 30)
 				{
 					totalMinute++;
 				}
@@ -517,8 +487,7 @@ namespace Rain
 		private string GetFormatTimeString(TimeSpan delta)
 		{
 			string str = "";
-			bool flag = (int)delta.TotalHours > 0;
-			if (flag)
+			if ((int)delta.TotalHours > 0)
 			{
 				str = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)delta.TotalHours, delta.Minutes, delta.Seconds);
 			}
@@ -563,13 +532,11 @@ namespace Rain
 			int index = this.container.Children.IndexOf(grid);
 			for (int i = 1; i > 0 && i < this.container.Children.Count - 1; i++)
 			{
-				bool flag = this.container.Children[i].Visibility != Visibility.Collapsed && i != index;
-				if (flag)
+				if (this.container.Children[i].Visibility != Visibility.Collapsed && i != index)
 				{
 					this.container.Children[i].Visibility = Visibility.Collapsed;
 					Grid g = this.container.Children[i] as Grid;
-					bool flag2 = g != null && g.Tag != null;
-					if (flag2)
+					if (g != null && g.Tag != null)
 					{
 						// A hidden Grid carrying a Tag tells the lesson that this mask was closed,
 						// using the tag text as its identifier.
@@ -581,13 +548,11 @@ namespace Rain
 
 		internal void DoKeyDown(System.Windows.Forms.Keys key, ref bool handled)
 		{
-			bool flag = !handled && this.VisibleElement != null && this.VisibleElement.Visibility != Visibility.Collapsed && this.CurList != null;
-			if (flag)
+			if (!handled && this.VisibleElement != null && this.VisibleElement.Visibility != Visibility.Collapsed && this.CurList != null)
 			{
 				// This holds only for a bare key code. Keys with Shift, Ctrl or Alt bits fall
 				// through unhandled.
-				bool flag2 = (key & System.Windows.Forms.Keys.KeyCode) == key;
-				if (flag2)
+				if ((key & System.Windows.Forms.Keys.KeyCode) == key)
 				{
 					switch (key)
 					{
@@ -596,8 +561,7 @@ namespace Rain
 						{
 							// In the send confirmation, Down and Right move focus to Cancel and Up
 							// and Left move it to Confirm. List selection does not move.
-							bool flag6 = this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible;
-							if (flag6)
+							if (this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible)
 							{
 								this.sendCancelBtn.Focus();
 								handled = true;
@@ -605,8 +569,7 @@ namespace Rain
 							}
 							// Lists other than menuList stop at the last item; menuList wraps to
 							// the first.
-							bool flag7 = this.CurList.SelectedIndex == this.CurList.Items.Count - 1 && this.CurList != this.menuList;
-							if (flag7)
+							if (this.CurList.SelectedIndex == this.CurList.Items.Count - 1 && this.CurList != this.menuList)
 							{
 								handled = true;
 								return;
@@ -618,8 +581,7 @@ namespace Rain
 						case System.Windows.Forms.Keys.Left:
 						case System.Windows.Forms.Keys.Up:
 						{
-							bool flag3 = this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible;
-							if (flag3)
+							if (this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible)
 							{
 								this.sendConfirmBtn.Focus();
 								handled = true;
@@ -627,14 +589,12 @@ namespace Rain
 							}
 							// At the first item, any list other than menuList stays put and the
 							// key is still marked handled.
-							bool flag4 = this.CurList.SelectedIndex == 0 && this.CurList != this.menuList;
-							if (flag4)
+							if (this.CurList.SelectedIndex == 0 && this.CurList != this.menuList)
 							{
 								handled = true;
 								return;
 							}
-							bool flag5 = this.CurList.SelectedIndex == 0 && (this.CurList == this.menuList || this.CurList == this.timerList);
-							if (flag5)
+							if (this.CurList.SelectedIndex == 0 && (this.CurList == this.menuList || this.CurList == this.timerList))
 							{
 								this.CurList.SelectedIndex = this.CurList.Items.Count - 1;
 							}
@@ -652,8 +612,7 @@ namespace Rain
 					// Scrolling happens only after a handled key and only for an index in range.
 					// This keeps a -1 selection from indexing Items.
 					ListBox listbox = this.CurList as ListBox;
-					bool flag8 = handled && this.VisibleElement != null && this.VisibleElement.Visibility != Visibility.Collapsed && listbox != null && listbox.SelectedIndex >= 0 && listbox.SelectedIndex < listbox.Items.Count;
-					if (flag8)
+					if (handled && this.VisibleElement != null && this.VisibleElement.Visibility != Visibility.Collapsed && listbox != null && listbox.SelectedIndex >= 0 && listbox.SelectedIndex < listbox.Items.Count)
 					{
 						listbox.ScrollIntoView(listbox.Items[listbox.SelectedIndex]);
 					}
@@ -663,24 +622,21 @@ namespace Rain
 			{
 				// With no active list, arrows act only on the confirmation dialog or the unzoomed
 				// column chart buttons.
-				bool flag10 = !handled && (key & System.Windows.Forms.Keys.KeyCode) == key;
-				if (flag10)
+				if (!handled && (key & System.Windows.Forms.Keys.KeyCode) == key)
 				{
 					switch (key)
 					{
 						case System.Windows.Forms.Keys.Right:
 						case System.Windows.Forms.Keys.Down:
 						{
-							bool flag13 = this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible;
-							if (flag13)
+							if (this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible)
 							{
 								this.sendCancelBtn.Focus();
 								handled = true;
 							}
 							else
 							{
-								bool flag14 = this.columnChartGrid.Visibility == Visibility.Visible && !this.ColVM.Zoomed;
-								if (flag14)
+								if (this.columnChartGrid.Visibility == Visibility.Visible && !this.ColVM.Zoomed)
 								{
 									this.colScaleBtn.Focus();
 									handled = true;
@@ -691,16 +647,14 @@ namespace Rain
 						case System.Windows.Forms.Keys.Left:
 						case System.Windows.Forms.Keys.Up:
 						{
-							bool flag11 = this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible;
-							if (flag11)
+							if (this.sendCGrid.Visibility == Visibility.Visible && this.confirmPanel.Visibility == Visibility.Visible)
 							{
 								this.sendConfirmBtn.Focus();
 								handled = true;
 							}
 							else
 							{
-								bool flag12 = this.columnChartGrid.Visibility == Visibility.Visible && !this.ColVM.Zoomed;
-								if (flag12)
+								if (this.columnChartGrid.Visibility == Visibility.Visible && !this.ColVM.Zoomed)
 								{
 									this.showAnsBtn.Focus();
 									handled = true;
@@ -718,8 +672,7 @@ namespace Rain
 
 		internal void DoKeyDown(KeyEventArgs e)
 		{
-			bool flag = !e.Handled;
-			if (flag)
+			if (!e.Handled)
 			{
 				bool handled = false;
 				switch (e.Key)
@@ -738,8 +691,7 @@ namespace Rain
 						this.DoKeyDown(System.Windows.Forms.Keys.Return, ref handled);
 						break;
 				}
-				bool flag2 = handled;
-				if (flag2)
+				if (handled)
 				{
 					e.Handled = true;
 				}
@@ -750,11 +702,9 @@ namespace Rain
 		{
 			// The order of these checks sets priority. The confirmation overlay wins, then the
 			// first visible grid in this chain.
-			bool flag = this.sendCGrid.Visibility == Visibility.Visible;
-			if (flag)
+			if (this.sendCGrid.Visibility == Visibility.Visible)
 			{
-				bool flag2 = this.sendConfirmBtn.IsFocused;
-				if (flag2)
+				if (this.sendConfirmBtn.IsFocused)
 				{
 					this.SendConfirm_Click(null, null);
 				}
@@ -766,19 +716,16 @@ namespace Rain
 			}
 			else
 			{
-				bool flag3 = this.slidesGrid.Visibility == Visibility.Visible;
-				if (flag3)
+				if (this.slidesGrid.Visibility == Visibility.Visible)
 				{
 					handled = this.ThumbnailClick();
 				}
 				else
 				{
-					bool flag4 = this.menuGrid.Visibility == Visibility.Visible;
-					if (flag4)
+					if (this.menuGrid.Visibility == Visibility.Visible)
 					{
 						this.selectedMenu = (this.menuList.SelectedItem as MenuItem);
-						bool flag5 = this.selectedMenu != null;
-						if (flag5)
+						if (this.selectedMenu != null)
 						{
 							this.menuGrid.Visibility = Visibility.Collapsed;
 							this.ExeMenuCommand(this.selectedMenu);
@@ -787,8 +734,7 @@ namespace Rain
 					}
 					else
 					{
-						bool flag6 = this.postGrid.Visibility == Visibility.Visible;
-						if (flag6)
+						if (this.postGrid.Visibility == Visibility.Visible)
 						{
 							ToolItem item = this.postToolList.SelectedItem as ToolItem;
 							this.PostToolItemCmd(item.TKey);
@@ -796,8 +742,7 @@ namespace Rain
 						}
 						else
 						{
-							bool flag7 = this.subjQuesReplyGrid.Visibility == Visibility.Visible;
-							if (flag7)
+							if (this.subjQuesReplyGrid.Visibility == Visibility.Visible)
 							{
 								ToolItem item2 = this.subjToolList.SelectedItem as ToolItem;
 								this.SubjToolItemCmd(item2.TKey);
@@ -805,18 +750,15 @@ namespace Rain
 							}
 							else
 							{
-								bool flag8 = this.danmuListGrid.Visibility == Visibility.Visible;
-								if (flag8)
+								if (this.danmuListGrid.Visibility == Visibility.Visible)
 								{
 									// An empty list closes the view on Enter. The selection check
 									// below still runs afterwards.
-									bool flag9 = this.danmuList.Items.Count == 0;
-									if (flag9)
+									if (this.danmuList.Items.Count == 0)
 									{
 										this.HideCurUIElement(ref handled, true);
 									}
-									bool flag10 = this.danmuList.SelectedItem != null;
-									if (flag10)
+									if (this.danmuList.SelectedItem != null)
 									{
 										this.DanmuItemClick();
 										handled = true;
@@ -824,19 +766,16 @@ namespace Rain
 								}
 								else
 								{
-									bool flag11 = this.callGrid.Visibility == Visibility.Visible;
-									if (flag11)
+									if (this.callGrid.Visibility == Visibility.Visible)
 									{
-										bool flag12 = this.ReadyPanel.Visibility == Visibility.Visible;
-										if (flag12)
+										if (this.ReadyPanel.Visibility == Visibility.Visible)
 										{
 											this.ShowRollCallStart(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()));
 											handled = true;
 										}
 										else
 										{
-											bool flag13 = this.RollingGrid.Visibility == Visibility.Visible;
-											if (flag13)
+											if (this.RollingGrid.Visibility == Visibility.Visible)
 											{
 												// Enter toggles the roll button by hand and then
 												// runs its click handler, matching a real press.
@@ -846,8 +785,7 @@ namespace Rain
 											}
 											else
 											{
-												bool flag14 = this.NotReadyPanel.Visibility == Visibility.Visible;
-												if (flag14)
+												if (this.NotReadyPanel.Visibility == Visibility.Visible)
 												{
 													this.HideRollCall(true, true);
 													handled = true;
@@ -857,11 +795,9 @@ namespace Rain
 									}
 									else
 									{
-										bool flag15 = this.paperGrid.Visibility == Visibility.Visible;
-										if (flag15)
+										if (this.paperGrid.Visibility == Visibility.Visible)
 										{
-											bool flag16 = this.sendCGrid.Visibility == Visibility.Visible;
-											if (flag16)
+											if (this.sendCGrid.Visibility == Visibility.Visible)
 											{
 												bool isFocused = this.sendConfirmBtn.IsFocused;
 												if (isFocused)
@@ -874,11 +810,9 @@ namespace Rain
 											{
 												// An empty folder goes back up to its parent. An
 												// empty top level closes the paper view.
-												bool flag17 = this.paperList.Items.Count == 0;
-												if (flag17)
+												if (this.paperList.Items.Count == 0)
 												{
-													bool flag18 = this.folderEmpty.Visibility == Visibility.Visible;
-													if (flag18)
+													if (this.folderEmpty.Visibility == Visibility.Visible)
 													{
 														this.BackPaperDirectory(this.QVM.UpperID);
 														handled = true;
@@ -890,8 +824,7 @@ namespace Rain
 												}
 												else
 												{
-													bool flag19 = this.paperList.SelectedItem != null;
-													if (flag19)
+													if (this.paperList.SelectedItem != null)
 													{
 														bool isFolder = (this.paperList.SelectedItem as PaperQuizInfo).IsFolder;
 														if (isFolder)
@@ -909,16 +842,13 @@ namespace Rain
 										}
 										else
 										{
-											bool flag20 = this.postListGrid.Visibility == Visibility.Visible;
-											if (flag20)
+											if (this.postListGrid.Visibility == Visibility.Visible)
 											{
-												bool flag21 = this.postList.Items.Count == 0;
-												if (flag21)
+												if (this.postList.Items.Count == 0)
 												{
 													this.HideCurUIElement(ref handled, true);
 												}
-												bool flag22 = this.postList.SelectedItem != null;
-												if (flag22)
+												if (this.postList.SelectedItem != null)
 												{
 													this.PostItemClick();
 													handled = true;
@@ -926,11 +856,9 @@ namespace Rain
 											}
 											else
 											{
-												bool flag23 = this.problemGrid.Visibility == Visibility.Visible;
-												if (flag23)
+												if (this.problemGrid.Visibility == Visibility.Visible)
 												{
-													bool flag24 = this.timerList.SelectedItem != null;
-													if (flag24)
+													if (this.timerList.SelectedItem != null)
 													{
 														this.TimerOptionClick();
 														handled = true;
@@ -938,8 +866,7 @@ namespace Rain
 												}
 												else
 												{
-													bool flag25 = this.pieChartGrid.Visibility == Visibility.Visible;
-													if (flag25)
+													if (this.pieChartGrid.Visibility == Visibility.Visible)
 													{
 														bool isEnabled = this.collectBtn.IsEnabled;
 														if (isEnabled)
@@ -950,16 +877,13 @@ namespace Rain
 													}
 													else
 													{
-														bool flag26 = this.subjReListGrid.Visibility == Visibility.Visible;
-														if (flag26)
+														if (this.subjReListGrid.Visibility == Visibility.Visible)
 														{
-															bool flag27 = this.subjReList.Items.Count == 0;
-															if (flag27)
+															if (this.subjReList.Items.Count == 0)
 															{
 																this.HideCurUIElement(ref handled, true);
 															}
-															bool flag28 = this.subjReList.SelectedItem != null;
-															if (flag28)
+															if (this.subjReList.SelectedItem != null)
 															{
 																this.ShowSubjQuesReply();
 																handled = true;
@@ -967,8 +891,7 @@ namespace Rain
 														}
 														else
 														{
-															bool flag29 = this.columnChartGrid.Visibility == Visibility.Visible;
-															if (flag29)
+															if (this.columnChartGrid.Visibility == Visibility.Visible)
 															{
 																// In a zoomed chart, Enter unzooms. Otherwise it
 																// shows the answer only when that button has focus,
@@ -982,8 +905,7 @@ namespace Rain
 																}
 																else
 																{
-																	bool flag30 = this.showAnsBtn.Visibility == Visibility.Visible && this.showAnsBtn.IsFocused;
-																	if (flag30)
+																	if (this.showAnsBtn.Visibility == Visibility.Visible && this.showAnsBtn.IsFocused)
 																	{
 																		this.ShowAnswer_Click(null, null);
 																		this.colScaleBtn.Focus();
@@ -1016,36 +938,30 @@ namespace Rain
 		/// </summary>
 		internal void SetFocus()
 		{
-			bool flag = this.danmuListGrid.Visibility == Visibility.Visible;
-			if (flag)
+			if (this.danmuListGrid.Visibility == Visibility.Visible)
 			{
-				bool flag2 = this.danmuList.Items.Count == 0;
-				if (flag2)
+				if (this.danmuList.Items.Count == 0)
 				{
 					this.dBackBtn.Focus();
 				}
 			}
 			else
 			{
-				bool flag3 = this.callGrid.Visibility == Visibility.Visible;
-				if (flag3)
+				if (this.callGrid.Visibility == Visibility.Visible)
 				{
-					bool flag4 = this.ReadyPanel.Visibility == Visibility.Visible;
-					if (flag4)
+					if (this.ReadyPanel.Visibility == Visibility.Visible)
 					{
 						this.ReadyBtn.Focus();
 					}
 					else
 					{
-						bool flag5 = this.RollingGrid.Visibility == Visibility.Visible;
-						if (flag5)
+						if (this.RollingGrid.Visibility == Visibility.Visible)
 						{
 							this.rollBtn.Focus();
 						}
 						else
 						{
-							bool flag6 = this.NotReadyPanel.Visibility == Visibility.Visible;
-							if (flag6)
+							if (this.NotReadyPanel.Visibility == Visibility.Visible)
 							{
 								this.BackBtn.Focus();
 							}
@@ -1054,16 +970,13 @@ namespace Rain
 				}
 				else
 				{
-					bool flag7 = this.paperGrid.Visibility == Visibility.Visible;
-					if (flag7)
+					if (this.paperGrid.Visibility == Visibility.Visible)
 					{
-						bool flag8 = this.paperList.Items.Count == 0;
-						if (flag8)
+						if (this.paperList.Items.Count == 0)
 						{
 							// Inside a folder the back button returns to the parent list; at the
 							// top level it leaves the view.
-							bool flag9 = this.QVM.FolderLevel > 0;
-							if (flag9)
+							if (this.QVM.FolderLevel > 0)
 							{
 								this.pqBackListBtn.Focus();
 							}
@@ -1075,19 +988,16 @@ namespace Rain
 					}
 					else
 					{
-						bool flag10 = this.postListGrid.Visibility == Visibility.Visible;
-						if (flag10)
+						if (this.postListGrid.Visibility == Visibility.Visible)
 						{
-							bool flag11 = this.postList.Items.Count == 0;
-							if (flag11)
+							if (this.postList.Items.Count == 0)
 							{
 								this.pBackBtn.Focus();
 							}
 						}
 						else
 						{
-							bool flag12 = this.pieChartGrid.Visibility == Visibility.Visible;
-							if (flag12)
+							if (this.pieChartGrid.Visibility == Visibility.Visible)
 							{
 								bool isEnabled = this.collectBtn.IsEnabled;
 								if (isEnabled)
@@ -1097,8 +1007,7 @@ namespace Rain
 							}
 							else
 							{
-								bool flag13 = this.columnChartGrid.Visibility == Visibility.Visible;
-								if (flag13)
+								if (this.columnChartGrid.Visibility == Visibility.Visible)
 								{
 									bool zoomed = this.ColVM.Zoomed;
 									if (zoomed)
@@ -1120,8 +1029,7 @@ namespace Rain
 		public void RollOne()
 		{
 			this.SetCallCard(Globals.ThisAddIn.Participations.GetNextCard());
-			bool flag = this.slowDown;
-			if (flag)
+			if (this.slowDown)
 			{
 				// While slowing down, each roll adds IVAL, so after n slowed rolls the interval
 				// has grown by n times IVAL.
@@ -1152,8 +1060,7 @@ namespace Rain
 			this.iconImg.Source = si.AvatarImage;
 			this.nameBlk.Text = si.Name;
 			// An empty or null SID shows as blank rather than stale text from the previous card.
-			bool flag = !string.IsNullOrEmpty(si.SID);
-			if (flag)
+			if (!string.IsNullOrEmpty(si.SID))
 			{
 				this.idBlk.Text = si.SID;
 			}
@@ -1166,16 +1073,14 @@ namespace Rain
 		public void Shoot(string text)
 		{
 			// The manager is created on the first comment and reused afterwards.
-			bool flag = this.dm == null;
-			if (flag)
+			if (this.dm == null)
 			{
 				this.dm = new DanmakuManager(this.curtain, true, new DanmakuManager.GetHWndHandler(this.GetHWnd), new DanmakuManager.GetSpeedRatioHandler(this.GetSpeedRatio));
 			}
 			this.dm.Shoot(text);
 			// While an overlay panel is open, its window is brought forward again after each
 			// comment.
-			bool flag2 = this.VisibleElement != null && this.VisibleElement.Visibility == Visibility.Visible;
-			if (flag2)
+			if (this.VisibleElement != null && this.VisibleElement.Visibility == Visibility.Visible)
 			{
 				Globals.ThisAddIn.NTWinActivate(true);
 			}
