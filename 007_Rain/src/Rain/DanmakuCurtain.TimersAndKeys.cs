@@ -83,8 +83,7 @@ namespace Rain
 				{
 					this.MuteBtn.Text = RainData.Properties.Resources.onmute;
 				}
-				bool danmuOn = Globals.ThisAddIn.ActiveLesson.DanmuOn;
-				if (danmuOn)
+				if (Globals.ThisAddIn.ActiveLesson.DanmuOn)
 				{
 					this.DanmuBtn.Text = RainData.Properties.Resources.offdanmu;
 				}
@@ -228,8 +227,7 @@ namespace Rain
 					locale = ResourcesManager.CurrentUsedCultureName,
 					presentation_id = Globals.ThisAddIn.ActivePres.PresentationID
 				}, 100000, 0, 0);
-				bool oK = postRet.OK;
-				if (oK)
+				if (postRet.OK)
 				{
 					base.Dispatcher.Invoke(new Action(() =>
 					{
@@ -239,8 +237,7 @@ namespace Rain
 						{
 							PresentationInfoRet pirRet = new PresentationInfoRet();
 							JsonConvert.PopulateObject(postRet.Response, pirRet);
-							bool oK2 = pirRet.OK && pirRet.LessonSlides != null;
-							if (oK2)
+							if (pirRet.OK && pirRet.LessonSlides != null)
 							{
 								base.Dispatcher.Invoke(new Action(() =>
 								{
@@ -290,10 +287,10 @@ namespace Rain
 			{
 				if (!Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].IsPaper && !Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].IsCollected)
 				{
-					TimeSpan delta2 = DateTime.Now - Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].LocalPublishTime;
-					if (delta2.TotalMilliseconds > 0.0)
+					TimeSpan delta = DateTime.Now - Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].LocalPublishTime;
+					if (delta.TotalMilliseconds > 0.0)
 					{
-						Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].CDTime = this.GetFormatTimeString(delta2);
+						Globals.ThisAddIn.ActiveUser.PM.PaperQuizList[i].CDTime = this.GetFormatTimeString(delta);
 					}
 				}
 			}
@@ -303,8 +300,7 @@ namespace Rain
 		{
 			// Once collected, the final duration is fixed from the local publish time, and the
 			// timer stops itself.
-			bool isCollected = this.PRVM.IsCollected;
-			if (isCollected)
+			if (this.PRVM.IsCollected)
 			{
 				TimeSpan delta = DateTime.Now - this.PRVM.LocalPublishTime;
 				this.PRVM.Duration = this.GetFormatDuration(delta);
@@ -312,10 +308,10 @@ namespace Rain
 			}
 			else
 			{
-				TimeSpan delta2 = DateTime.Now - this.PRVM.LocalPublishTime;
-				if (delta2.TotalMilliseconds > 0.0)
+				TimeSpan delta = DateTime.Now - this.PRVM.LocalPublishTime;
+				if (delta.TotalMilliseconds > 0.0)
 				{
-					this.PRVM.CDTime = this.GetFormatTimeString(delta2);
+					this.PRVM.CDTime = this.GetFormatTimeString(delta);
 				}
 			}
 		}
@@ -344,33 +340,28 @@ namespace Rain
 			if (Globals.ThisAddIn.ActivePres != null && this.ProblemSlide != null && this.ProblemSlide.Problem != null)
 			{
 				RainProblem problem = this.ProblemSlide.Problem;
-				bool flag2 = false;
-				flag2 = this.SetTimeLimitContent();
+				bool ended = this.SetTimeLimitContent();
 				// countTimerStarted stops a second countdown schedule from being started while one
 				// is already ticking.
-				if (!flag2 && !this.countTimerStarted)
+				if (!ended && !this.countTimerStarted)
 				{
 					this.synCountDownTimer.Change(0, 500);
 				}
 				problem.RM.GetProblemResult(problem.ProblemID.Value, this.ProblemSlide.Problem.Type);
 				if (base.Dispatcher.Invoke(() => this.columnChartGrid.Visibility == Visibility.Visible) && this.ProblemSlide != null && this.ProblemSlide.Problem != null)
 				{
-					int? problemID = this.ProblemSlide.Problem.ProblemID;
-					int num = problem.RM.ProblemID;
 					// This is true only when ProblemID has a value equal to the result's
 					// ProblemID, so a result fetched for an earlier problem is not drawn.
-					if ((problemID.GetValueOrDefault() == num) & (problemID != null))
+					if (this.ProblemSlide.Problem.ProblemID == problem.RM.ProblemID)
 					{
 						base.Dispatcher.Invoke(new Action(() =>
 						{
-							bool retOK = problem.RM.RetOK;
-							if (retOK)
+							if (problem.RM.RetOK)
 							{
 								this.colChartLoading.Visibility = Visibility.Collapsed;
 							}
 							this.colChart.IsComColVisible = problem.RM.MultiAnswer;
-							bool showAnswer = problem.RM.ShowAnswer;
-							if (showAnswer)
+							if (problem.RM.ShowAnswer)
 							{
 								this.colChart.DescriptVisible = Visibility.Visible;
 							}
@@ -382,7 +373,7 @@ namespace Rain
 							this.colChart.BtnPanelVisible = this.ColVM.Zoomed;
 							this.colChart.ShowData(problem.RM.Collection);
 						}), new object[0]);
-						if (!flag2 && problem.RM.RequestStatus != 401)
+						if (!ended && problem.RM.RequestStatus != 401)
 						{
 							this.colChartUpdateTimer.Change(3000, 3000);
 						}
@@ -510,16 +501,14 @@ namespace Rain
 		{
 			// Thumbnails may act only when nothing is shown or the thumbnail grid itself is the
 			// shown element.
-			bool flag = this.VisibleElement == null || this.VisibleElement == this.slidesGrid;
-			return flag;
+			return this.VisibleElement == null || this.VisibleElement == this.slidesGrid;
 		}
 
 		public bool CanActiveSlideWnd()
 		{
 			// The slide window may be activated with no overlay shown, or over a zoomed column
 			// chart.
-			bool flag = this.VisibleElement == null || (this.columnChartGrid.Visibility == Visibility.Visible && this.ColVM.Zoomed);
-			return flag;
+			return this.VisibleElement == null || (this.columnChartGrid.Visibility == Visibility.Visible && this.ColVM.Zoomed);
 		}
 
 		/// <summary>
@@ -744,8 +733,8 @@ namespace Rain
 						{
 							if (this.subjQuesReplyGrid.Visibility == Visibility.Visible)
 							{
-								ToolItem item2 = this.subjToolList.SelectedItem as ToolItem;
-								this.SubjToolItemCmd(item2.TKey);
+								ToolItem item = this.subjToolList.SelectedItem as ToolItem;
+								this.SubjToolItemCmd(item.TKey);
 								handled = true;
 							}
 							else
@@ -799,8 +788,7 @@ namespace Rain
 										{
 											if (this.sendCGrid.Visibility == Visibility.Visible)
 											{
-												bool isFocused = this.sendConfirmBtn.IsFocused;
-												if (isFocused)
+												if (this.sendConfirmBtn.IsFocused)
 												{
 													this.SendPaper();
 												}
@@ -826,8 +814,7 @@ namespace Rain
 												{
 													if (this.paperList.SelectedItem != null)
 													{
-														bool isFolder = (this.paperList.SelectedItem as PaperQuizInfo).IsFolder;
-														if (isFolder)
+														if ((this.paperList.SelectedItem as PaperQuizInfo).IsFolder)
 														{
 															this.PaperFolderClick();
 														}
@@ -868,8 +855,7 @@ namespace Rain
 												{
 													if (this.pieChartGrid.Visibility == Visibility.Visible)
 													{
-														bool isEnabled = this.collectBtn.IsEnabled;
-														if (isEnabled)
+														if (this.collectBtn.IsEnabled)
 														{
 															this.CollectPaper_Click(this.collectBtn, null);
 															handled = true;
@@ -896,8 +882,7 @@ namespace Rain
 																// In a zoomed chart, Enter unzooms. Otherwise it
 																// shows the answer only when that button has focus,
 																// and scales the chart in every other case.
-																bool zoomed = this.ColVM.Zoomed;
-																if (zoomed)
+																if (this.ColVM.Zoomed)
 																{
 																	this.ClearColumnScaleStatus();
 																	this.colScaleBtn.Focus();
@@ -999,8 +984,7 @@ namespace Rain
 						{
 							if (this.pieChartGrid.Visibility == Visibility.Visible)
 							{
-								bool isEnabled = this.collectBtn.IsEnabled;
-								if (isEnabled)
+								if (this.collectBtn.IsEnabled)
 								{
 									this.collectBtn.Focus();
 								}
@@ -1009,8 +993,7 @@ namespace Rain
 							{
 								if (this.columnChartGrid.Visibility == Visibility.Visible)
 								{
-									bool zoomed = this.ColVM.Zoomed;
-									if (zoomed)
+									if (this.ColVM.Zoomed)
 									{
 										this.colChart.SetScaleFocus();
 									}
@@ -1044,8 +1027,7 @@ namespace Rain
 			this.rollBtn.IsEnabled = true;
 			Globals.ThisAddIn.Participations.RollCall(this.csi.UID);
 			// The pause is reported with the message id when one exists, and with null otherwise.
-			bool hasValue = this.msgID.HasValue;
-			if (hasValue)
+			if (this.msgID.HasValue)
 			{
 				SignInList.CallPaused(Globals.ThisAddIn.ActiveLesson.ID, new int?(this.msgID.Value), this.csi.UID, this.DT);
 			}
