@@ -102,8 +102,7 @@ namespace Rain
 				this.ScreenSBtn.Text = RainData.Properties.Resources.screensnap;
 				this.QRCodeBtn.Text = RainData.Properties.Resources.qrcode;
 				this.RandomCallBtn.Text = RainData.Properties.Resources.rollcall;
-				string name = Globals.ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName;
-				this.LangeReOrder(name);
+				this.LangeReOrder(Globals.ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName);
 			}), new object[0]);
 		}
 
@@ -529,7 +528,7 @@ namespace Rain
 					{
 						// A hidden Grid carrying a Tag tells the lesson that this mask was closed,
 						// using the tag text as its identifier.
-						RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()), g.Tag.ToString());
+						RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, RainProtocol.NewMsgID(), g.Tag.ToString());
 					}
 				}
 			}
@@ -759,7 +758,7 @@ namespace Rain
 									{
 										if (this.ReadyPanel.Visibility == Visibility.Visible)
 										{
-											this.ShowRollCallStart(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()));
+											this.ShowRollCallStart(Globals.ThisAddIn.ActiveLesson.ID, RainProtocol.NewMsgID());
 											handled = true;
 										}
 										else
@@ -1029,7 +1028,7 @@ namespace Rain
 			// The pause is reported with the message id when one exists, and with null otherwise.
 			if (this.msgID.HasValue)
 			{
-				SignInList.CallPaused(Globals.ThisAddIn.ActiveLesson.ID, new int?(this.msgID.Value), this.csi.UID, this.DT);
+				SignInList.CallPaused(Globals.ThisAddIn.ActiveLesson.ID, this.msgID.Value, this.csi.UID, this.DT);
 			}
 			else
 			{
