@@ -8,17 +8,17 @@ using Xunit;
 
 namespace RainData.Tests
 {
-    /// <summary>AES, RSA and the signed-file check, in SignUtils and in 008's older Rain.Utils.</summary>
+    /// <summary>AES, RSA and the signed-file check, in SignUtils and in the older Rain.Utils.</summary>
     public class CryptoTests
     {
         [Theory]
         [InlineData(false, "课堂 quiz")]
         [InlineData(true, "课堂 quiz")]
         [InlineData(false, "0123456789abcdef0123456789abcdef")] // a whole block gets a whole block of padding
-        public void AesRoundTrip(bool v008, string text)
+        public void AesRoundTrip(bool olderUtils, string text)
         {
-            Func<string, string> encrypt = v008 ? (Func<string, string>)Utils.Encrypt : SignUtils.Encrypt;
-            Func<string, string> decrypt = v008 ? (Func<string, string>)Utils.Decrypt : SignUtils.Decrypt;
+            Func<string, string> encrypt = olderUtils ? (Func<string, string>)Utils.Encrypt : SignUtils.Encrypt;
+            Func<string, string> decrypt = olderUtils ? (Func<string, string>)Utils.Decrypt : SignUtils.Decrypt;
 
             string cipher = encrypt(text);
             Assert.Equal(0, Convert.FromBase64String(cipher).Length % 32);
@@ -29,27 +29,27 @@ namespace RainData.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void RsaSignsAndVerifiesAndEncrypts(bool v008)
+        public void RsaSignsAndVerifiesAndEncrypts(bool olderUtils)
         {
             using (var key = new RSACryptoServiceProvider(1024))
             using (var other = new RSACryptoServiceProvider(1024))
             {
                 // What Check verifies: the signature of the file's MD5 hex.
-                byte[] data = Encoding.UTF8.GetBytes(v008 ? Utils.ComputeHash(Encoding.ASCII.GetBytes("abc")) : SignUtils.ComputeHash(Encoding.ASCII.GetBytes("abc")));
+                byte[] data = Encoding.UTF8.GetBytes(olderUtils ? Utils.ComputeHash(Encoding.ASCII.GetBytes("abc")) : SignUtils.ComputeHash(Encoding.ASCII.GetBytes("abc")));
                 Assert.Equal("900150983CD24FB0D6963F7D28E17F72", Encoding.UTF8.GetString(data));
                 string pub = key.ToXmlString(false), priv = key.ToXmlString(true);
                 RSAParameters pubParams = key.ExportParameters(false), privParams = key.ExportParameters(true);
 
-                string sig = v008 ? Utils.Sign(priv, data) : SignUtils.Sign(priv, data);
-                bool valid = v008 ? Utils.Verify(pub, data, Convert.FromBase64String(sig)) : SignUtils.Verify(pub, data, Convert.FromBase64String(sig));
-                bool forged = v008 ? Utils.Verify(pub, new byte[] { 1 }, Convert.FromBase64String(sig)) : SignUtils.Verify(pub, new byte[] { 1 }, Convert.FromBase64String(sig));
+                string sig = olderUtils ? Utils.Sign(priv, data) : SignUtils.Sign(priv, data);
+                bool valid = olderUtils ? Utils.Verify(pub, data, Convert.FromBase64String(sig)) : SignUtils.Verify(pub, data, Convert.FromBase64String(sig));
+                bool forged = olderUtils ? Utils.Verify(pub, new byte[] { 1 }, Convert.FromBase64String(sig)) : SignUtils.Verify(pub, new byte[] { 1 }, Convert.FromBase64String(sig));
                 Assert.True(valid);
                 Assert.False(forged);
-                if (!v008) Assert.Equal(sig, SignUtils.Sign(key, data));
+                if (!olderUtils) Assert.Equal(sig, SignUtils.Sign(key, data));
 
-                byte[] secret = v008 ? Utils.RSAEncrypt(data, pubParams, true) : SignUtils.RSAEncrypt(data, pubParams, true);
-                Assert.Equal(data, v008 ? Utils.RSADecrypt(secret, privParams, true) : SignUtils.RSADecrypt(secret, privParams, true));
-                Assert.Null(v008 ? Utils.RSADecrypt(secret, other.ExportParameters(true), true) : SignUtils.RSADecrypt(secret, other.ExportParameters(true), true));
+                byte[] secret = olderUtils ? Utils.RSAEncrypt(data, pubParams, true) : SignUtils.RSAEncrypt(data, pubParams, true);
+                Assert.Equal(data, olderUtils ? Utils.RSADecrypt(secret, privParams, true) : SignUtils.RSADecrypt(secret, privParams, true));
+                Assert.Null(olderUtils ? Utils.RSADecrypt(secret, other.ExportParameters(true), true) : SignUtils.RSADecrypt(secret, other.ExportParameters(true), true));
             }
         }
 
@@ -59,9 +59,9 @@ namespace RainData.Tests
         [InlineData(false, true)]
         [InlineData(false, false)]
         [InlineData(true, true)]
-        public void CheckRejectsAnUnsignedFile(bool v008, bool needDelete)
+        public void CheckRejectsAnUnsignedFile(bool olderUtils, bool needDelete)
         {
-            CheckFn check = v008 ? (CheckFn)Utils.Check : SignUtils.Check;
+            CheckFn check = olderUtils ? (CheckFn)Utils.Check : SignUtils.Check;
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "not signed");
             FileStream fs = null;

@@ -19,26 +19,26 @@ namespace RainData.Tests
     /// </summary>
     public class HttpTests
     {
-        private static CallRet Post(bool v008, string path, object body)
+        private static CallRet Post(bool olderUtils, string path, object body)
         {
-            return v008 ? Utils.PostJSON(path, body, 5000) : SignUtils.PostJSON(path, body, 5000);
+            return olderUtils ? Utils.PostJSON(path, body, 5000) : SignUtils.PostJSON(path, body, 5000);
         }
 
-        private static CallRet Get(bool v008, string path)
+        private static CallRet Get(bool olderUtils, string path)
         {
-            return v008 ? Utils.GetJSON(path, 5000) : SignUtils.GetJSON(path, 5000);
+            return olderUtils ? Utils.GetJSON(path, 5000) : SignUtils.GetJSON(path, 5000);
         }
 
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void PostAndGetJsonReachTheServerHost(bool v008)
+        public void PostAndGetJsonReachTheServerHost(bool olderUtils)
         {
             using (var server = new LocalServer((n, path) => Tuple.Create(200, "{\"n\":" + n + "}")))
             using (new NetScope(server.Port))
             {
-                CallRet post = Post(v008, "/api/end_lesson", new { lesson_id = 7 });
-                CallRet get = Get(v008, "/api/now");
+                CallRet post = Post(olderUtils, "/api/end_lesson", new { lesson_id = 7 });
+                CallRet get = Get(olderUtils, "/api/now");
 
                 Assert.True(post.OK);
                 Assert.Equal("{\"n\":1}", post.Response);
@@ -53,36 +53,36 @@ namespace RainData.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void ErrorStatusComesBackAsNotOk(bool v008)
+        public void ErrorStatusComesBackAsNotOk(bool olderUtils)
         {
             using (var server = new LocalServer((n, path) => Tuple.Create(404, "{}")))
             using (new NetScope(server.Port))
             {
-                CallRet ret = Post(v008, "/api/x", new { a = 1 });
+                CallRet ret = Post(olderUtils, "/api/x", new { a = 1 });
                 Assert.False(ret.OK);
                 var ex = Assert.IsType<WebException>(ret.Exception);
                 Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)ex.Response).StatusCode);
-                if (!v008) Assert.Equal(HttpStatusCode.NotFound, ret.StatusCode); // SignUtils hands on the server's status
+                if (!olderUtils) Assert.Equal(HttpStatusCode.NotFound, ret.StatusCode); // SignUtils hands on the server's status
             }
         }
 
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void GetDataReadsTheStableUpdate(bool v008)
+        public void GetDataReadsTheStableUpdate(bool olderUtils)
         {
             string reply = "{\"Stable\":{\"Version\":\"5.2.0\",\"AutoUpdateURL\":\"http://updates.example/u.exe\",\"File_md5\":\"c2ln\"}}";
             using (var server = new LocalServer((n, path) => Tuple.Create(200, reply)))
             using (new NetScope(server.Port))
             {
                 string url = null, md5 = null;
-                if (v008) Utils.GetData(ref url, ref md5, 12, "PPT2016");
+                if (olderUtils) Utils.GetData(ref url, ref md5, 12, "PPT2016");
                 else SignUtils.GetData(ref url, ref md5, 12, "PPT2016");
 
                 Assert.Equal("http://updates.example/u.exe", url);
                 Assert.Equal("c2ln", md5);
                 Assert.Equal(Config.GET_VERSION_INFO, server.Requests[0].Path);
-                Assert.Equal(12, (int)JObject.Parse(server.Requests[0].Body)[v008 ? "user_id" : "userId"]);
+                Assert.Equal(12, (int)JObject.Parse(server.Requests[0].Body)[olderUtils ? "user_id" : "userId"]);
             }
         }
 
