@@ -16,7 +16,7 @@ namespace Rain
         {
             get
             {
-                Bitmap bitmap = StreamFileUtils.CheckFile(0);
+                Bitmap bitmap = StreamFileUtils.GetImage(0);
                 if (bitmap == null || useDefault)
                 {
                     return RainData.Properties.Resources.ykt_white;
@@ -29,7 +29,7 @@ namespace Rain
         {
             get
             {
-                Bitmap bitmap = StreamFileUtils.CheckFile(2);
+                Bitmap bitmap = StreamFileUtils.GetImage(2);
                 if (bitmap == null || useDefault)
                 {
                     return RainData.Properties.Resources.ykt_title;
@@ -42,7 +42,7 @@ namespace Rain
         {
             get
             {
-                Bitmap bitmap = StreamFileUtils.CheckFile(1);
+                Bitmap bitmap = StreamFileUtils.GetImage(1);
                 if (bitmap == null || useDefault)
                 {
                     return RainData.Properties.Resources.RainClassroom_logo;
@@ -55,7 +55,7 @@ namespace Rain
         {
             get
             {
-                Bitmap bitmap = StreamFileUtils.CheckFile(4);
+                Bitmap bitmap = StreamFileUtils.GetImage(4);
                 if (bitmap == null || useDefault)
                 {
                     return RainData.Properties.Resources.start_lesson_back;
@@ -68,7 +68,7 @@ namespace Rain
         {
             get
             {
-                Bitmap bitmap = StreamFileUtils.CheckFile(3);
+                Bitmap bitmap = StreamFileUtils.GetImage(3);
                 if (bitmap == null || useDefault)
                 {
                     return null;

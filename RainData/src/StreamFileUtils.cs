@@ -16,7 +16,7 @@ namespace Rain
         private static List<byte[]> _files = new List<byte[]>();
 
         /// <summary>
-        /// Loads the file's images for CheckFile and returns the file's contents, or null when it
+        /// Loads the file's images for GetImage and returns the file's contents, or null when it
         /// cannot be read.
         /// </summary>
         public static Stream GetStream(string path)
@@ -51,7 +51,7 @@ namespace Rain
         /// <summary>
         /// The image at index in the loaded file, or null when it is absent or not an image.
         /// </summary>
-        public static Bitmap CheckFile(int index)
+        public static Bitmap GetImage(int index)
         {
             List<byte[]> files = _files;
             if (index < 0 || index >= files.Count || files[index].Length == 0)
